@@ -1,0 +1,10 @@
+using UnityEngine;
+using KeyCode = UnityEngine.KeyCode;
+
+namespace AdComm {
+	/// <summary>
+	/// Empty component; it has no behaviour of its own.
+	/// </summary>
+	public class CheatKeys : MonoBehaviour {
+	}
+}

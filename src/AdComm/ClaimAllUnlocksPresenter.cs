@@ -1,0 +1,45 @@
+using System.Linq;
+using AdComm.Command;
+using Adic;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace AdComm
+{
+    /// <summary>
+    /// Claims every unlocked achievement in one click.
+    /// </summary>
+    [RequireComponent(typeof(Button))]
+    public class ClaimAllUnlocksPresenter : MonoBehaviour
+    {
+        [Inject] private GameModel game;
+
+        [Inject] private GrantRewardCommand command;
+
+        private void Start()
+        {
+            this.Inject();
+
+            GetComponent<Button>()
+                .onClick.AsObservable()
+                .Subscribe(_ =>
+                {
+                    // ToArray snapshots the list first, since claiming changes each unlock's state
+                    // while the loop runs.
+                    var unlocked = game.Unlocks.Where(u => u.State == AwardState.Unlocked).ToArray();
+                    foreach (var unlock in unlocked)
+                    {
+                        // Per-iteration copy so each callback marks and reports its own unlock.
+                        UnlockModel unlock1 = unlock;
+                        command.Execute(unlock.Reward, () =>
+                        {
+                            unlock1.State = AwardState.Claimed;
+                            MessageBroker.Default.Publish(new UnlockService.ClaimEvent {Unlock = unlock1});
+                        },
+                            () => { Debug.LogErrorFormat("Unable to grant reward for unlock [{0}]", unlock1.Id); });
+                    }
+                });
+        }
+    }
+}

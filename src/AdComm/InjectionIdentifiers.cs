@@ -1,0 +1,8 @@
+namespace AdComm {
+
+  public class InjectionIdentifiers {
+    public enum Constants {
+      DataVersion
+    }
+  }
+}
