@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Adic;
 using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Adic;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;

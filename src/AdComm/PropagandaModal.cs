@@ -1,3 +1,4 @@
+using Adic;
 using UniRx;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Adic;
 using UniRx;
 using UnityEngine;
 using TMPro;

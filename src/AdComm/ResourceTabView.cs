@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using FullInspector;
+using Adic;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Adic;
+using Adic.Container;
 using AdComm.Service;
 using Platforms.Logger;
 using UniRx;

@@ -52,7 +52,7 @@ namespace AdComm.Command
 
 			// The replay broker is cleared so the new session does not receive events replayed
 			// from the old one.
-			ReplayBroker.Default.Reset ();
+			((ReplayBroker)ReplayBroker.Default).Reset ();
 
 			SceneManager.LoadScene (0);
 		}

@@ -1,0 +1,46 @@
+// Engine stand-in: UnityEvent and the UnityAction delegates (UnityEngine.Events); listeners added in code, called in order.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+	[Serializable]
+	public class UnityEvent
+	{
+		[NonSerialized] List<UnityAction> listeners;
+		List<UnityAction> Listeners { get { return listeners ?? (listeners = new List<UnityAction>()); } }
+
+		public void AddListener(UnityAction call) { Listeners.Add(call); }
+		public void RemoveListener(UnityAction call) { Listeners.Remove(call); }
+		public void RemoveAllListeners() { Listeners.Clear(); }
+		public void Invoke() { foreach (var l in Listeners.ToArray()) l(); }
+	}
+
+	[Serializable]
+	public class UnityEvent<T0>
+	{
+		[NonSerialized] List<UnityAction<T0>> listeners;
+		List<UnityAction<T0>> Listeners { get { return listeners ?? (listeners = new List<UnityAction<T0>>()); } }
+
+		public void AddListener(UnityAction<T0> call) { Listeners.Add(call); }
+		public void RemoveListener(UnityAction<T0> call) { Listeners.Remove(call); }
+		public void RemoveAllListeners() { Listeners.Clear(); }
+		public void Invoke(T0 arg0) { foreach (var l in Listeners.ToArray()) l(arg0); }
+	}
+
+	[Serializable]
+	public class UnityEvent<T0, T1>
+	{
+		[NonSerialized] List<UnityAction<T0, T1>> listeners;
+		List<UnityAction<T0, T1>> Listeners { get { return listeners ?? (listeners = new List<UnityAction<T0, T1>>()); } }
+
+		public void AddListener(UnityAction<T0, T1> call) { Listeners.Add(call); }
+		public void RemoveListener(UnityAction<T0, T1> call) { Listeners.Remove(call); }
+		public void RemoveAllListeners() { Listeners.Clear(); }
+		public void Invoke(T0 arg0, T1 arg1) { foreach (var l in Listeners.ToArray()) l(arg0, arg1); }
+	}
+}
