@@ -8,8 +8,6 @@ using Platforms.Logger;
 using UniRx;
 using System.Collections.Generic;
 using EvtSys = UnityEngine.EventSystems;
-using UnityEngine.Networking;
-using Stores;
 using Adic;
 using AdComm.Command;
 using Logger = Platforms.Logger.Logger;

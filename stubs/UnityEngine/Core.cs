@@ -389,7 +389,7 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		public Material() { }
-		public Material(Material source) { }
+		public Material(Material source) { name = source.name; color = source.color; }
 		public Color color { get; set; } = Color.white;
 	}
 

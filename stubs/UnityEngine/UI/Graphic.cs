@@ -5,7 +5,14 @@ namespace UnityEngine.UI
 	{
 		public Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
-		public Material material { get; set; }
+		static Material defaultGraphicMaterial;
+		[SerializeField] Material m_Material;
+		/// <summary>The graphic's material; the shared default UI material when none was set.</summary>
+		public virtual Material material
+		{
+			get { return m_Material != null ? m_Material : defaultGraphicMaterial ?? (defaultGraphicMaterial = new Material { name = "Default UI Material" }); }
+			set { m_Material = value; }
+		}
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }

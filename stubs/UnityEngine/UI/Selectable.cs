@@ -29,6 +29,7 @@ namespace UnityEngine.UI
 		}
 
 		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
+		public Animator animator { get { return GetComponent<Animator>(); } }
 
 		public virtual bool IsInteractable() { return m_Interactable; }
 	}

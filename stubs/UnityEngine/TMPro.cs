@@ -1,0 +1,21 @@
+// Engine stand-in: TextMesh Pro (namespace TMPro) as the game calls it; a text holds its string and settings, nothing renders.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+	public enum TextAlignmentOptions { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight, Justified }
+
+	public abstract class TMP_Text : MaskableGraphic
+	{
+		[SerializeField] protected string m_text = string.Empty;
+		[SerializeField] protected float m_fontSize = 36f;
+		[SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
+
+		public virtual string text { get { return m_text; } set { m_text = value ?? string.Empty; } }
+		public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
+		public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; } }
+	}
+
+	public class TextMeshProUGUI : TMP_Text { }
+}
