@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -5,7 +7,8 @@ namespace AdComm.Host
 {
 	/// <summary>
 	/// The build order: 0 Boot, 1 Loading, 2 Game. Scenes are not written: each builder creates the
-	/// root objects its scene holds and sets the fields their code reads. A scene whose code does not
+	/// root objects its scene holds and sets the fields their code reads; Loading and Game are plain
+	/// files in the prefab format (Scenes/*.prefab beside the host). A scene whose code does not
 	/// build yet is not registered, and the engine reports it as not in the build.
 	/// </summary>
 	public static class Scenes
@@ -13,6 +16,20 @@ namespace AdComm.Host
 		public static void Register()
 		{
 			EngineLoop.RegisterScene(0, "Boot", BuildBoot);
+			RegisterFile(1, "Loading");
+			RegisterFile(2, "Game");
+		}
+
+		static void RegisterFile(int index, string name)
+		{
+			var file = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scenes"), name + ".prefab");
+			try { EngineLoop.BuildAsset(() => Prefabs.BuildFile(file)); }
+			catch (Exception e)
+			{
+				Console.WriteLine("scene {0} ({1}) is not in the build: {2}", index, name, e.Message);
+				return;
+			}
+			EngineLoop.RegisterScene(index, name, () => Prefabs.BuildFile(file));
 		}
 
 		static GameObject Ui(string name, Transform parent)

@@ -43,6 +43,22 @@ public static class CollectionExtensions
     }
 
     /// <summary>
+    /// The call form TryGetValue(key): the value for the key, or the type's default if not found.
+    /// </summary>
+    public static U TryGetValue<T, U> (this IDictionary<T, U> dictionary, T key)
+    {
+        return dictionary.TryGetValue (key, default (U));
+    }
+
+    /// <summary>
+    /// The call form TryGetValue(key, 0) on byte values (flags), where an int literal stops U being inferred.
+    /// </summary>
+    public static byte TryGetValue<T> (this IDictionary<T, byte> dictionary, T key, byte defaultValue)
+    {
+        return TryGetValue<T, byte> (dictionary, key, defaultValue);
+    }
+
+    /// <summary>
     /// Retrieve the Value from Key-Value pair in dictionary.  If the Key does not exist, add a new entry and then return the Value.
     /// </summary>
     /// <returns>The value.</returns>
@@ -128,6 +144,17 @@ public static class CollectionExtensions
         } else if (overwriteValueIfKeyExists)
         {
             dictionary [key] = value;
+        }
+    }
+
+    /// <summary>
+    /// The call form ForEach(action) on any sequence, as List has it.
+    /// </summary>
+    public static void ForEach<T> (this IEnumerable<T> source, Action<T> action)
+    {
+        foreach (var item in source)
+        {
+            action (item);
         }
     }
 }

@@ -21,6 +21,12 @@ public static class EnumExtensions
         }
     }
 
+    // Enum.HasFlag is missing on .NET 3.5: the code's HasFlag calls are Has under the framework's name.
+    public static bool HasFlag<T> (this Enum container, T flag)
+    {
+        return Has (container, flag);
+    }
+
     public static bool Is<T> (this Enum type, T flag)
     {
         try

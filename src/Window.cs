@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using UniRx;
 using UnityEngine.EventSystems;
 using Adic;
+using AdComm;
 
 [RequireComponent(typeof(Animator))]
 

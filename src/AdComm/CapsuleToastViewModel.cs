@@ -45,7 +45,7 @@ namespace AdComm
 
 		public override void OnCtaActionClicked()
 		{
-			var prefab = Resources.Load<GameObject>("Prefabs/Windows/Capsules Mobile");
+			var prefab = UnityEngine.Resources.Load<GameObject>("Prefabs/Windows/Capsules Mobile");
 			if (null != prefab)
 			{
 				navService.CreateWindow(prefab);

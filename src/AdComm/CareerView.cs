@@ -80,7 +80,7 @@ namespace AdComm
                     gameModel.IsFemale.Value = x;
                     // spriteName is a format template with the gender word as its placeholder,
                     // filled in here from the value just set.
-                    this.Img_Portrait.sprite = Resources.Load<Sprite>("Sprites/Career Portraits/" +
+                    this.Img_Portrait.sprite = UnityEngine.Resources.Load<Sprite>("Sprites/Career Portraits/" +
                                           string.Format(spriteName,
                                               gameModel.IsFemale.Value ? "woman" : "man"));
                 }).AddTo(this);
@@ -108,17 +108,17 @@ namespace AdComm
             }
             Txt_MedalsToNextRank.text = defaultMedalsToNextRankText;
             Img_CurrentRanks.ForEach(x =>
-                x.sprite = Resources.Load<Sprite>("Sprites/Rank Icons/" +
+                x.sprite = UnityEngine.Resources.Load<Sprite>("Sprites/Rank Icons/" +
                                                   string.Format("icon-rank-{0}", currentRank.Rank)));
             Img_NextRanks.ForEach(x =>
-                x.sprite = Resources.Load<Sprite>("Sprites/Rank Icons/" +
+                x.sprite = UnityEngine.Resources.Load<Sprite>("Sprites/Rank Icons/" +
                                                   string.Format("icon-rank-{0}", nextRank.Rank)));
             // Stored so the gender toggle can rebuild the portrait path later without the rank
             // model.
             spriteName = currentRank.SpriteName.ToLower();
             if (this.Img_Portrait != null)
             {    
-                this.Img_Portrait.sprite = Resources.Load<Sprite>("Sprites/Career Portraits/" +
+                this.Img_Portrait.sprite = UnityEngine.Resources.Load<Sprite>("Sprites/Career Portraits/" +
                                                                   string.Format(spriteName,
                                                                       gameModel.IsFemale.Value ? "woman" : "man"));
             }
@@ -127,7 +127,7 @@ namespace AdComm
             {
                 if (Img_PortraitWell != null)
                 {
-                    this.Img_PortraitWell.sprite = Resources.Load<Sprite>("Sprites/bg-avatar-gold");
+                    this.Img_PortraitWell.sprite = UnityEngine.Resources.Load<Sprite>("Sprites/bg-avatar-gold");
                 }
                 // Relies on Img_CurrentRanks having at least one entry, whose sprite was set above
                 // to the current rank icon.

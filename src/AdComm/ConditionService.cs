@@ -2,9 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using UniRx;
-using UniRx.Extension;
 
-using AdComm.Extension.Enumerable;
 using AdComm.Extension.Fungus;
 
 using System;
@@ -211,8 +209,8 @@ namespace AdComm
                 case ConditionModel.EConditionType.MedalUnlocked:
                 {
                     var medal = Model.Medals.Find(v => v.Id == condition.ConditionId);
-                    // Any medal state other than None counts as unlocked.
-                    if (medal.State != UnlockState.None) return Observable.Return(true);
+                    // Any medal state other than Locked counts as unlocked.
+                    if (medal.State != AwardState.Locked) return Observable.Return(true);
 
                     return MessageBroker.Default.Receive<MedalService.UnlockEvent>()
                         .Select(evt => evt.Medal.Id == condition.ConditionId);

@@ -7,15 +7,12 @@ using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using UnityEngine;
-using Utils;
 using AdComm.Command;
 using System.IO;
-using Platforms.PlatformAccount;
+using static Platforms.PlatformAccount;
 using AdComm.JsonData;
 using UniRx;
-using Platforms.IAPs;
 using Adic;
-using Platforms.Utils;
 
 namespace AdComm
 {

@@ -28,14 +28,14 @@ namespace AdComm
         private readonly List<int> cheatCode = new List<int> { 0, 2, 1, 3, 0, 2, 1, 3 };
         private int codeIndex = 0;
         
-        private Logger.Logger logger;
+        private Platforms.Logger.Logger logger;
         
         private const string CLOUD_SCRIPT_FUNCTION = "ValidateEnableHacksCode";
 
         private void Start()
         {
             this.Inject();
-            this.logger = Logger.Logger.GetLogger(this);
+            this.logger = Platforms.Logger.Logger.GetLogger(this);
             CodeRedemtionView.SetActive(false);
             for (var i = 0; i < Btn_EnableHacks.Count; ++i)
             {

@@ -212,7 +212,7 @@ namespace AdComm {
                                 var p = x.GetComponent<ShopPresenter>();
                                 p.ShowPanel("Gold");
                             }).AddTo(gameObject);
-                            navService.CreateWindow(Resources.Load<GameObject>("Prefabs/Store/Store"));
+                            navService.CreateWindow(UnityEngine.Resources.Load<GameObject>("Prefabs/Store/Store"));
                         }
                     );
             }

@@ -26,7 +26,7 @@ namespace AdComm
 		public bool DebugMode = false;
 		public int TutorialTimeOutLength;
 
-		private Command CurrentTutorialCommand;
+		private Fungus.Command CurrentTutorialCommand;
 
 		[Serializable]
 		public class FlagKeyValueItem
@@ -272,7 +272,7 @@ namespace AdComm
 			TutorialAnimator.SetTrigger("TimeOut");
 		}
 
-		public void SetCurrentTutorialStep( string tutorial_step, Command command)
+		public void SetCurrentTutorialStep( string tutorial_step, Fungus.Command command)
 		{
 			CurrentTutorialCommand = command;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Adic;
-using ModestTree;
 using Platforms;
 using Platforms.Logger;
 using AdComm;
@@ -13,7 +12,6 @@ using UniRx;
 using UnityEngine;
 using AdComm.Service.Achievement;
 using AdComm.Service.Save;
-using HostileTakeover;
 
 namespace AdComm {
     public partial class GameController : IUpdatable, IDisposable {
@@ -266,7 +264,7 @@ namespace AdComm {
                 // of None stays.
                 ReplayBroker.Default.Receive<AdComm.Command.HardResetEvent>().Subscribe(evt => hardReset = evt).Dispose();
 
-                if (hardReset.ResetType != AdComm.Command.HardResetEvent.EResetType.None) {
+                if (hardReset.ResetType != AdComm.Command.HardResetEvent.EType.NA) { // NA is the event's "no reset" value, called EResetType.None here before
                     logger.Debug("OnApplicationQuit triggered by hard reset, not saving...");
                     return;
                 }

@@ -105,7 +105,7 @@ namespace AdComm {
     private void BindConstants(IInjectionContainer container) {
       logger.Debug ( "  binding constants..." );
       
-      container.Bind<string>().To<string> ( Resources.Load<TextAsset> ( "data-version" ).text ).As ( InjectionIdentifiers.Constants.DataVersion );
+      container.Bind<string>().To<string> ( UnityEngine.Resources.Load<TextAsset> ( "data-version" ).text ).As ( InjectionIdentifiers.Constants.DataVersion );
     }
     
     private void BindUtility(IInjectionContainer container) {

@@ -81,7 +81,8 @@ namespace AdComm
         public enum Type
         {
             Standard,
-            Manual
+            Manual,
+            Cycle = Standard // second name: the runner calls the repeating, non-manual generator Cycle.
         }
     }
 }

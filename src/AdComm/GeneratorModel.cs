@@ -29,7 +29,7 @@ namespace AdComm
         public ReadOnlyReactiveProperty<double> QtyOwned;
         public ReactiveProperty<int> UpgradeLevel = new ReactiveProperty<int>();
         public ReactiveProperty<float> TimeRemaining = new ReactiveProperty<float>();
-        public ReactiveProperty<UnlockState> Unlocked = new ReactiveProperty<UnlockState>(UnlockState.Locked);
+        public ReactiveProperty<UnlockState> Unlocked = new ReactiveProperty<UnlockState>(UnlockState.Hidden);
 
         private Dictionary<string, double> m_PayoutMultipliers = new Dictionary<string, double>();
         private ReactiveProperty<double> m_PayoutMultiplier = new ReactiveProperty<double>(1);

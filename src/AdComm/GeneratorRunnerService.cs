@@ -3,7 +3,7 @@ namespace AdComm {
 	using System.Collections.Generic;
 	using System.Linq;
 	using Platforms;
-	using Resources;
+	using static Resources;
 	using UniRx;
 	using UnityEngine;
 	using Logger = Platforms.Logger.Logger;

@@ -1,6 +1,6 @@
 namespace AdComm {
 	using Platforms.Logger;
-	using Resources;
+	using static Resources;
 	using UnityEngine;
 	using Logger = Platforms.Logger.Logger;
 

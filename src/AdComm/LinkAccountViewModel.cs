@@ -71,7 +71,9 @@ namespace AdComm {
 		}
 
 		private void DetermineExtension() {
-			MonitoredExtension = account.GetExtension<GooglePlayPlatformAccount>();
+			// GetExtension throws when the extension is not registered; that leaves it null here.
+			try { MonitoredExtension = account.GetExtension<GooglePlayPlatformAccount>(); }
+			catch (PlatformAccount.UnknownPlatformAccountException) { MonitoredExtension = null; }
 		}
 	}
 }

@@ -63,7 +63,7 @@ namespace AdComm
 
 			try
 			{
-				File.WriteAllText(path, Resources.Load<TextAsset>("Data/Localization/" + language).text);
+				File.WriteAllText(path, UnityEngine.Resources.Load<TextAsset>("Data/Localization/" + language).text);
 			}
 			catch (Exception)
 			{
@@ -189,7 +189,7 @@ namespace AdComm
 				var pathForLanguage = GetPathForLanguage(SystemLanguage.English);
 				if (!File.Exists(pathForLanguage))
 				{
-					var text = Resources.Load<TextAsset>("Data/Localization/English").text;
+					var text = UnityEngine.Resources.Load<TextAsset>("Data/Localization/English").text;
 					File.WriteAllText(pathForLanguage, text);
 				}
 

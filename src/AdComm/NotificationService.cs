@@ -3,7 +3,7 @@ namespace AdComm {
 	using Assets.SimpleAndroidNotifications;
 	using UniRx;
 	using UnityEngine;
-	using Resources;
+	using static Resources;
 	using System.Linq;
 
 	/// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Adic;
 using Adic.Container;
-using Resources;
+using static AdComm.Resources;
 using UniRx;
 using UnityEngine;
 

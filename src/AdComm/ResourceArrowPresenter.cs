@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Adic;
-using Resources;
+using static AdComm.Resources;
 using UniRx;
 using UnityEngine;
 

@@ -38,7 +38,7 @@ namespace AdComm
         private TriggerService triggerService;
 
         [Inject]
-        private AdComm.SegmentService segmentService;
+        private global::SegmentService segmentService;
 
         [Inject]
         private IInjectionContainer container;

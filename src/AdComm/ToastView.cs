@@ -24,7 +24,7 @@ namespace AdComm {
 			viewModel = vm;
 			Go_Count.SetActive(false);
 
-			Btn_OnClick.ApplyButtonEffect(Resources.Load<HHButtonTheme>("Themes/" + viewModel.CircleButtonKey));
+			Btn_OnClick.ApplyButtonEffect(UnityEngine.Resources.Load<HHButtonTheme>("Themes/" + viewModel.CircleButtonKey));
 			Btn_OnClick.OnClickAsObservable().Subscribe(_ => OnToastClicked(onClick)).AddTo(disposables);
 			viewModel.Icon.Subscribe(img => { Img_Icon.sprite = img; }).AddTo(disposables);
 			// The count badge shows only when more than one item is pending; with zero or one item

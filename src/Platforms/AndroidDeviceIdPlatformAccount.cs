@@ -13,7 +13,7 @@ namespace Platforms
 		public GooglePlayWrapper	GooglePlay;
 
 		PlayFabWrapper		playFab;
-		Logger				logger;
+		Logger.Logger		logger;
 
 		public AndroidDeviceIdPlatformAccount()
 		{
@@ -39,7 +39,7 @@ namespace Platforms
 			return (platformType == PlatformType.Android) && !Application.isEditor ? 9 : -1;
 		}
 
-		public IPlatformAccountExtension InitPlatform(PlatformAccount account, Logger logger, PlayFabWrapper playFab)
+		public IPlatformAccountExtension InitPlatform(PlatformAccount account, Logger.Logger logger, PlayFabWrapper playFab)
 		{
 			this.playFab = playFab;
 			this.logger = logger;

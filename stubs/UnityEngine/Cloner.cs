@@ -104,6 +104,13 @@ namespace UnityEngine
 				foreach (var item in (IList)value) if (!(item is Delegate)) list.Add(Copy(item, null, map));
 				return list;
 			}
+			var dict = value as IDictionary;
+			if (dict != null && type.IsGenericType)
+			{
+				var copy = (IDictionary)Activator.CreateInstance(type);
+				foreach (DictionaryEntry e in dict) copy[Copy(e.Key, null, map)] = Copy(e.Value, null, map);
+				return copy;
+			}
 			if (!type.IsSerializable && !IsStandIn(type)) return fallback;
 			var clone = Activator.CreateInstance(type, true);
 			foreach (var f in SerializedFields(type)) f.SetValue(clone, Copy(f.GetValue(value), f.GetValue(clone), map));

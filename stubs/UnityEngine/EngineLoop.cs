@@ -76,7 +76,7 @@ namespace UnityEngine
 		/// <summary>URLs passed to Application.OpenURL, in order.</summary>
 		public static readonly List<string> OpenedUrls = new List<string>();
 		/// <summary>Where Resources.Load reads from: the Resources folder copied beside the assemblies.</summary>
-		public static string ResourcesPath = Path.Combine(Path.GetDirectoryName(typeof(EngineLoop).Assembly.Location), "Resources");
+		public static string ResourcesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
 		/// <summary>Loaders for asset files by extension (".prefab", ".asset", ...): file path and requested type to asset.</summary>
 		public static readonly Dictionary<string, Func<string, Type, Object>> AssetLoaders = new Dictionary<string, Func<string, Type, Object>>(StringComparer.OrdinalIgnoreCase);
 

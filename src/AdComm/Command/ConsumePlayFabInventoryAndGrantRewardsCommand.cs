@@ -5,7 +5,6 @@ using PlayFab.ClientModels;
 using Platforms;
 using Adic;
 using UniRx;
-using Platforms.Timers;
 using Platforms.Logger;
 using AdComm.JsonData;
 

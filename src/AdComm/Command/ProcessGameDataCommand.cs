@@ -213,6 +213,20 @@ namespace AdComm.Command
 				dataService.Medals.Add (newMedal);
 			}
 
+			logger.Trace ("Processing crates...");
+			foreach (var crate in gameData.Crates) {
+				var newCrate = new CapsuleData ();
+				newCrate.Id = crate.Id;
+				newCrate.Name = crate.Name;
+				newCrate.LowerRunCount = crate.LowerRunCount;
+				newCrate.UpperRunCount = crate.UpperRunCount;
+				newCrate.MaximumDailyDrops = crate.MaximumDailyDrops;
+				newCrate.AdDoubleEnabled = crate.AdDoubleEnabled;
+				newCrate.Rewards = crate.Rewards;
+
+				dataService.Crates.Add (newCrate);
+			}
+
 			logger.Trace ("Processing Ads...");
 			dataService.Ads.AddRange (gameData.Ads);
 			dataService.Tvs.AddRange (gameData.Tvs);

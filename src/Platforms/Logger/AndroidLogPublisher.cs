@@ -4,8 +4,6 @@ using UnityEngine;
 
 namespace Platforms.Logger
 {
-	using Logger = Platforms.Logger.Logger;
-
 	public class AndroidLogPublisher : ILogPublisher
 	{
 		AndroidJavaClass ajc;

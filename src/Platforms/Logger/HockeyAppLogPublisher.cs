@@ -5,8 +5,6 @@ using UniRx;
 
 namespace Platforms.Logger
 {
-	using Logger = Platforms.Logger.Logger;
-	
 	public class HockeyAppLogPublisher : ILogPublisher
 	{
 		bool		tplus;

@@ -3,8 +3,6 @@ using UnityEngine;
 
 namespace Platforms.Logger
 {
-	using Logger = Platforms.Logger.Logger;
-
 	public class UnityLogPublisher : ILogPublisher
 	{
 		bool		tplus;

@@ -1,4 +1,3 @@
-using AdComm.UI;
 using Platforms;
 using UniRx;
 using Dict = System.Collections.Generic.Dictionary<string, object>;
@@ -29,7 +28,7 @@ namespace AdComm.Analytic.Kongregate
             body["source"] = "experiment";
 
             // Finite upgrades
-            if (evt.Experiment.Lifespan == ExperimentModel.LifespanValue.Finite)
+            if (evt.Experiment.Lifespan == ExperimentModel.ELifespan.Timed) // Timed is the finite lifespan, called LifespanValue.Finite here before
             {
                 body["duration"] = (int) evt.Experiment.Lifetime;
             }

@@ -1,4 +1,3 @@
-using AdComm.UI;
 using UniRx;
 
 namespace AdComm.Analytic.Kongregate

@@ -1,5 +1,5 @@
 using System;
-using DataService;
+using static AdComm.DataService;
 using Platforms;
 using UniRx;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Adic;
 using AdComm.Command;
-using DataService;
+using static AdComm.DataService;
 using FlatBuffers;
 using Platforms;
 using Platforms.Logger;
@@ -94,12 +94,12 @@ namespace AdComm.Extension.DataImport
             platformAccount.PlayFab.GetTime ( ProcessTime , OnPlayFabError );
             platformAccount.PlayFab.GetPlayerSegments ( ProcessPlayerSegments , OnPlayFabError );
 
-            DataService.DataService.Instance.Init ( OnDataServiceInitialized , OnDataServiceError );
+            DataService.Instance.Init ( OnDataServiceInitialized , OnDataServiceError );
         }
 
         private void OnDataServiceInitialized()
         {
-            var minimumVersion = DataService.DataService.Instance.MinimumClientVersion;
+            var minimumVersion = DataService.Instance.MinimumClientVersion;
             // An outdated client never releases its hold, so the import stays pending while the
             // lockout modal is shown.
             if ( MeetsVersionRequirement ( minimumVersion ) )

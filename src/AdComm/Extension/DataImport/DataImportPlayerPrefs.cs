@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using DataService;
+using static AdComm.DataService;
 using FlatBuffers;
 using Platforms;
 using UniRx;

@@ -1,6 +1,6 @@
 using System;
 using UniRx;
-using AdComm.Resources;
+using static AdComm.Resources;
 using System.Collections.Generic;
 
 namespace AdComm.Extension.Statistic

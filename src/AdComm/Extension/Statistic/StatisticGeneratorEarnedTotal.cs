@@ -1,6 +1,6 @@
 using System;
 using UniRx;
-using AdComm.Resources;
+using static AdComm.Resources;
 
 namespace AdComm.Extension.Statistic
 {

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using System.IO;
+using Adic;
+using Adic.Container;
+using AdComm;
+using UniRx;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+[Collection("Engine")]
+public class ViewsTests
+{
+	static readonly PointerEventData LeftClick = new PointerEventData { button = PointerEventData.InputButton.Left };
+
+	/// <summary>Starts a fresh engine whose MonoBehaviours are injected from one container holding the navigation service.</summary>
+	static NavigationService StartWithNavigation()
+	{
+		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "adcomm-views-test"));
+		// xunit runs shadow copies of the assemblies; the Resources folder stays beside the originals.
+		EngineLoop.ResourcesPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Resources");
+		var navigation = new NavigationService();
+		IInjectionContainer container = new InjectionContainer();
+		container.Bind<NavigationService>().To(navigation);
+		ContextRoot.containersData = new List<ContextRoot.InjectionContainerData> { new ContextRoot.InjectionContainerData(container, true) };
+		return navigation;
+	}
+
+	[Fact]
+	public void QuestionModalFromItsPrefabEmitsYesWhenYesIsClickedAndClosesAfterItsOutro()
+	{
+		var navigation = StartWithNavigation();
+		try
+		{
+			var modal = navigation.CreateModal<QuestionModal>("Prefabs/Modals/QuestionModal",
+				new QuestionModal.AskModel { Header = "Leaving Game", Question = "Are you sure?" });
+			var answers = new List<QuestionModal.ClickedButton>();
+			modal.OnClick.Subscribe(answers.Add);
+			EngineLoop.Frame();
+			EngineLoop.Frame();
+
+			Assert.True(navigation.ModalsOpen);
+			Assert.Equal("Are you sure?", modal.Txt_Message.text);
+
+			modal.Btn_Yes.OnPointerClick(LeftClick);
+			Assert.Equal(QuestionModal.ClickedButton.Yes, Assert.Single(answers));
+
+			EngineLoop.Frame();
+			EngineLoop.Frame();
+			Assert.False(navigation.ModalsOpen);
+			Assert.True(modal == null);
+		}
+		finally { ContextRoot.containersData = null; }
+	}
+}
