@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AdComm;
 using AdComm.Service;
-using AdComm.UI;
-using AdComm.UI.Events;
 using Adic;
 using StaticHeader;
 using UnityEngine.UI;

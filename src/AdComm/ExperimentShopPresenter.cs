@@ -5,7 +5,6 @@ using AdComm.Service;
 using AdComm.Service.Save;
 using Adic;
 using Adic.Container;
-using AdComm.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using FullInspector;

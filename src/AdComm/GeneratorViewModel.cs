@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Adic;
-using Analytics;
 using Platforms.Logger;
 using UniRx;
 

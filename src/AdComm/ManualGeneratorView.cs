@@ -1,7 +1,6 @@
 using System;
 using Adic;
 using DG.Tweening;
-using RSG;
 using TMPro;
 using UniRx;
 using UniRx.Triggers;

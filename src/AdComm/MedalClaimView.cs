@@ -4,8 +4,6 @@ using Adic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Frontiers.UI;
-using Highway.Modules.Execution;
 using System.Linq;
 
 namespace AdComm

@@ -1,9 +1,5 @@
 using System;
 using Adic;
-using Frontiers.UI;
-using Highway.Modules.Service;
-using Highway.Modules.Stores.Service;
-using RSG;
 using TMPro;
 using UniRx;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Adic;
-using Highway.Modules.Service;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

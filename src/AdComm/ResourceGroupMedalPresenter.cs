@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using TMPro;
 using UniRx;
 using UnityEngine.EventSystems;
-using switfFramework;
 using StaticHeader;
 
 namespace AdComm
@@ -210,7 +209,7 @@ namespace AdComm
       headerTransform.name = translatedText;
 
       ListSectionHeaderView.AddSubHeader(headerTxt);
-      ListSectionHeaderView.SetSubHeaderEnabled(headerTxt, enabled: true);
+      ListSectionHeaderView.SetSubHeaderEnabled(headerTxt, true);
 
       return headerTransform;
     }

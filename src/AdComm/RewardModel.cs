@@ -12,7 +12,8 @@ namespace AdComm
             Crate,
             Experiment,
             GeneratorBaseOutput,
-            VirtualCurrency
+            VirtualCurrency,
+            Capsule = Crate // second name: the capsule views call the crate reward Capsule.
         }
 
         private string description;

@@ -232,9 +232,9 @@ namespace AdComm
 				Destroy(audioListener);
 			}
 
-			// The next scene is loaded additively, then five frames are skipped before switching
-			// to it and fading this one out.
-			SceneManager.LoadSceneAsync(1, LoadSceneMode.Additive)
+			// The next scene (build index 2, after Boot and this one) is loaded additively, then five
+			// frames are skipped before switching to it and fading this one out.
+			SceneManager.LoadSceneAsync(2, LoadSceneMode.Additive)
 				.AsObservable().DelayFrame(5).Subscribe(_ => OnNextSceneLoaded());
 
 			System.Action setNextLanguageCallBack = delegate ()
@@ -293,15 +293,15 @@ namespace AdComm
 		/// </summary>
 		private void OnNextSceneLoaded()
 		{
-            // Index 1 is the scene added above; it becomes the active scene before this scene
-            // (index 0) is unloaded after the fade.
+            // The second loaded scene is the one added above; it becomes the active scene before
+            // this scene (build index 1) is unloaded after the fade.
             SceneManager.SetActiveScene(SceneManager.GetSceneAt(1));
 
 			Go_CanvasGroup.DOFade(0f, FadeDuration).OnComplete(delegate {
 				// The complete event is published before this scene unloads, and SceneRootGame
 				// waits for it before showing the welcome modal.
 				MessageBroker.Default.Publish(new SceneRootLoadingCompleteEvent());
-				SceneManager.UnloadSceneAsync(0);
+				SceneManager.UnloadSceneAsync(1);
 			});
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Adic;
-using Game.Services;
 using UniRx;
 
 namespace AdComm {

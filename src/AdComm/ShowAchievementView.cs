@@ -1,5 +1,4 @@
 using Adic;
-using HouraiTeahouse.AchievementSystem;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

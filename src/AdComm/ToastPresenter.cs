@@ -2,7 +2,6 @@ using Adic;
 using UnityEngine;
 using UniRx;
 using System;
-using Merge20;
 using DG.Tweening;
 
 namespace AdComm {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Adic;
 using AdComm.Command;
-using AdComm.Conditions;
 using UniRx;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UniRx;
-using Merge20;
 using Adic;
 using System.Linq;
 

@@ -7,8 +7,6 @@ using Platforms.Logger;
 using UnityEngine;
 using AdComm.Extension.DataImport;
 using UniRx;
-using Platforms.Ads.FB.AudienceNetwork;
-using Platforms.Ads;
 using System;
 
 namespace AdComm.Command {

@@ -1,9 +1,7 @@
 using UniRx;
-using AdComm.UserInterface.Modal;
 
 namespace AdComm.Command
 {
-	using AdComm.UI;
 
 	using Adic;
 	using Adic.Container;

@@ -1,4 +1,3 @@
-using AdComm.UI;
 using Platforms;
 using UniRx;
 using Dict = System.Collections.Generic.Dictionary<string, object>;

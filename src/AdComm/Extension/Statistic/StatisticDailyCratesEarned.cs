@@ -1,6 +1,5 @@
 using System.Linq;
 using UniRx;
-using Modals;
 
 namespace AdComm.Extension.Statistic
 {
