@@ -203,6 +203,7 @@ namespace UnityEngine
 				return components[0];
 			}
 			var c = AttachNew(type);
+			Prefabs.Defaults(c);
 			EngineLoop.OnComponentAdded(c);
 			return c;
 		}

@@ -223,8 +223,8 @@ namespace UnityEngine
 				var added = required.FirstOrDefault(c => c.GetType() == type);
 				if (added != null) { required.Remove(added); continue; }
 				foreach (var r in RequiredComponents(type))
-					if (go.GetComponent(r) == null && !r.IsAbstract) { var c = go.AddComponent(r); Defaults(c); required.Add(c); }
-				Defaults(go.AddComponent(type));
+					if (go.GetComponent(r) == null && !r.IsAbstract) { var c = go.AddComponent(r); required.Add(c); }
+				go.AddComponent(type);
 			}
 			foreach (var child in node.Children) Create(child, go.transform);
 		}
@@ -295,7 +295,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Unity's serializer defaults for a new game component: serialized strings empty; lists, arrays and serializable classes new.</summary>
-		static void Defaults(Component c)
+		internal static void Defaults(Component c)
 		{
 			if (c.GetType().Namespace != null && (c.GetType().Namespace.StartsWith("UnityEngine") || c.GetType().Namespace.StartsWith("TMPro"))) return;
 			FillDefaults(c, 0);
