@@ -106,7 +106,7 @@ namespace UnityEngine
 		static void Write(LogType type, string message, string stack)
 		{
 			var prefix = type == LogType.Log ? "" : type + ": ";
-			Console.WriteLine(prefix + message);
+			Console.WriteLine(prefix + message + (type == LogType.Exception && stack != null ? "\n" + stack : ""));
 			Application.RaiseLog(message, stack ?? "", type);
 		}
 		static string Str(object o) { return o == null ? "Null" : o.ToString(); }
@@ -119,7 +119,11 @@ namespace UnityEngine
 		public static void LogError(object message) { Write(LogType.Error, Str(message), null); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void LogException(Exception e) { Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace); }
+		public static void LogException(Exception e)
+		{
+			var frames = (e.StackTrace ?? "").Split('\n').TakeWhile(l => !l.Contains("System.Reflection.")).ToArray();
+			Write(LogType.Exception, e.GetType().Name + ": " + e.Message, string.Join("\n", frames));
+		}
 		public static void LogException(Exception e, Object context) { LogException(e); }
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Str(message), null); }
