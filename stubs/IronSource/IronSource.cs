@@ -21,7 +21,7 @@ public class IronSource
 	{
 		Shown.Add("RewardedVideo");
 		Debug.Log("IronSource: showing rewarded video");
-		IronSourceEvents.Later(() => {
+		EngineLoop.Later(() => {
 			IronSourceEvents.RaiseRewarded();
 			IronSourceEvents.RaiseClosed();
 		});
@@ -32,13 +32,13 @@ public class IronSource
 	{
 		Shown.Add("Offerwall");
 		Debug.Log("IronSource: showing offerwall");
-		IronSourceEvents.Later(IronSourceEvents.RaiseOfferwallClosed);
+		EngineLoop.Later(IronSourceEvents.RaiseOfferwallClosed);
 	}
 
 	/// <summary>A test's own call: the offerwall network credits the player on the next frame.</summary>
 	public void GrantOfferwallCredits(int credits)
 	{
-		IronSourceEvents.Later(() => IronSourceEvents.RaiseCredited(credits));
+		EngineLoop.Later(() => IronSourceEvents.RaiseCredited(credits));
 	}
 }
 
@@ -57,30 +57,5 @@ public static class IronSourceEvents
 	{
 		if (onOfferwallAdCreditedEvent != null)
 			onOfferwallAdCreditedEvent(new Dictionary<string, object> { { "credits", credits }, { "totalCredits", credits } });
-	}
-
-	static Runner runner;
-
-	internal static void Later(Action action)
-	{
-		if (runner == null)
-		{
-			var go = new GameObject("IronSourceEvents");
-			UnityEngine.Object.DontDestroyOnLoad(go);
-			runner = go.AddComponent<Runner>();
-		}
-		runner.Queue(action);
-	}
-
-	class Runner : MonoBehaviour
-	{
-		readonly List<KeyValuePair<int, Action>> queue = new List<KeyValuePair<int, Action>>();
-		public void Queue(Action action) { queue.Add(new KeyValuePair<int, Action>(Time.frameCount, action)); }
-		void Update()
-		{
-			var due = queue.FindAll(q => q.Key < Time.frameCount);
-			queue.RemoveAll(q => q.Key < Time.frameCount);
-			foreach (var q in due) q.Value();
-		}
 	}
 }

@@ -62,6 +62,7 @@ namespace UnityEngine
 		static readonly List<Timed> invokes = new List<Timed>();
 		static readonly List<Pending> destroyQueue = new List<Pending>();
 		static readonly List<Action> sceneOps = new List<Action>();
+		static readonly List<KeyValuePair<int, Action>> later = new List<KeyValuePair<int, Action>>();
 		static readonly Dictionary<int, KeyValuePair<string, Action>> sceneRegistry = new Dictionary<int, KeyValuePair<string, Action>>();
 		static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
 		static readonly Dictionary<Coroutine, float> waitUntil = new Dictionary<Coroutine, float>();
@@ -98,7 +99,7 @@ namespace UnityEngine
 		{
 			foreach (var go in objects.ToArray()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
 			objects.Clear(); pendingStart.Clear(); awoken.Clear(); enabledSent.Clear(); started.Clear(); updateOrder.Clear();
-			coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); sceneOps.Clear(); waitUntil.Clear(); steppedFrame.Clear();
+			coroutines.Clear(); invokes.Clear(); later.Clear(); destroyQueue.Clear(); sceneOps.Clear(); waitUntil.Clear(); steppedFrame.Clear();
 			sceneRegistry.Clear(); batch = 0; batchObjects.Clear(); loadingScene = default(Scene);
 			quitRequested = quitCancelled = HasQuit = false;
 			OpenedUrls.Clear();
@@ -124,6 +125,7 @@ namespace UnityEngine
 			RunSceneOps();
 			RunStarts();
 			ForEachActive("Update");
+			RunLater();
 			RunInvokes();
 			StepCoroutines(false);
 			ForEachActive("LateUpdate");
@@ -430,6 +432,15 @@ namespace UnityEngine
 			}
 			coroutines.RemoveAll(c => c.done);
 			foreach (var k in steppedFrame.Keys.Where(k => k.done).ToList()) { steppedFrame.Remove(k); waitUntil.Remove(k); }
+		}
+
+		/// <summary>Runs an action after the Update of the next frame, as an outside service answers asynchronously.</summary>
+		public static void Later(Action action) { later.Add(new KeyValuePair<int, Action>(Time.frameCount, action)); }
+		static void RunLater()
+		{
+			var due = later.FindAll(l => l.Key < Time.frameCount);
+			later.RemoveAll(l => l.Key < Time.frameCount);
+			foreach (var l in due) l.Value();
 		}
 
 		internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)

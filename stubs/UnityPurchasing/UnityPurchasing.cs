@@ -12,7 +12,7 @@ namespace UnityEngine.Purchasing
 		/// <summary>Answers on the next frame: the products of the builder that the app store lists, or NoProductsAvailable.</summary>
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
-			AppStore.Later(() => {
+			EngineLoop.Later(() => {
 				var products = new List<Product>();
 				foreach (var definition in builder.Products)
 				{
@@ -40,7 +40,7 @@ namespace UnityEngine.Purchasing
 			public void InitiatePurchase(Product product)
 			{
 				AppStore.Purchases.Add(product.definition.id);
-				AppStore.Later(() => {
+				EngineLoop.Later(() => {
 					if (pending.Contains(product.definition.id)) { listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending); return; }
 					if (!AppStore.Pays) { listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined); return; }
 					AppStore.Receipt(product);
@@ -109,30 +109,5 @@ namespace UnityEngine.Purchasing
 			return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 		}
 
-		static Runner runner;
-
-		/// <summary>Runs the action in the Update of the next frame, as the store answers asynchronously.</summary>
-		internal static void Later(Action action)
-		{
-			if (runner == null)
-			{
-				var go = new GameObject("UnityPurchasing");
-				Object.DontDestroyOnLoad(go);
-				runner = go.AddComponent<Runner>();
-			}
-			runner.Queue(action);
-		}
-
-		class Runner : MonoBehaviour
-		{
-			readonly List<KeyValuePair<int, Action>> queue = new List<KeyValuePair<int, Action>>();
-			public void Queue(Action action) { queue.Add(new KeyValuePair<int, Action>(Time.frameCount, action)); }
-			void Update()
-			{
-				var due = queue.FindAll(q => q.Key < Time.frameCount);
-				queue.RemoveAll(q => q.Key < Time.frameCount);
-				foreach (var q in due) q.Value();
-			}
-		}
 	}
 }
