@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Adic;
 using Adic.Container;
 using AdComm;
+using AdComm.Host;
 using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -49,6 +51,35 @@ public class ViewsTests
 			EngineLoop.Frame();
 			Assert.False(navigation.ModalsOpen);
 			Assert.True(modal == null);
+		}
+		finally { ContextRoot.containersData = null; }
+	}
+
+	[Fact]
+	public void GeneratorListShowsTheFirstGeneratorOfTheSelectedGroupOnTopAndARowFromThePrefabForEachOther()
+	{
+		var data = Path.Combine(Path.GetTempPath(), "adcomm-views-game-test");
+		if (Directory.Exists(data)) Directory.Delete(data, true);
+		EngineLoop.Reset(data);
+		EngineLoop.ResourcesPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Resources");
+		// The game loads its data once a run: a fresh start gets a fresh DataService.
+		typeof(DataService).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		try
+		{
+			Scenes.Register();
+			EngineLoop.Start(0);
+			for (var i = 0; i < 600 && Object.FindObjectOfType<GeneratorCollectionPresenter>() == null; i++) EngineLoop.Frame();
+			EngineLoop.Frame();
+			var list = Object.FindObjectOfType<GeneratorCollectionPresenter>();
+			var currency = ContextRoot.containersData[0].container.Resolve<CurrencyViewModel>();
+
+			currency.Wire(AdComm.Resources.Get("Potato"));
+			currency.OnCurrencyChanged();
+			EngineLoop.Frame();
+
+			Assert.Equal("Farmer", list.PrimaryGenerator.ViewModel.Generator.Id);
+			var rows = list.StandardContainer.Cast<Transform>().Select(t => t.GetComponent<GeneratorView>()).ToArray();
+			Assert.Equal(new[] { "Commune" }, rows.Select(r => r.ViewModel.Generator.Id).ToArray());
 		}
 		finally { ContextRoot.containersData = null; }
 	}

@@ -89,7 +89,14 @@ namespace UnityEngine
 			var obj = value as Object;
 			if (obj != null) { Object mapped; return map.TryGetValue(obj, out mapped) ? mapped : obj; }
 			var type = value.GetType();
-			if (type.IsValueType || value is string) return value;
+			if (value is string || type.IsPrimitive || type.IsEnum) return value;
+			if (type.IsValueType)
+			{
+				if (!type.IsSerializable || IsStandIn(type) || type.Assembly == typeof(object).Assembly) return value;
+				var boxed = Activator.CreateInstance(type);
+				foreach (var f in SerializedFields(type)) f.SetValue(boxed, Copy(f.GetValue(value), f.GetValue(boxed), map));
+				return boxed;
+			}
 			if (value is Delegate) return fallback;
 			var array = value as Array;
 			if (array != null)
