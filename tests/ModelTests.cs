@@ -56,9 +56,9 @@ namespace AdComm.Tests
 			Assert.Equal(Resources.Get("Farmer"), data.Unlocks.Find(u => u.Id == "UN001").UnlockConditions[0].ResourceModel);
 			Assert.Equal("medal_top_bronze", data.Medals.Find(m => m.Id == "ME001").TopSprite.name);
 			var crate = Assert.Single(data.Crates);
-			Assert.Equal("crate_basic", crate.Id);
+			Assert.Equal("drop.Capsule", crate.Id);
 			Assert.Equal(2, crate.Rewards.Length);
-			Assert.Contains("crate_basic", NewModel(data).Capsules.Keys);
+			Assert.Contains("drop.Capsule", NewModel(data).Capsules.Keys);
 		}
 
 		[Fact]

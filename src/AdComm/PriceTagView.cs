@@ -107,8 +107,8 @@ namespace AdComm
 				}).AddTo(gameObject);
 
 			// The cost item views come from the prefab's children once, so a cost list longer than
-			// this fixed pool would run past its end.
-			costItemViewList = this.transform.GetComponentsInChildren<CostItemView>().ToList();
+			// this fixed pool would run past its end. The panel was hidden above, so inactive ones count.
+			costItemViewList = this.transform.GetComponentsInChildren<CostItemView>(true).ToList();
 		}
 
 		private void OnNewCost(List<CostItemModel> costs)

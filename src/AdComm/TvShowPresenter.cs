@@ -10,8 +10,9 @@ public class TvShowPresenter : MonoBehaviour {
 
     public RawImage Image;
 
+    // The wired service is bound as IConditionService; an unbound ConditionService would come unwired.
     [Inject]
-    private ConditionService conditionService;
+    private IConditionService conditionService;
     private ConditionModel[] conditions;
     private Material materialInstance;
 

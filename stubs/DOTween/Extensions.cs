@@ -18,19 +18,20 @@ namespace DG.Tweening
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
 	}
 
+	/// <summary>The controls; called on a null tween (one not made yet) they do nothing, as the callers expect.</summary>
 	public static class TweenExtensions
 	{
 		/// <summary>Stops the tween for good, without completing it.</summary>
-		public static void Kill(this Tween t) { t.killed = true; t.playing = false; }
+		public static void Kill(this Tween t) { if (t == null) return; t.killed = true; t.playing = false; }
 
-		public static T Play<T>(this T t) where T : Tween { if (!t.killed) t.playing = true; return t; }
+		public static T Play<T>(this T t) where T : Tween { if (t != null && !t.killed) t.playing = true; return t; }
 
-		public static void PlayForward(this Tween t) { if (!t.killed) t.playing = true; }
+		public static void PlayForward(this Tween t) { if (t != null && !t.killed) t.playing = true; }
 
 		/// <summary>Sends a started tween back to its start values without callbacks and pauses it.</summary>
 		public static void Rewind(this Tween t, bool includeDelay = true)
 		{
-			if (t.killed) return;
+			if (t == null || t.killed) return;
 			t.playing = false;
 			if (includeDelay) t.delayDone = 0f;
 			if (t.started) t.Goto(0f, false);
@@ -39,7 +40,7 @@ namespace DG.Tweening
 
 		public static void Restart(this Tween t, bool includeDelay = true)
 		{
-			if (t.killed) return;
+			if (t == null || t.killed) return;
 			t.Rewind(includeDelay);
 			t.playing = true;
 		}
