@@ -8,16 +8,35 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
+	/// <summary>A call set in the editor (in a prefab or scene file): a method of the target's object, by name.</summary>
+	[Serializable]
+	public class PersistentCall
+	{
+		public Object target;
+		public string method;
+	}
+
 	[Serializable]
 	public class UnityEvent
 	{
 		[NonSerialized] List<UnityAction> listeners;
 		List<UnityAction> Listeners { get { return listeners ?? (listeners = new List<UnityAction>()); } }
+		/// <summary>The calls set in the editor, run before the listeners added in code.</summary>
+		public List<PersistentCall> persistentCalls = new List<PersistentCall>();
 
 		public void AddListener(UnityAction call) { Listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { Listeners.Remove(call); }
 		public void RemoveAllListeners() { Listeners.Clear(); }
-		public void Invoke() { foreach (var l in Listeners.ToArray()) l(); }
+		public void Invoke()
+		{
+			foreach (var c in persistentCalls.ToArray())
+			{
+				var go = c.target as GameObject;
+				if (go != null) go.SendMessage(c.method);
+				else if (c.target != null) EngineLoop.Call(c.target, c.method, null);
+			}
+			foreach (var l in Listeners.ToArray()) l();
+		}
 	}
 
 	[Serializable]
