@@ -1,42 +1,136 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Adic;
 using Adic.Container;
+using AdComm.Command;
 using UniRx;
 using UnityEngine;
 using Xunit;
-using TimeSpan = System.TimeSpan;
 
 namespace AdComm.Tests
 {
 	/// <summary>
-	/// Binds the timer and the services as GameRoot does.
+	/// Binds the services that NavigationService's tests need as GameRoot does.
 	/// </summary>
 	public class ServicesRoot : ContextRoot
 	{
-		public readonly TimerService Timer = new TimerService();
 		public IInjectionContainer Container;
 
 		public override void SetupContainers()
 		{
 			Container = AddContainer<InjectionContainer>();
-			Container
-				.Bind<TimerService>().To<TimerService>(Timer)
-				.Bind<UniRx.IObservable<TimeSpan>>().To<UniRx.IObservable<TimeSpan>>(Timer.GetTimer(TimerService.Timer.Standard)).As(TimerService.Timer.Standard)
-				.Bind<UniRx.IObservable<TimeSpan>>().To<UniRx.IObservable<TimeSpan>>(Timer.GetTimer(TimerService.Timer.Generator)).As(TimerService.Timer.Generator)
-				.Bind<NavigationService>().ToSingleton();
+			Container.Bind<NavigationService>().ToSingleton();
 		}
 
 		public override void Init() { }
 	}
 
-	public class ServicesTests
+	public class ServicesTests : IDisposable
 	{
+		GameRoot gameRoot;
+
+		/// <summary>
+		/// Destroys the game's root, which disposes its container and with it the services' broker
+		/// subscriptions, and leaves a fresh DataService.Instance for the next game.
+		/// </summary>
+		public void Dispose()
+		{
+			if (gameRoot != null)
+			{
+				UnityEngine.Object.DestroyImmediate(gameRoot.gameObject);
+			}
+			NewDataServiceInstance();
+		}
+
+		static void NewDataServiceInstance()
+		{
+			typeof(DataService).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
 		static ServicesRoot Boot()
 		{
 			EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "adcomm-services-test"));
 			ContextRoot.containersData = null;
 			return new GameObject("root").AddComponent<ServicesRoot>();
+		}
+
+		/// <summary>
+		/// Loads the balance data into a fresh DataService.Instance (the game loads it once a run),
+		/// as the loading scene leaves it.
+		/// </summary>
+		static DataService LoadData()
+		{
+			EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "adcomm-services-test"));
+			ContextRoot.containersData = null;
+			NewDataServiceInstance();
+			var json = UnityEngine.Resources.Load<TextAsset>(DataService.GAME_DATA_RESOURCE_PATH).text;
+			new ProcessGameDataCommand().Execute(DataService.Instance, json, (Action<Exception>)(e => { throw e; }));
+			return DataService.Instance;
+		}
+
+		/// <summary>
+		/// Starts the game controller as the Game scene does, with GameRoot's bindings.
+		/// </summary>
+		GameController StartGame()
+		{
+			gameRoot = new GameObject("GameRoot").AddComponent<GameRoot>();
+			var game = gameRoot.containers[0].Resolve<GameController>();
+			game.Init();
+			return game;
+		}
+
+		static void Run(float seconds, float step = 0.25f)
+		{
+			for (var t = 0f; t < seconds - 1e-4f; t += step)
+			{
+				EngineLoop.Frame(step);
+			}
+		}
+
+		[Fact]
+		public void RunningGeneratorCompletesOnTheClockAndItsYieldReachesTheResource()
+		{
+			LoadData();
+			var game = StartGame();
+			var potatoes = game.Model.Resources[Resources.Get("Potato")];
+			var farmer = game.Model.GeneratorMap[Resources.Get("Farmer")];
+			Assert.Equal(1f, farmer.RealCompletionTime.Value);
+
+			Run(0.75f);
+			Assert.Equal(0, potatoes.Value);
+			Run(0.25f);
+			Assert.Equal(farmer.YieldAmount.Value, potatoes.Value);
+			Run(1f);
+			Assert.Equal(2 * farmer.YieldAmount.Value, potatoes.Value);
+		}
+
+		[Fact]
+		public void OfflineTimeRunsATimedExperimentAtOnceAndEndsItsBonusAtExpiry()
+		{
+			var data = LoadData();
+			var save = new GameModel();
+			new InitializeGameModelCommand
+			{
+				RawCrateDropData = data.Crates, RawGeneratorData = data.Generators, RawUnlockData = data.Unlocks,
+				RawExperimentData = data.Experiments, RawMedalData = data.Medals, RawAdData = data.Ads,
+			}.Execute(save);
+			// Saved 100 s ago, with Propaganda (double payout) 60 s from its expiry.
+			var saved = save.Experiments.Find(e => e.Id == "EX210");
+			saved.TimeRemaining.Value = 60;
+			saved.ActiveCount = 1;
+			save.SaveVersion = 1;
+			save.SaveTime = DateTimeOffset.UtcNow.AddSeconds(-100);
+			data.ExternalData.ConsumeBytes(new GameModelToByteArrayCommand(save, new List<ExperimentModel> { saved }).Execute());
+
+			var game = StartGame();
+			var propaganda = game.Model.Experiments.Find(e => e.Id == "EX210");
+			Assert.False(propaganda.Active.Value);
+			Assert.Equal(0f, propaganda.TimeRemaining.Value);
+			// The farmer's 1 s cycle yields double for the first 60 s and single for the last 40 s
+			// (the 1 ms slice at the expiry shifts one completion); 200 if the bonus outlived it.
+			Assert.InRange(game.Model.Resources[Resources.Get("Potato")].Value, 157, 160);
 		}
 
 		[Fact]

@@ -81,6 +81,13 @@ public class ViewsTests
 			var rows = list.StandardContainer.Cast<Transform>().Select(t => t.GetComponent<GeneratorView>()).ToArray();
 			Assert.Equal(new[] { "Commune" }, rows.Select(r => r.ViewModel.Generator.Id).ToArray());
 		}
-		finally { ContextRoot.containersData = null; }
+		finally
+		{
+			// Destroying the game's root disposes its container, so the game's services leave the
+			// static brokers before another test starts a game.
+			var root = Object.FindObjectOfType<GameRoot>();
+			if (root != null) Object.DestroyImmediate(root.gameObject);
+			ContextRoot.containersData = null;
+		}
 	}
 }

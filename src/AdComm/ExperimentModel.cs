@@ -25,7 +25,7 @@ namespace AdComm
 
         public ELifespan Lifespan;
 
-        public uint Lifetime; // Milliseconds
+        public uint Lifetime; // Seconds
 
         public bool MultiPurchase;
 

@@ -97,6 +97,8 @@ namespace UnityEngine
 		/// <summary>Destroys everything and sets the clock, scenes, input, preferences and logs back to a fresh start.</summary>
 		public static void Reset(string persistentDataPath = null)
 		{
+			// Everything is destroyed as at a quit, so OnDestroy runs and what it disposes goes too.
+			foreach (var go in objects.Where(o => o.transform.parentField == null).ToList()) DestroyNow(go);
 			foreach (var go in objects.ToArray()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
 			objects.Clear(); pendingStart.Clear(); awoken.Clear(); enabledSent.Clear(); started.Clear(); updateOrder.Clear();
 			coroutines.Clear(); invokes.Clear(); later.Clear(); destroyQueue.Clear(); sceneOps.Clear(); waitUntil.Clear(); steppedFrame.Clear();
