@@ -134,6 +134,23 @@ namespace AdComm.Tests
 		}
 
 		[Fact]
+		public void QuitIsCancelledUntilTheGameIsSavedAndThenGoesThrough()
+		{
+			LoadData();
+			var game = StartGame();
+			Run(1f);
+			PlayerPrefs.DeleteKey("gameModel");
+
+			Application.Quit();
+			EngineLoop.Frame();
+			Assert.False(EngineLoop.HasQuit);
+
+			for (var i = 0; i < 20 && !EngineLoop.HasQuit; i++) EngineLoop.Frame();
+			Assert.True(EngineLoop.HasQuit);
+			Assert.True(PlayerPrefs.HasKey("gameModel"));
+		}
+
+		[Fact]
 		public void ModalThatCannotStackWaitsHiddenUntilTheOpenModalCloses()
 		{
 			var nav = Boot().Container.Resolve<NavigationService>();
