@@ -1,5 +1,4 @@
 using UnityEngine;
-using OneSignalPush.MiniJSON;
 
 public class OneSignalController : MonoBehaviour
 {

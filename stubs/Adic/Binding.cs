@@ -20,9 +20,7 @@ namespace Adic.Binding {
         internal bool made;
     }
 
-    public interface IBinder {
-        event BindingAddedHandler bindingAdded;
-    }
+    public interface IBinder {}
 
     public interface IBindingFactory {
         IBindingConditionFactory ToSelf();

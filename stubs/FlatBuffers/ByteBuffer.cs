@@ -28,19 +28,13 @@ namespace FlatBuffers
 
         public byte Get(int index) { return buffer[index]; }
 
-        public sbyte GetSbyte(int index) { return (sbyte)buffer[index]; }
-
         public short GetShort(int index) { return (short)ReadLittleEndian(index, 2); }
-
-        public ushort GetUshort(int index) { return (ushort)ReadLittleEndian(index, 2); }
 
         public int GetInt(int index) { return (int)ReadLittleEndian(index, 4); }
 
         public uint GetUint(int index) { return (uint)ReadLittleEndian(index, 4); }
 
         public long GetLong(int index) { return (long)ReadLittleEndian(index, 8); }
-
-        public ulong GetUlong(int index) { return ReadLittleEndian(index, 8); }
 
         public float GetFloat(int index)
         {
@@ -108,9 +102,6 @@ namespace FlatBuffers
             System.Array.Copy(buffer, index, result, 0, length);
             return result;
         }
-
-        /// <summary>The bytes from Position to the end.</summary>
-        public byte[] ToSizedArray() { return ToArray(Position, buffer.Length - Position); }
 
         public ArraySegment<byte> ToArraySegment(int index, int length) { return new ArraySegment<byte>(buffer, index, length); }
 

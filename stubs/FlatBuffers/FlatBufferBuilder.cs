@@ -165,8 +165,6 @@ namespace FlatBuffers
 
         public void AddByte(int o, byte x, byte d) { if (x != d) { AddByte(x); Slot(o); } }
 
-        public void AddShort(int o, short x, short d) { if (x != d) { AddShort(x); Slot(o); } }
-
         public void AddInt(int o, int x, int d) { if (x != d) { AddInt(x); Slot(o); } }
 
         public void AddUint(int o, uint x, uint d) { if (x != d) { AddUint(x); Slot(o); } }
@@ -207,8 +205,6 @@ namespace FlatBuffers
         public void Finish(int rootTable, string fileIdentifier) { Finish(rootTable, fileIdentifier, false); }
 
         public void FinishSizePrefixed(int rootTable, string fileIdentifier) { Finish(rootTable, fileIdentifier, true); }
-
-        public void Finish(int rootTable) { Finish(rootTable, null, false); }
 
         private void Finish(int rootTable, string fileIdentifier, bool sizePrefix)
         {

@@ -6,9 +6,6 @@ namespace FlatBuffers
     /// <summary>Implemented by every generated table.</summary>
     public interface IFlatbufferObject
     {
-        void __init(int _i, ByteBuffer _bb);
-
-        ByteBuffer ByteBuffer { get; }
     }
 
     /// <summary>The offset of a finished table of type T, counted from the end of the buffer.</summary>
@@ -55,8 +52,6 @@ namespace FlatBuffers
             bb_pos = _i;
             bb = _bb;
         }
-
-        public ByteBuffer ByteBuffer { get { return bb; } }
 
         /// <summary>The offset of a field from the table start, or 0 when the field is absent.</summary>
         public int __offset(int vtableOffset)

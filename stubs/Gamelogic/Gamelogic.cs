@@ -37,12 +37,6 @@ namespace Gamelogic.Extensions
 				if (next.onStart != null) next.onStart();
 			}
 		}
-
-		/// <summary>Runs the current state's update action.</summary>
-		public void Update()
-		{
-			if (current != null && current.onUpdate != null) current.onUpdate();
-		}
 	}
 }
 

@@ -8,16 +8,10 @@ namespace GooglePlayGames.BasicApi
 		SuccessCached = -1,
 		Success = 0,
 		SignInRequired = 4,
-		NetworkError = 7,
-		InternalError = 8,
-		Canceled = 16,
-		AuthApiAccessForbidden = 3001,
 	}
 
 	public enum DataSource
 	{
-		ReadCacheOrNetwork,
-		ReadNetworkOnly,
 	}
 
 	public class PlayGamesClientConfiguration

@@ -8,29 +8,17 @@ namespace GooglePlayGames.BasicApi.SavedGame
 	public enum SavedGameRequestStatus
 	{
 		Success = 1,
-		TimeoutError = -1,
-		InternalError = -2,
 		AuthenticationError = -3,
 		BadInputError = -4,
 	}
 
 	public enum ConflictResolutionStrategy
 	{
-		UseLongestPlaytime,
-		UseOriginal,
-		UseUnmerged,
-		UseManual,
-		UseLastKnownGood,
-		UseMostRecentlySaved,
 	}
 
 	public interface ISavedGameMetadata
 	{
-		bool IsOpen { get; }
 		string Filename { get; }
-		string Description { get; }
-		TimeSpan TotalTimePlayed { get; }
-		DateTime LastModifiedTimestamp { get; }
 	}
 
 	public struct SavedGameMetadataUpdate
@@ -72,11 +60,9 @@ namespace GooglePlayGames.BasicApi.SavedGame
 	/// <summary>One save: its data file, and its description and played time beside it.</summary>
 	class FileSavedGame : ISavedGameMetadata
 	{
-		public bool IsOpen { get; set; }
 		public string Filename { get; set; }
 		public string Description { get; set; }
 		public TimeSpan TotalTimePlayed { get; set; }
-		public DateTime LastModifiedTimestamp { get; set; }
 	}
 
 	class FileSavedGameClient : ISavedGameClient
@@ -97,14 +83,13 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
 		FileSavedGame Read(string filename)
 		{
-			var meta = new FileSavedGame { Filename = filename, IsOpen = true, Description = "" };
+			var meta = new FileSavedGame { Filename = filename, Description = "" };
 			var info = PathOf(filename) + ".meta";
 			if (File.Exists(info))
 			{
 				var lines = File.ReadAllLines(info);
 				meta.Description = lines[0];
 				meta.TotalTimePlayed = TimeSpan.FromTicks(long.Parse(lines[1]));
-				meta.LastModifiedTimestamp = File.GetLastWriteTimeUtc(info);
 			}
 			return meta;
 		}

@@ -1,4 +1,4 @@
-// MiniJSON stand-in: WelveFen.MiniJSON.Json and OneSignalPush.MiniJSON.Json, handing on to Newtonsoft.Json.
+// MiniJSON stand-in: WelveFen.MiniJSON.Json, handing on to Newtonsoft.Json.
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -43,15 +43,6 @@ namespace MiniJSON
 }
 
 namespace WelveFen.MiniJSON
-{
-	public static class Json
-	{
-		public static object Deserialize(string json) { return global::MiniJSON.JsonBridge.Deserialize(json); }
-		public static string Serialize(object obj) { return global::MiniJSON.JsonBridge.Serialize(obj); }
-	}
-}
-
-namespace OneSignalPush.MiniJSON
 {
 	public static class Json
 	{

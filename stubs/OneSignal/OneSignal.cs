@@ -5,7 +5,7 @@ public class OSNotificationOpenedResult { }
 
 public static class OneSignal
 {
-	public enum LOG_LEVEL { NONE, FATAL, ERROR, WARN, INFO, DEBUG, VERBOSE }
+	public enum LOG_LEVEL { NONE, INFO }
 
 	public delegate void NotificationOpened(OSNotificationOpenedResult result);
 

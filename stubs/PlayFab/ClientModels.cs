@@ -53,13 +53,10 @@ namespace PlayFab.ClientModels
 		public string ItemInstanceId;
 		public string ItemClass;
 		public string DisplayName;
-		public string CatalogVersion;
 		public DateTime? PurchaseDate;
 		public int? RemainingUses;
-		public int? UsesIncrementedBy;
 		public uint UnitPrice;
 		public string UnitCurrency;
-		public Dictionary<string, string> CustomData;
 	}
 
 	public class LoginResult : PlayFabResultCommon
@@ -74,8 +71,6 @@ namespace PlayFab.ClientModels
 	public class LoginWithAndroidDeviceIDRequest : PlayFabRequestCommon
 	{
 		public string AndroidDeviceId;
-		public string OS;
-		public string AndroidDevice;
 		public bool? CreateAccount;
 		public GetPlayerCombinedInfoRequestParams InfoRequestParameters;
 	}
@@ -132,11 +127,7 @@ namespace PlayFab.ClientModels
 		public List<LogStatement> Logs;
 	}
 
-	public class LogStatement
-	{
-		public string Level;
-		public string Message;
-	}
+	public class LogStatement { }
 
 	public class GetTitleDataRequest : PlayFabRequestCommon
 	{
@@ -203,10 +194,7 @@ namespace PlayFab.ClientModels
 		public Dictionary<string, string> Data;
 		public List<string> KeysToRemove;
 	}
-	public class UpdateUserDataResult : PlayFabResultCommon
-	{
-		public uint DataVersion;
-	}
+	public class UpdateUserDataResult : PlayFabResultCommon { }
 
 	public class WriteClientPlayerEventRequest : PlayFabRequestCommon
 	{

@@ -112,16 +112,6 @@ namespace PlayFab.Json
 			return JsonConvert.DeserializeObject<T>(json, Settings);
 		}
 
-		public static object DeserializeObject(string json)
-		{
-			return ToPlain(Parse(json));
-		}
-
-		public static string SerializeObject(object obj)
-		{
-			return JsonConvert.SerializeObject(obj, Settings);
-		}
-
 		/// <summary>Parses the text and hands every value to the strategy.</summary>
 		public T DeserializeObject<T>(string json, IJsonSerializerStrategy strategy)
 		{

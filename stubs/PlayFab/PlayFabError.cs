@@ -17,7 +17,6 @@ namespace PlayFab
 		DeviceAlreadyLinked = 1013,
 		LinkedIdentifierAlreadyClaimed = 1014,
 		AccountNotLinked = 1015,
-		CloudScriptNotFound = 1100,
 		NoRemainingUses = 1101,
 		InsufficientFunds = 1102,
 		StoreNotFound = 1103,
@@ -31,7 +30,6 @@ namespace PlayFab
 		public string HttpStatus;
 		public PlayFabErrorCode Error;
 		public string ErrorMessage;
-		public Dictionary<string, List<string>> ErrorDetails;
 
 		public string GenerateErrorReport()
 		{

@@ -15,7 +15,6 @@ namespace PlayFab.ClientModels
 	{
 		public string ItemId;
 		public string ItemClass;
-		public string CatalogVersion;
 		public string DisplayName;
 		public string Description;
 		public Dictionary<string, uint> VirtualCurrencyPrices;
@@ -42,10 +41,7 @@ namespace PlayFab.ClientModels
 		public Dictionary<string, uint> VirtualCurrencyPrices;
 	}
 
-	public class GetCatalogItemsRequest : PlayFabRequestCommon
-	{
-		public string CatalogVersion;
-	}
+	public class GetCatalogItemsRequest : PlayFabRequestCommon { }
 	public class GetCatalogItemsResult : PlayFabResultCommon
 	{
 		public List<CatalogItem> Catalog;
@@ -54,7 +50,6 @@ namespace PlayFab.ClientModels
 	public class GetStoreItemsRequest : PlayFabRequestCommon
 	{
 		public string StoreId;
-		public string CatalogVersion;
 	}
 	public class GetStoreItemsResult : PlayFabResultCommon
 	{
@@ -68,7 +63,6 @@ namespace PlayFab.ClientModels
 		public string VirtualCurrency;
 		public int Price;
 		public string StoreId;
-		public string CatalogVersion;
 	}
 	public class PurchaseItemResult : PlayFabResultCommon
 	{

@@ -66,7 +66,6 @@ namespace UniRx
     [Serializable] public class StringReactiveProperty : ReactiveProperty<string>
     {
         public StringReactiveProperty() { }
-        public StringReactiveProperty(string initialValue) : base(initialValue) { }
     }
 
     /// <summary>
@@ -155,14 +154,13 @@ namespace UniRx
         public T Value { get; private set; }
     }
 
-    /// <summary>A list that reports adds, removes and count changes. Clear reports a reset, not one remove per item.</summary>
+    /// <summary>A list that reports adds, removes and count changes. Clear reports no remove per item.</summary>
     [Serializable]
     public class ReactiveCollection<T> : Collection<T>
     {
         [NonSerialized] Subject<CollectionAddEvent<T>> add;
         [NonSerialized] Subject<CollectionRemoveEvent<T>> remove;
         [NonSerialized] Subject<int> countChanged;
-        [NonSerialized] Subject<Unit> reset;
 
         protected override void InsertItem(int index, T item)
         {
@@ -183,13 +181,11 @@ namespace UniRx
         {
             var before = Count;
             base.ClearItems();
-            if (reset != null) reset.OnNext(Unit.Default);
             if (before > 0 && countChanged != null) countChanged.OnNext(Count);
         }
 
         public IObservable<CollectionAddEvent<T>> ObserveAdd() { return add ?? (add = new Subject<CollectionAddEvent<T>>()); }
         public IObservable<CollectionRemoveEvent<T>> ObserveRemove() { return remove ?? (remove = new Subject<CollectionRemoveEvent<T>>()); }
-        public IObservable<Unit> ObserveReset() { return reset ?? (reset = new Subject<Unit>()); }
 
         /// <summary>The new count after each change; with notifyCurrentCount, the current count first.</summary>
         public IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false)
@@ -208,9 +204,8 @@ namespace UniRx
 
     public struct DictionaryReplaceEvent<TKey, TValue>
     {
-        public DictionaryReplaceEvent(TKey key, TValue oldValue, TValue newValue) : this() { Key = key; OldValue = oldValue; NewValue = newValue; }
+        public DictionaryReplaceEvent(TKey key, TValue newValue) : this() { Key = key; NewValue = newValue; }
         public TKey Key { get; private set; }
-        public TValue OldValue { get; private set; }
         public TValue NewValue { get; private set; }
     }
 
@@ -227,11 +222,10 @@ namespace UniRx
             get { return inner[key]; }
             set
             {
-                TValue old;
-                if (inner.TryGetValue(key, out old))
+                if (inner.ContainsKey(key))
                 {
                     inner[key] = value;
-                    if (replace != null) replace.OnNext(new DictionaryReplaceEvent<TKey, TValue>(key, old, value));
+                    if (replace != null) replace.OnNext(new DictionaryReplaceEvent<TKey, TValue>(key, value));
                 }
                 else Add(key, value);
             }

@@ -257,9 +257,6 @@ namespace UniRx
     }
 }
 
-// An empty namespace that ConditionService imports.
-namespace UniRx.Extension { }
-
 namespace UniRx.Triggers
 {
     /// <summary>A trigger's streams complete when its object is destroyed.</summary>

@@ -37,7 +37,6 @@ namespace UnityEngine
 		public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
 
 		public void SetBool(string name, bool value) { bools[name] = value; }
-		public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
 		public void ResetTrigger(string name) { triggers.Remove(name); }
 
 		public void SetTrigger(string name)

@@ -30,18 +30,13 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad { get { return time; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
-		internal static void ResetClock() { time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f; frameCount = 0; timeScale = 1f; }
+		internal static void ResetClock() { time = deltaTime = unscaledTime = realtimeSinceStartup = 0f; frameCount = 0; timeScale = 1f; }
 		internal static void Advance(float dt)
 		{
 			frameCount++;
-			unscaledDeltaTime = dt;
 			unscaledTime += dt;
 			realtimeSinceStartup += dt;
 			deltaTime = dt * timeScale;
@@ -53,12 +48,10 @@ namespace UnityEngine
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
-		public static event LogCallback logMessageReceivedThreaded;
-		internal static void ClearLogHandlers() { logMessageReceived = null; logMessageReceivedThreaded = null; }
+		internal static void ClearLogHandlers() { logMessageReceived = null; }
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
 			if (logMessageReceived != null) logMessageReceived(condition, stackTrace, type);
-			if (logMessageReceivedThreaded != null) logMessageReceivedThreaded(condition, stackTrace, type);
 		}
 
 		internal static string persistentDataPathField;
@@ -74,23 +67,16 @@ namespace UnityEngine
 				return persistentDataPathField;
 			}
 		}
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
-		public static string dataPath { get { return Path.GetDirectoryName(typeof(Application).Assembly.Location); } }
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 		public static bool isEditor { get { return false; } }
 		public static bool isMobilePlatform { get { return true; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isFocused { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
 		public static string version { get; set; } = "1.0.0";
-		public static string unityVersion { get { return "2017.4.0f1"; } }
 		public static string identifier { get { return "com.example.adcomm"; } }
-		public static string productName { get { return "AdComm"; } }
-		public static string companyName { get { return "AdComm"; } }
 		public static void Quit() { EngineLoop.quitRequested = true; }
 		public static void CancelQuit() { EngineLoop.quitCancelled = true; }
 		public static void OpenURL(string url)
@@ -111,24 +97,16 @@ namespace UnityEngine
 		}
 		static string Str(object o) { return o == null ? "Null" : o.ToString(); }
 		public static void Log(object message) { Write(LogType.Log, Str(message), null); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, Str(message), null); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
 		public static void LogError(object message) { Write(LogType.Error, Str(message), null); }
-		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception e)
 		{
 			var frames = (e.StackTrace ?? "").Split('\n').TakeWhile(l => !l.Contains("System.Reflection.")).ToArray();
 			Write(LogType.Exception, e.GetType().Name + ": " + e.Message, string.Join("\n", frames));
 		}
-		public static void LogException(Exception e, Object context) { LogException(e); }
-		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Str(message), null); }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-		public static void Break() { }
 	}
 
 	public static class StackTraceUtility
@@ -188,15 +166,11 @@ namespace UnityEngine
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
-		public static int GetInt(string key) { return Get(key, 0); }
 		public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
-		public static float GetFloat(string key) { return Get(key, 0f); }
 		public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
-		public static string GetString(string key) { return Get(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 	}
 
 	public class TextAsset : Object
@@ -213,7 +187,6 @@ namespace UnityEngine
 				return hasBom ? Encoding.UTF8.GetString(data, 3, data.Length - 3) : Encoding.UTF8.GetString(data);
 			}
 		}
-		public byte[] bytes { get { return data; } }
 		public override string ToString() { return text; }
 	}
 
@@ -266,7 +239,6 @@ namespace UnityEngine
 			return file == null ? null : Convert(LoadFile(file, loadType), systemTypeInstance);
 		}
 		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
 			var dir = Path.Combine(EngineLoop.ResourcesPath, path.Replace('/', Path.DirectorySeparatorChar));
@@ -275,8 +247,6 @@ namespace UnityEngine
 			return Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal)
 				.Select(f => Convert(LoadFile(f, loadType), systemTypeInstance)).Where(o => o != null).ToArray();
 		}
-		public static void UnloadAsset(Object asset) { }
-		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
 	}
 
 	public static class Input
@@ -291,27 +261,15 @@ namespace UnityEngine
 			foreach (var k in pressedNext) down.Add(k);
 			pressedNext.Clear();
 		}
-		public static Vector3 mousePosition { get; set; }
-		public static int touchCount { get { return 0; } }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetKey(KeyCode key) { return down.Contains(key); }
 		public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonUp(int button) { return false; }
-		public static bool GetMouseButton(int button) { return down.Contains(KeyCode.Mouse0 + button); }
 	}
 
-	public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
 	public static class Screen
 	{
 		public static int width { get { return 1080; } }
 		public static int height { get { return 1920; } }
-		public static float dpi { get { return 420f; } }
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-		public static int sleepTimeout { get; set; }
-		public static Rect safeArea { get { return new Rect(0, 0, width, height); } }
 	}
 
 	public static class SystemInfo
@@ -326,10 +284,6 @@ namespace UnityEngine
 				return File.ReadAllText(file).Trim();
 			}
 		}
-		public static string deviceModel { get { return "Headless"; } }
-		public static string deviceName { get { return "Headless"; } }
-		public static string operatingSystem { get { return "Android OS 8.0.0 / API-26"; } }
-		public static int systemMemorySize { get { return 4096; } }
 	}
 
 	public static class GUIUtility
@@ -339,17 +293,6 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Rect rect { get { return new Rect(0, 0, 1, 1); } }
-		public Texture2D texture { get { return null; } }
-	}
-	public class Texture : Object
-	{
-		public int width { get; set; }
-		public int height { get; set; }
-	}
-	public class Texture2D : Texture
-	{
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 	}
 
 	public class Camera : Behaviour
@@ -374,17 +317,9 @@ namespace UnityEngine
 				return fallback;
 			}
 		}
-		public float orthographicSize { get; set; } = 5f;
-		public bool orthographic { get; set; } = true;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
-		public Color backgroundColor { get; set; }
 		public Vector3 WorldToScreenPoint(Vector3 p) { return p; }
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return p; }
-		public Vector3 WorldToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
-		public Vector3 ViewportToWorldPoint(Vector3 p) { return new Vector3(p.x * Screen.width, p.y * Screen.height, p.z); }
 	}
 }
 
@@ -405,9 +340,6 @@ namespace UnityEngine
 		public Camera worldCamera { get; set; }
 		public bool overrideSorting { get; set; }
 		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
-		public float scaleFactor { get; set; } = 1f;
-		public Canvas rootCanvas { get { var top = this; foreach (var c in GetComponentsInParent<Canvas>(true)) top = c; return top; } }
 		public static void ForceUpdateCanvases() { }
 	}
 }

@@ -12,37 +12,13 @@ namespace UnityEngine
 	public class YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
-	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
-	}
 
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed;
 		internal void Complete()
 		{
 			isDone = true;
-			if (completed != null) completed(this);
 		}
 	}
 
@@ -88,11 +64,6 @@ namespace UnityEngine
 		}
 		public static bool IsSceneInBuild(int buildIndex) { return sceneRegistry.ContainsKey(buildIndex); }
 		internal static string SceneName(int buildIndex) { return sceneRegistry[buildIndex].Key; }
-		internal static int SceneIndex(string name)
-		{
-			foreach (var kv in sceneRegistry) if (kv.Value.Key == name) return kv.Key;
-			return -1;
-		}
 
 		/// <summary>Destroys everything and sets the clock, scenes, input, preferences and logs back to a fresh start.</summary>
 		public static void Reset(string persistentDataPath = null)
@@ -390,10 +361,6 @@ namespace UnityEngine
 			return co;
 		}
 
-		internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (var co in coroutines) if (co.owner == owner && co.stack.Contains(routine)) co.done = true;
-		}
 		internal static void StopAllCoroutines(MonoBehaviour owner)
 		{
 			foreach (var co in coroutines) if (co.owner == owner) co.done = true;
@@ -448,14 +415,6 @@ namespace UnityEngine
 		internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
 		{
 			invokes.Add(new Timed { owner = owner, method = method, at = Time.time + time, repeat = repeat });
-		}
-		internal static void CancelInvoke(MonoBehaviour owner, string method)
-		{
-			invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
-		}
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return invokes.Any(i => i.owner == owner && i.method == method);
 		}
 		static void RunInvokes()
 		{

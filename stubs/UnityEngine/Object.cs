@@ -15,16 +15,10 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
 	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
 	[AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
 	[AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int a, int b) { } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-	[AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string m) { } }
-	[AttributeUsage(AttributeTargets.Class)] public class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
-	[AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponentAttribute : Attribute { }
-	[AttributeUsage(AttributeTargets.Method)] public class ContextMenu : Attribute { public ContextMenu(string m) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class FormerlySerializedAsAttribute : Attribute { public FormerlySerializedAsAttribute(string n) { } }
 
 	public class Object
 	{
@@ -35,7 +29,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return objName; } set { objName = value; } }
 		public HideFlags hideFlags { get; set; }
-		public int GetInstanceID() { return id; }
 		public override int GetHashCode() { return id; }
 		public override bool Equals(object other)
 		{
@@ -58,21 +51,12 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original, null, false); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Instantiate(original, parent, false); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Cloner.Instantiate(original, parent, worldPositionStays); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			var o = (T)Cloner.Instantiate(original, null, false);
-			Cloner.TransformOf(o).position = position;
-			return o;
-		}
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
 		{
 			var o = (T)Cloner.Instantiate(original, parent, false);
 			Cloner.TransformOf(o).position = position;
 			return o;
 		}
-		public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, false); }
-		public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent, false); }
 
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t)
@@ -163,7 +147,6 @@ namespace UnityEngine
 			}
 		}
 		public Scene scene { get { return transform.root.gameObject.sceneField; } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value)
 		{
@@ -214,15 +197,9 @@ namespace UnityEngine
 			foreach (var c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			foreach (var c in components) if (!c.destroyed && c.GetType().Name == type) return c;
-			return null;
-		}
 		public T[] GetComponents<T>() { return components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray(); }
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-		public Component GetComponentInChildren(Type t) { return (Component)GetComponentsInChildren(t, false).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
 		internal IEnumerable<object> GetComponentsInChildren(Type t, bool includeInactive)
@@ -242,14 +219,6 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			var list = new List<T>();
-			for (var t = transform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-			return list.ToArray();
-		}
 
 		public void SendMessage(string method) { SendMessage(method, null); }
 		public void SendMessage(string method, object value)
@@ -262,10 +231,6 @@ namespace UnityEngine
 		{
 			return EngineLoop.LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
 		}
-		public static GameObject Find(string name)
-		{
-			return EngineLoop.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-		}
 	}
 
 	public class Component : Object
@@ -273,23 +238,15 @@ namespace UnityEngine
 		internal GameObject gameObjectField;
 		public GameObject gameObject { get { return gameObjectField; } }
 		public Transform transform { get { return gameObjectField == null ? null : gameObjectField.transform; } }
-		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 		public override string name { get { return gameObjectField == null ? base.name : gameObjectField.name; } set { if (gameObjectField != null) gameObjectField.name = value; else base.name = value; } }
 		internal void SetNameOnly(string n) { base.name = n; }
-		public bool CompareTag(string t) { return gameObject.tag == t; }
 
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return gameObject.GetComponentInChildren<T>(includeInactive); }
-		public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>() { return gameObject.GetComponentsInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive) { return gameObject.GetComponentsInParent<T>(includeInactive); }
-		public void SendMessage(string method) { gameObject.SendMessage(method); }
-		public void SendMessage(string method, object value) { gameObject.SendMessage(method, value); }
 	}
 
 	public class Behaviour : Component
@@ -318,26 +275,17 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout { get; set; }
 		public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.StartCoroutine(this, routine); }
 		public Coroutine StartCoroutine(string methodName)
 		{
 			return StartCoroutine((IEnumerator)EngineLoop.Call(this, methodName, null));
 		}
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutine(this, routine); }
 		public void StopAllCoroutines() { EngineLoop.StopAllCoroutines(this); }
 		public void Invoke(string methodName, float time) { EngineLoop.Invoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.Invoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
-		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 		public static ScriptableObject CreateInstance(Type t)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(t, true);
@@ -357,17 +305,12 @@ namespace UnityEngine
 		public Vector3 localScale { get; set; } = Vector3.one;
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
 		public Vector3 localEulerAngles { get; set; }
-		public Quaternion rotation { get { return localRotation; } set { localRotation = value; } }
 		public Vector3 eulerAngles { get { return localEulerAngles; } set { localEulerAngles = value; } }
 		public Vector3 position
 		{
 			get { return parentField == null ? localPosition : parentField.position + localPosition; }
 			set { localPosition = parentField == null ? value : value - parentField.position; }
 		}
-		public Vector3 lossyScale { get { return localScale; } }
-		public Vector3 forward { get { return Vector3.forward; } }
-		public Vector3 up { get { return Vector3.up; } }
-		public Vector3 right { get { return Vector3.right; } }
 		public Transform parent { get { return parentField; } set { SetParent(value); } }
 		public Transform root { get { var t = this; while (t.parentField != null) t = t.parentField; return t; } }
 		public int childCount { get { return children.Count; } }
@@ -384,7 +327,6 @@ namespace UnityEngine
 			else gameObject.MoveToScene(EngineLoop.SceneForNewObjects());
 			EngineLoop.HierarchyChanged(gameObject, wasActive);
 		}
-		public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 		public Transform Find(string n)
 		{
 			if (n.Contains("/"))
@@ -395,8 +337,6 @@ namespace UnityEngine
 			}
 			return children.FirstOrDefault(c => c.name == n);
 		}
-		public Transform FindChild(string n) { return Find(n); }
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentField) if (t == p) return true; return false; }
 		public int GetSiblingIndex() { return parentField == null ? 0 : parentField.children.IndexOf(this); }
 		public void SetSiblingIndex(int i)
 		{
@@ -408,10 +348,6 @@ namespace UnityEngine
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) { localEulerAngles += eulers; }
-		public void Rotate(float x, float y, float z) { localEulerAngles += new Vector3(x, y, z); }
-		public void Translate(Vector3 v) { localPosition += v; }
-		public void LookAt(Transform t) { }
-		public Vector3 TransformPoint(Vector3 p) { return position + p; }
 		public Vector3 InverseTransformPoint(Vector3 p) { return p - position; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
@@ -429,11 +365,9 @@ namespace UnityEngine
 	public sealed class RectTransform : Transform
 	{
 		public enum Axis { Horizontal, Vertical }
-		public enum Edge { Left, Right, Top, Bottom }
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
-		public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
 		public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 offsetMin { get; set; }
@@ -453,13 +387,6 @@ namespace UnityEngine
 				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
 			}
 		}
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			var s = sizeDelta;
-			s[(int)axis] = size;
-			sizeDelta = s;
-		}
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size) { }
 		public void GetWorldCorners(Vector3[] corners)
 		{
 			var r = rect;
@@ -468,14 +395,6 @@ namespace UnityEngine
 			corners[1] = new Vector3(p.x + r.xMin, p.y + r.yMax, p.z);
 			corners[2] = new Vector3(p.x + r.xMax, p.y + r.yMax, p.z);
 			corners[3] = new Vector3(p.x + r.xMax, p.y + r.yMin, p.z);
-		}
-		public void GetLocalCorners(Vector3[] corners)
-		{
-			var r = rect;
-			corners[0] = new Vector3(r.xMin, r.yMin, 0);
-			corners[1] = new Vector3(r.xMin, r.yMax, 0);
-			corners[2] = new Vector3(r.xMax, r.yMax, 0);
-			corners[3] = new Vector3(r.xMax, r.yMin, 0);
 		}
 	}
 }

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
 		public bool isLoaded { get { return data != null && data.loaded; } }
 		public string path { get { return name; } }
 		public bool IsValid() { return data != null; }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 		public GameObject[] GetRootGameObjects()
 		{
 			var d = data;
@@ -35,9 +34,6 @@ namespace UnityEngine.SceneManagement
 		static Scene active;
 		internal static Scene DontDestroyOnLoadScene = NewScene(-1, "DontDestroyOnLoad");
 
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
-		public static event Action<Scene, Scene> activeSceneChanged;
 
 		static Scene NewScene(int index, string name) { return new Scene { data = new Scene.Data { buildIndex = index, name = name, loaded = true } }; }
 
@@ -46,18 +42,14 @@ namespace UnityEngine.SceneManagement
 			loaded.Clear();
 			active = default(Scene);
 			DontDestroyOnLoadScene = NewScene(-1, "DontDestroyOnLoad");
-			sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
 		}
 
 		public static int sceneCount { get { return loaded.Count; } }
-		public static int sceneCountInBuildSettings { get { int n = 0; while (EngineLoop.IsSceneInBuild(n)) n++; return n; } }
 		public static Scene GetActiveScene() { return active; }
 		public static bool SetActiveScene(Scene scene)
 		{
 			if (!scene.isLoaded) return false;
-			var old = active;
 			active = scene;
-			if (activeSceneChanged != null && old != scene) activeSceneChanged(old, scene);
 			return true;
 		}
 		public static Scene GetSceneAt(int index) { return loaded[index]; }
@@ -65,12 +57,8 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetSceneByBuildIndex(int index) { return loaded.FirstOrDefault(s => s.buildIndex == index); }
 
 		public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-		public static void LoadScene(string sceneName) { LoadScene(EngineLoop.SceneIndex(sceneName), LoadSceneMode.Single); }
-		public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(EngineLoop.SceneIndex(sceneName), mode); }
 		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Load(sceneBuildIndex, mode); }
 		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Load(sceneBuildIndex, LoadSceneMode.Single); }
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return Load(EngineLoop.SceneIndex(sceneName), LoadSceneMode.Single); }
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Load(EngineLoop.SceneIndex(sceneName), mode); }
 		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Load(sceneBuildIndex, mode); }
 
 		static AsyncOperation Load(int index, LoadSceneMode mode)
@@ -92,16 +80,12 @@ namespace UnityEngine.SceneManagement
 				if (mode == LoadSceneMode.Single || !active.IsValid()) SetActiveScene(scene);
 				Debug.Log("Loading scene " + index + " (" + scene.name + ")");
 				EngineLoop.BuildScene(scene, index);
-				if (sceneLoaded != null) sceneLoaded(scene, mode);
 				op.Complete();
 			});
 			return op;
 		}
 
 		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadLater(GetSceneByBuildIndex(sceneBuildIndex)); }
-		public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadLater(GetSceneByName(sceneName)); }
-		public static AsyncOperation UnloadSceneAsync(Scene scene) { return UnloadLater(scene); }
-		public static bool UnloadScene(int sceneBuildIndex) { return Unload(GetSceneByBuildIndex(sceneBuildIndex)); }
 
 		static AsyncOperation UnloadLater(Scene scene)
 		{
@@ -118,7 +102,6 @@ namespace UnityEngine.SceneManagement
 			scene.data.loaded = false;
 			loaded.Remove(scene);
 			if (active == scene) active = loaded.FirstOrDefault();
-			if (sceneUnloaded != null) sceneUnloaded(scene);
 			return true;
 		}
 	}

@@ -14,9 +14,9 @@ namespace UnityEngine.Purchasing
 
 	public enum PurchaseProcessingResult { Complete, Pending }
 
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+	public enum PurchaseFailureReason { ExistingPurchasePending, PaymentDeclined }
 
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+	public enum InitializationFailureReason { NoProductsAvailable }
 
 	public interface IStoreListener
 	{
@@ -37,9 +37,8 @@ namespace UnityEngine.Purchasing
 
 	public class ProductDefinition
 	{
-		public ProductDefinition(string id, ProductType type) { this.id = id; this.type = type; }
+		public ProductDefinition(string id) { this.id = id; }
 		public string id { get; private set; }
-		public ProductType type { get; private set; }
 	}
 
 	public class ProductMetadata
@@ -86,7 +85,7 @@ namespace UnityEngine.Purchasing
 		public static ConfigurationBuilder Instance(IPurchasingModule module) { return new ConfigurationBuilder(); }
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
-			Products.Add(new ProductDefinition(id, type));
+			Products.Add(new ProductDefinition(id));
 			return this;
 		}
 	}

@@ -6,7 +6,6 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	/// <summary>A call set in the editor (in a prefab or scene file): a method of the target's object, by name.</summary>
 	[Serializable]
@@ -26,7 +25,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction call) { Listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { Listeners.Remove(call); }
-		public void RemoveAllListeners() { Listeners.Clear(); }
 		public void Invoke()
 		{
 			foreach (var c in persistentCalls.ToArray())
@@ -47,19 +45,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction<T0> call) { Listeners.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { Listeners.Remove(call); }
-		public void RemoveAllListeners() { Listeners.Clear(); }
 		public void Invoke(T0 arg0) { foreach (var l in Listeners.ToArray()) l(arg0); }
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1>
-	{
-		[NonSerialized] List<UnityAction<T0, T1>> listeners;
-		List<UnityAction<T0, T1>> Listeners { get { return listeners ?? (listeners = new List<UnityAction<T0, T1>>()); } }
-
-		public void AddListener(UnityAction<T0, T1> call) { Listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { Listeners.Remove(call); }
-		public void RemoveAllListeners() { Listeners.Clear(); }
-		public void Invoke(T0 arg0, T1 arg1) { foreach (var l in Listeners.ToArray()) l(arg0, arg1); }
 	}
 }

@@ -26,9 +26,7 @@ namespace UnityEngine.UI
 
 	public class RawImage : MaskableGraphic
 	{
-		[SerializeField] Texture m_Texture;
 		[SerializeField] Rect m_UVRect = new Rect(0, 0, 1, 1);
-		public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
 		public Rect uvRect { get { return m_UVRect; } set { m_UVRect = value; } }
 	}
 }
