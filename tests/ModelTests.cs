@@ -14,7 +14,6 @@ namespace AdComm.Tests
 		static void Reset()
 		{
 			EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "adcomm-model-test"));
-			EngineLoop.ResourcesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
 		}
 
 		static DataService LoadBalanceData()

@@ -19,8 +19,6 @@ public class ViewsTests
 	static NavigationService StartWithNavigation()
 	{
 		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "adcomm-views-test"));
-		// xunit runs shadow copies of the assemblies; the Resources folder stays beside the originals.
-		EngineLoop.ResourcesPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Resources");
 		var navigation = new NavigationService();
 		IInjectionContainer container = new InjectionContainer();
 		container.Bind<NavigationService>().To(navigation);
@@ -61,7 +59,6 @@ public class ViewsTests
 		var data = Path.Combine(Path.GetTempPath(), "adcomm-views-game-test");
 		if (Directory.Exists(data)) Directory.Delete(data, true);
 		EngineLoop.Reset(data);
-		EngineLoop.ResourcesPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Resources");
 		// The game loads its data once a run: a fresh start gets a fresh DataService.
 		typeof(DataService).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		try
