@@ -1,6 +1,5 @@
-// PlayFab SDK stand-in: the "network": requests are answered in the Update of a later engine frame, on the main thread.
+// PlayFab SDK stand-in: the "network": requests are answered on the next engine frame (EngineLoop.Later), on the main thread.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace PlayFab.Internal
@@ -12,8 +11,6 @@ namespace PlayFab.Internal
 	public class ServerConnection : MonoBehaviour
 	{
 		static ServerConnection instance;
-
-		readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
 
 		/// <summary>The session of the logged-in player on this connection, or null.</summary>
 		internal string SessionPlayFabId;
@@ -41,15 +38,7 @@ namespace PlayFab.Internal
 		/// <summary>Runs the request and its callback on the next frame.</summary>
 		internal static void Send(Action request)
 		{
-			Instance.pending.Add(new KeyValuePair<int, Action>(Time.frameCount, request));
-		}
-
-		void Update()
-		{
-			var due = pending.FindAll(p => p.Key < Time.frameCount);
-			pending.RemoveAll(p => p.Key < Time.frameCount);
-			foreach (var p in due)
-				p.Value();
+			EngineLoop.Later(request);
 		}
 	}
 }

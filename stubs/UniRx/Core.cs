@@ -316,7 +316,7 @@ namespace UniRx
     public class Subject<T> : ISubject<T>
     {
         readonly ObserverList<T> observers = new ObserverList<T>();
-        bool stopped;
+        internal bool stopped;
         Exception error;
 
         public void OnNext(T value) { if (!stopped) observers.OnNext(value); }
@@ -347,11 +347,9 @@ namespace UniRx
     /// <summary>A subject that replays its last bufferSize values (all when unbounded) to each new subscriber, then its end if it has finished.</summary>
     public class ReplaySubject<T> : ISubject<T>
     {
-        readonly ObserverList<T> observers = new ObserverList<T>();
+        readonly Subject<T> subject = new Subject<T>();
         readonly Queue<T> buffer = new Queue<T>();
         readonly int bufferSize;
-        bool stopped;
-        Exception error;
 
         public ReplaySubject() : this(int.MaxValue) { }
         public ReplaySubject(int bufferSize)
@@ -362,36 +360,23 @@ namespace UniRx
 
         public void OnNext(T value)
         {
-            if (stopped) return;
+            if (subject.stopped) return;
             buffer.Enqueue(value);
             while (buffer.Count > bufferSize) buffer.Dequeue();
-            observers.OnNext(value);
+            subject.OnNext(value);
         }
-        public void OnError(Exception error)
-        {
-            if (stopped) return;
-            stopped = true;
-            this.error = error;
-            observers.OnError(error);
-        }
-        public void OnCompleted()
-        {
-            if (stopped) return;
-            stopped = true;
-            observers.OnCompleted();
-        }
+        public void OnError(Exception error) { subject.OnError(error); }
+        public void OnCompleted() { subject.OnCompleted(); }
 
         public IDisposable Subscribe(IObserver<T> observer)
         {
             var replay = buffer.ToArray();
-            if (stopped)
+            if (subject.stopped)
             {
                 foreach (var v in replay) observer.OnNext(v);
-                if (error != null) observer.OnError(error);
-                else observer.OnCompleted();
-                return Disposable.Empty;
+                return subject.Subscribe(observer);
             }
-            var subscription = observers.Add(observer);
+            var subscription = subject.Subscribe(observer);
             foreach (var v in replay) observer.OnNext(v);
             return subscription;
         }
@@ -401,42 +386,24 @@ namespace UniRx
     /// <summary>A subject that holds a current value and gives it to each new subscriber.</summary>
     public class BehaviorSubject<T> : ISubject<T>
     {
-        readonly ObserverList<T> observers = new ObserverList<T>();
+        readonly Subject<T> subject = new Subject<T>();
         T value;
-        bool stopped;
-        Exception error;
 
         public BehaviorSubject(T defaultValue) { value = defaultValue; }
 
         public void OnNext(T value)
         {
-            if (stopped) return;
+            if (subject.stopped) return;
             this.value = value;
-            observers.OnNext(value);
+            subject.OnNext(value);
         }
-        public void OnError(Exception error)
-        {
-            if (stopped) return;
-            stopped = true;
-            this.error = error;
-            observers.OnError(error);
-        }
-        public void OnCompleted()
-        {
-            if (stopped) return;
-            stopped = true;
-            observers.OnCompleted();
-        }
+        public void OnError(Exception error) { subject.OnError(error); }
+        public void OnCompleted() { subject.OnCompleted(); }
 
         public IDisposable Subscribe(IObserver<T> observer)
         {
-            if (stopped)
-            {
-                if (error != null) observer.OnError(error);
-                else observer.OnCompleted();
-                return Disposable.Empty;
-            }
-            var subscription = observers.Add(observer);
+            if (subject.stopped) return subject.Subscribe(observer);
+            var subscription = subject.Subscribe(observer);
             observer.OnNext(value);
             return subscription;
         }
