@@ -1,15 +1,20 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace AdComm.Host
 {
 	/// <summary>
-	/// Starts the game as the player would: loads build index 0 and runs frames at a fixed step
-	/// until Application.Quit, or until the frame or time limit of the command line.
-	/// Usage: AdComm.Host.exe [--frames N] [--seconds S] [--step DT] [--data DIR]
+	/// Starts the game as the player would: loads build index 0 and runs frames at a fixed step, kept
+	/// to the wall clock as on the device (the game dates its saves by the frame clock), until
+	/// Application.Quit, or until the frame or time limit of the command line; there the player
+	/// closes the game (Application.Quit) and the frames run on until the quit goes through.
+	/// --offline starts the device without a connection.
+	/// Usage: AdComm.Host.exe [--frames N] [--seconds S] [--step DT] [--data DIR] [--offline]
 	/// </summary>
 	public static class Program
 	{
@@ -18,9 +23,11 @@ namespace AdComm.Host
 			var frames = int.MaxValue;
 			var seconds = float.MaxValue;
 			var step = 1f / 60f;
-			for (var i = 0; i + 1 < args.Length; i += 2)
+			var offline = false;
+			for (var i = 0; i < args.Length; i += 2)
 			{
-				var value = args[i + 1];
+				if (args[i] == "--offline") { offline = true; i--; continue; }
+				var value = i + 1 < args.Length ? args[i + 1] : "";
 				switch (args[i])
 				{
 					case "--frames": frames = int.Parse(value, CultureInfo.InvariantCulture); break;
@@ -33,17 +40,32 @@ namespace AdComm.Host
 			if (frames == int.MaxValue && seconds == float.MaxValue) seconds = 10f;
 
 			EngineLoop.Reset();
+			if (offline) Application.internetReachability = NetworkReachability.NotReachable;
 			Scenes.Register();
 			EngineLoop.Start(0);
 			var n = 0;
-			while (!EngineLoop.HasQuit && n < frames && Time.time < seconds)
+			var clock = Stopwatch.StartNew();
+			Action frame = () =>
 			{
 				EngineLoop.Frame(step);
+				var ahead = Time.realtimeSinceStartup - clock.Elapsed.TotalSeconds;
+				if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+			};
+			while (!EngineLoop.HasQuit && n < frames && Time.time < seconds)
+			{
+				frame();
 				n++;
 			}
 			Console.WriteLine("-- stopped after {0} frames, {1:F2} s{2}", n, Time.time, EngineLoop.HasQuit ? " (quit)" : "");
 			for (var i = 0; i < SceneManager.sceneCount; i++) Print(SceneManager.GetSceneAt(i));
-			return 0;
+			if (EngineLoop.HasQuit) return 0;
+
+			// The player closes the game; a save in flight holds the quit back for a few frames.
+			Console.WriteLine("-- closing the game");
+			Application.Quit();
+			for (var i = 0; i < 600 && !EngineLoop.HasQuit; i++) frame();
+			Console.WriteLine(EngineLoop.HasQuit ? "-- quit at {0:F2} s" : "-- the quit did not go through by {0:F2} s", Time.time);
+			return EngineLoop.HasQuit ? 0 : 1;
 		}
 
 		/// <summary>Prints a scene's objects, marking the inactive ones, so a run shows what the player would see.</summary>
@@ -57,8 +79,9 @@ namespace AdComm.Host
 		{
 			var go = t.gameObject;
 			var image = go.GetComponent<UnityEngine.UI.Image>();
-			Console.WriteLine("{0}{1}{2}{3}", new string(' ', depth * 2), go.name, go.activeInHierarchy ? "" : " (hidden)",
-				image != null ? " color " + image.color : "");
+			var text = go.GetComponent<TMPro.TMP_Text>();
+			Console.WriteLine("{0}{1}{2}{3}{4}", new string(' ', depth * 2), go.name, go.activeInHierarchy ? "" : " (hidden)",
+				image != null ? " color " + image.color : "", text != null && !string.IsNullOrEmpty(text.text) ? " \"" + text.text + "\"" : "");
 			foreach (Transform child in t) Print(child, depth + 1);
 		}
 	}

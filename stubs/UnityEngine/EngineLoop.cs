@@ -65,7 +65,7 @@ namespace UnityEngine
 		public static bool IsSceneInBuild(int buildIndex) { return sceneRegistry.ContainsKey(buildIndex); }
 		internal static string SceneName(int buildIndex) { return sceneRegistry[buildIndex].Key; }
 
-		/// <summary>Destroys everything and sets the clock, scenes, input, preferences and logs back to a fresh start.</summary>
+		/// <summary>Destroys everything and sets the clock, scenes, input, connection, preferences and logs back to a fresh start.</summary>
 		public static void Reset(string persistentDataPath = null)
 		{
 			// Everything is destroyed as at a quit, so OnDestroy runs and what it disposes goes too.
@@ -80,6 +80,7 @@ namespace UnityEngine
 			Time.ResetClock();
 			Input.ResetInput();
 			if (persistentDataPath != null) Application.persistentDataPathField = persistentDataPath;
+			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			PlayerPrefs.Reload();
 			Application.ClearLogHandlers();
 		}
