@@ -112,6 +112,7 @@ namespace AdComm.Tests
 			var loadedBoost = loaded.Experiments.Find(e => e.Id == "EX210");
 			Assert.True(loadedBoost.Active.Value);
 			Assert.Equal(100, loadedBoost.TimeRemaining.Value);
+			Assert.Equal(3, loaded.SaveVersion);
 			Assert.Equal(model.SaveTime, loaded.SaveTime);
 			Assert.Equal(2, loaded.PrestigeTier.Value);
 			Assert.Equal(40, loaded.PiggyBank.Value);

@@ -188,6 +188,8 @@ namespace AdComm.Command {
 			// Saved times are treated as UTC.
 			gameModel.SaveTime = new DateTimeOffset(savedData.SaveTime, TimeSpan.Zero);
 			gameModel.LoadTime = this.externalData.LoadTime;
+			// Saves count on from the loaded one, so the newest of the two stores keeps the higher version.
+			gameModel.SaveVersion = savedData.SaveVersion;
 
 			// Missing volume settings default to full volume.
 			gameModel.MasterVolume.Value = this.externalData.Volumes.TryGetValue("master", 1f);
