@@ -24,16 +24,15 @@ namespace AdComm.Host
 			var seconds = float.MaxValue;
 			var step = 1f / 60f;
 			var offline = false;
-			for (var i = 0; i < args.Length; i += 2)
+			for (var i = 0; i < args.Length; i++)
 			{
-				if (args[i] == "--offline") { offline = true; i--; continue; }
-				var value = i + 1 < args.Length ? args[i + 1] : "";
 				switch (args[i])
 				{
-					case "--frames": frames = int.Parse(value, CultureInfo.InvariantCulture); break;
-					case "--seconds": seconds = float.Parse(value, CultureInfo.InvariantCulture); break;
-					case "--step": step = float.Parse(value, CultureInfo.InvariantCulture); break;
-					case "--data": Environment.SetEnvironmentVariable("ADCOMM_DATA", value); break;
+					case "--frames": frames = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
+					case "--seconds": seconds = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
+					case "--step": step = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
+					case "--data": Environment.SetEnvironmentVariable("ADCOMM_DATA", args[++i]); break;
+					case "--offline": offline = true; break;
 					default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
 				}
 			}

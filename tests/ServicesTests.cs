@@ -44,7 +44,7 @@ namespace AdComm.Tests
 			NewDataServiceInstance();
 		}
 
-		static void NewDataServiceInstance()
+		internal static void NewDataServiceInstance()
 		{
 			typeof(DataService).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Adic;
 using AdComm.Host;
 using GooglePlayGames;
@@ -29,7 +28,7 @@ namespace AdComm.Tests
 		void Launch()
 		{
 			EngineLoop.Reset(dataPath);
-			typeof(DataService).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			ServicesTests.NewDataServiceInstance();
 			Resources.Clear();
 			((ReplayBroker)ReplayBroker.Default).Reset();
 			ContextRoot.containersData = null;
