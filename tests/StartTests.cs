@@ -1,10 +1,7 @@
 using System;
 using System.IO;
-using Adic;
-using AdComm.Host;
 using GooglePlayGames;
 using PlayFab.Internal;
-using UniRx;
 using UnityEngine;
 using Xunit;
 
@@ -18,44 +15,16 @@ namespace AdComm.Tests
 
 		public void Dispose()
 		{
-			EngineLoop.Reset(dataPath);
+			GameRun.End(dataPath);
 			PlayFabServer.ContentPath = serverContent;
 			PlayGamesPlatform.FailSignIn(null);
-			Directory.Delete(dataPath, true);
-		}
-
-		/// <summary>Launches the game as a new process on this device would: no game data, no replayed events.</summary>
-		void Launch()
-		{
-			EngineLoop.Reset(dataPath);
-			ServicesTests.NewDataServiceInstance();
-			Resources.Clear();
-			((ReplayBroker)ReplayBroker.Default).Reset();
-			ContextRoot.containersData = null;
-			Scenes.Register();
-			EngineLoop.Start(0);
-		}
-
-		static void RunUntil(Func<bool> done, float seconds = 10f)
-		{
-			for (var end = Time.time + seconds; Time.time < end && !done();) EngineLoop.Frame(0.1f);
-			Assert.True(done());
-		}
-
-		/// <summary>Whether GameController.Init ran to its end, which publishes the start on the replay broker.</summary>
-		static bool Started()
-		{
-			var started = false;
-			ReplayBroker.Default.Receive<GameController.GameStartedEvent>().Subscribe(_ => started = true).Dispose();
-			return started;
 		}
 
 		[Fact]
 		public void StartReachesTheGameAndTheSaveWrittenAtQuitLoadsBackOnTheNextStart()
 		{
-			Launch();
-			RunUntil(Started);
-			var model = UnityEngine.Object.FindObjectOfType<GameRoot>().containers[0].Resolve<GameModel>();
+			GameRun.Start(dataPath);
+			var model = GameRun.Resolve<GameModel>();
 			Assert.NotEmpty(DataService.Instance.Resources);
 			foreach (var resource in DataService.Instance.Resources)
 				Assert.True(model.Resources.ContainsKey(Resources.Get(resource.Id)), resource.Id);
@@ -63,11 +32,10 @@ namespace AdComm.Tests
 			comrades.Value = 12345;
 
 			Application.Quit();
-			RunUntil(() => EngineLoop.HasQuit);
+			GameRun.RunUntil(() => EngineLoop.HasQuit);
 
-			Launch();
-			RunUntil(Started);
-			model = UnityEngine.Object.FindObjectOfType<GameRoot>().containers[0].Resolve<GameModel>();
+			GameRun.Start(dataPath);
+			model = GameRun.Resolve<GameModel>();
 			Assert.True(model.Resources[Resources.Get("Comrade")].Value >= 12345);
 		}
 
@@ -80,16 +48,16 @@ namespace AdComm.Tests
 		[Fact]
 		public void StartWithoutConnectionFailedSignInOrOutdatedVersionStopsAtItsPopup()
 		{
-			Launch();
+			GameRun.Launch(dataPath);
 			Application.internetReachability = NetworkReachability.NotReachable;
-			RunUntil(() => PopupHeader() != null);
+			GameRun.RunUntil(() => PopupHeader() != null);
 			Assert.Equal(LocalizationService.Instance.TranslateToken("internet.connection.header"), PopupHeader());
 
 			// A device without an id whose Google sign-in fails cannot log in.
-			Launch();
+			GameRun.Launch(dataPath);
 			File.WriteAllText(Path.Combine(dataPath, "device-id"), "");
 			PlayGamesPlatform.FailSignIn("signed out");
-			RunUntil(() => PopupHeader() != null);
+			GameRun.RunUntil(() => PopupHeader() != null);
 			Assert.Equal("Unable to authenticate", PopupHeader());
 			PlayGamesPlatform.FailSignIn(null);
 			File.Delete(Path.Combine(dataPath, "device-id"));
@@ -101,10 +69,10 @@ namespace AdComm.Tests
 			var titleData = Path.Combine(content, "TitleData.json");
 			File.WriteAllText(titleData, File.ReadAllText(titleData).Replace("\"MinVersion\": \"\"", "\"MinVersion\": \"99.0.0\""));
 			PlayFabServer.ContentPath = content;
-			Launch();
-			RunUntil(() => PopupHeader() != null);
+			GameRun.Launch(dataPath);
+			GameRun.RunUntil(() => PopupHeader() != null);
 			Assert.Equal(LocalizationService.Instance.TranslateToken("error.update.required.title"), PopupHeader());
-			Assert.False(Started());
+			Assert.False(GameRun.Started());
 		}
 	}
 }

@@ -1,5 +1,8 @@
 // Engine stand-in: TextMesh Pro (namespace TMPro) as the game calls it; a text holds its string and settings, nothing renders.
+// An input field holds the text the player typed, shows it in its text component, and raises onEndEdit when the host ends the edit.
+using System;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -18,4 +21,23 @@ namespace TMPro
 	}
 
 	public class TextMeshProUGUI : TMP_Text { }
+
+	public class TMP_InputField : Selectable
+	{
+		[Serializable] public class SubmitEvent : UnityEvent<string> { }
+
+		public TMP_Text textComponent;
+		public SubmitEvent onEndEdit = new SubmitEvent();
+		[SerializeField] string m_Text = string.Empty;
+
+		public string text
+		{
+			get { return m_Text; }
+			set
+			{
+				m_Text = value ?? string.Empty;
+				if (textComponent != null) textComponent.text = m_Text;
+			}
+		}
+	}
 }

@@ -1,4 +1,4 @@
-// Unity UI Extensions replacement: ExtensionsToggle and ExtensionsToggleGroup (UnityEngine.UI); a group keeps at most one toggle on and reports each change.
+// Unity UI Extensions replacement: ExtensionsToggle and ExtensionsToggleGroup (UnityEngine.UI); a group keeps at most one toggle on and reports each change; a left click on an active, interactable toggle switches it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,7 @@ namespace UnityEngine.UI
 	/// A toggle that registers with its group while enabled. Setting isOn to a new value turns the
 	/// group's other toggles off first, then raises onValueChanged and the group's event.
 	/// </summary>
-	public class ExtensionsToggle : Selectable
+	public class ExtensionsToggle : Selectable, IPointerClickHandler
 	{
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
@@ -43,6 +43,12 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(value);
 				if (m_Group != null) m_Group.NotifyChanged(this);
 			}
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left) return;
+			if (IsActive() && IsInteractable()) isOn = !isOn;
 		}
 
 		protected override void OnEnable()
