@@ -80,12 +80,14 @@ namespace AdComm {
         }
 
         private void OnResearchComplete() {
-            // Starts the researched experiment with a quantity of 1 before announcing it.
-            ExperimentRunner.WireExperiment(Experiment, 1);
+            // Starts the researched experiment with a quantity of 1 before announcing it. It is
+            // read first: starting it re-sorts the research list, which can re-wire this view model.
+            var experiment = Experiment;
+            ExperimentRunner.WireExperiment(experiment, 1);
             MessageBroker.Default.Publish(new ExperimentResearchedEvent {
-                Experiment = Experiment,
+                Experiment = experiment,
             });
-            ResearchComplete.OnNext(Experiment);
+            ResearchComplete.OnNext(experiment);
         }
     }
 }
