@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Adic;
 using AdComm.Host;
+using PlayFab.Internal;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -12,11 +14,16 @@ namespace AdComm.Tests
 	/// <summary>The game as the host runs it: a launch from build index 0 through the host's scenes on one device's data folder, frames, and the player's input lines.</summary>
 	public static class GameRun
 	{
-		/// <summary>Launches the game as a new process on this device would: no game data, no replayed events.</summary>
+		/// <summary>Launches the game as a new process on this device would: no game data, platform objects, localization or broker subscribers, no replayed events.</summary>
 		public static void Launch(string dataPath)
 		{
 			EngineLoop.Reset(dataPath);
 			ServicesTests.NewDataServiceInstance();
+			// What lives as long as the process starts afresh: the platform objects, the localization and the broker's subscribers.
+			foreach (var field in new[] { "platformAccount", "platformStore", "platformAd" })
+				typeof(Platforms.Helper).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(LocalizationService).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			((System.Collections.IDictionary)typeof(MessageBroker).GetField("notifiers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessageBroker.Default)).Clear();
 			Resources.Clear();
 			((ReplayBroker)ReplayBroker.Default).Reset();
 			ContextRoot.containersData = null;
@@ -24,12 +31,26 @@ namespace AdComm.Tests
 			EngineLoop.Start(0);
 		}
 
-		/// <summary>Ends a test's game: destroys everything, forgets the replayed events and deletes the device's data folder.</summary>
+		/// <summary>Ends a test's game: destroys everything, forgets the replayed events, deletes the device's data folder and serves the shipped content again.</summary>
 		public static void End(string dataPath)
 		{
 			EngineLoop.Reset(dataPath);
 			((ReplayBroker)ReplayBroker.Default).Reset();
 			Directory.Delete(dataPath, true);
+			PlayFabServer.ContentPath = shippedContent;
+		}
+
+		static readonly string shippedContent = PlayFabServer.ContentPath;
+
+		/// <summary>The game server serves a copy of its content, kept in the data folder, with one text replaced in one file.</summary>
+		public static void ServeContent(string dataPath, string file, string from, string to)
+		{
+			var content = Path.Combine(dataPath, "server");
+			Directory.CreateDirectory(content);
+			foreach (var f in Directory.GetFiles(shippedContent)) File.Copy(f, Path.Combine(content, Path.GetFileName(f)));
+			var path = Path.Combine(content, file);
+			File.WriteAllText(path, File.ReadAllText(path).Replace(from, to));
+			PlayFabServer.ContentPath = content;
 		}
 
 		/// <summary>Launches the game and runs it until GameController.Init has run to its end and the Loading scene is gone.</summary>

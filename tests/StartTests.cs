@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using GooglePlayGames;
-using PlayFab.Internal;
 using UnityEngine;
 using Xunit;
 
@@ -11,12 +10,10 @@ namespace AdComm.Tests
 	public class StartTests : IDisposable
 	{
 		readonly string dataPath = Path.Combine(Path.GetTempPath(), "adcomm-start-" + Guid.NewGuid().ToString("N"));
-		readonly string serverContent = PlayFabServer.ContentPath;
 
 		public void Dispose()
 		{
 			GameRun.End(dataPath);
-			PlayFabServer.ContentPath = serverContent;
 			PlayGamesPlatform.FailSignIn(null);
 		}
 
@@ -63,12 +60,7 @@ namespace AdComm.Tests
 			File.Delete(Path.Combine(dataPath, "device-id"));
 
 			// The game server asks for a version above this one.
-			var content = Path.Combine(dataPath, "server");
-			Directory.CreateDirectory(content);
-			foreach (var file in Directory.GetFiles(serverContent)) File.Copy(file, Path.Combine(content, Path.GetFileName(file)));
-			var titleData = Path.Combine(content, "TitleData.json");
-			File.WriteAllText(titleData, File.ReadAllText(titleData).Replace("\"MinVersion\": \"\"", "\"MinVersion\": \"99.0.0\""));
-			PlayFabServer.ContentPath = content;
+			GameRun.ServeContent(dataPath, "TitleData.json", "\"MinVersion\": \"\"", "\"MinVersion\": \"99.0.0\"");
 			GameRun.Launch(dataPath);
 			GameRun.RunUntil(() => PopupHeader() != null);
 			Assert.Equal(LocalizationService.Instance.TranslateToken("error.update.required.title"), PopupHeader());
