@@ -269,7 +269,7 @@ namespace UnityEngine
 			if (found == null && !assembliesLoaded)
 			{
 				assembliesLoaded = true;
-				var dir = Path.GetDirectoryName(typeof(Prefabs).Assembly.Location);
+				var dir = Path.GetDirectoryName(new Uri(typeof(Prefabs).Assembly.CodeBase).LocalPath); // the build folder, not a test runner's shadow copy
 				foreach (var dll in Directory.GetFiles(dir, "*.dll"))
 					try { Assembly.LoadFrom(dll); } catch (Exception) { }
 				found = Search(name);
