@@ -43,8 +43,15 @@ namespace UnityEngine.Events
 		[NonSerialized] List<UnityAction<T0>> listeners;
 		List<UnityAction<T0>> Listeners { get { return listeners ?? (listeners = new List<UnityAction<T0>>()); } }
 
+		/// <summary>The calls set in the editor, each given the event's argument (a dynamic call), such as GameObject.SetActive.</summary>
+		public List<PersistentCall> persistentCalls = new List<PersistentCall>();
+
 		public void AddListener(UnityAction<T0> call) { Listeners.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { Listeners.Remove(call); }
-		public void Invoke(T0 arg0) { foreach (var l in Listeners.ToArray()) l(arg0); }
+		public void Invoke(T0 arg0)
+		{
+			foreach (var c in persistentCalls.ToArray()) if (c.target != null) EngineLoop.Call(c.target, c.method, arg0);
+			foreach (var l in Listeners.ToArray()) l(arg0);
+		}
 	}
 }
