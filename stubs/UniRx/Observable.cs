@@ -1,4 +1,4 @@
-// UniRx replacement: the static class Observable, its factories and its plain (untimed) operators.
+// UniRx replacement: the static class Observable, its factories and its plain (untimed) operators; what an operator's own function throws goes to OnError, as in UniRx.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +15,25 @@ namespace UniRx
         static IObserver<T> Observer<T>(Action<T> onNext, Action<Exception> onError, Action onCompleted)
         {
             return new AnonymousObserver<T>(onNext, onError, onCompleted);
+        }
+
+        /// <summary>
+        /// Runs an operator's own function (selector, predicate, action) as UniRx does: what it throws
+        /// goes to the observer's OnError, not out of OnNext, and false tells the operator to stop.
+        /// </summary>
+        static bool Call<TO, TR>(IObserver<TO> o, Func<TR> function, out TR result)
+        {
+            try
+            {
+                result = function();
+                return true;
+            }
+            catch (Exception e)
+            {
+                result = default(TR);
+                o.OnError(e);
+                return false;
+            }
         }
 
         public static IDisposable Subscribe<T>(this IObservable<T> source)
@@ -106,12 +125,12 @@ namespace UniRx
 
         public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector)
         {
-            return Create<TR>(o => source.Subscribe(Observer<T>(x => o.OnNext(selector(x)), o.OnError, o.OnCompleted)));
+            return Create<TR>(o => source.Subscribe(Observer<T>(x => { if (Call(o, () => selector(x), out var v)) o.OnNext(v); }, o.OnError, o.OnCompleted)));
         }
 
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate)
         {
-            return Create<T>(o => source.Subscribe(Observer<T>(x => { if (predicate(x)) o.OnNext(x); }, o.OnError, o.OnCompleted)));
+            return Create<T>(o => source.Subscribe(Observer<T>(x => { if (Call(o, () => predicate(x), out var pass) && pass) o.OnNext(x); }, o.OnError, o.OnCompleted)));
         }
 
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IEnumerable<TR>> selector)
@@ -123,7 +142,12 @@ namespace UniRx
         {
             return Create<TR>(o => source.Subscribe(Observer<T>(x =>
             {
-                foreach (var y in collectionSelector(x).ToList()) o.OnNext(resultSelector(x, y));
+                if (!Call(o, () => collectionSelector(x).ToList(), out var ys)) return;
+                foreach (var y in ys)
+                {
+                    if (!Call(o, () => resultSelector(x, y), out var r)) return;
+                    o.OnNext(r);
+                }
             }, o.OnError, o.OnCompleted)));
         }
 
@@ -139,10 +163,11 @@ namespace UniRx
                 group.Add(outer);
                 outer.Disposable = source.Subscribe(Observer<T>(x =>
                 {
+                    if (!Call(o, () => selector(x), out var next)) return;
                     active++;
                     var inner = new SingleAssignment();
                     group.Add(inner);
-                    inner.Disposable = selector(x).Subscribe(Observer<TR>(o.OnNext, o.OnError, () => { group.Remove(inner); done(); }));
+                    inner.Disposable = next.Subscribe(Observer<TR>(o.OnNext, o.OnError, () => { group.Remove(inner); done(); }));
                 }, o.OnError, done));
                 return group;
             });
@@ -176,7 +201,7 @@ namespace UniRx
                 var last = default(TKey);
                 return source.Subscribe(Observer<T>(x =>
                 {
-                    var key = keySelector(x);
+                    if (!Call(o, () => keySelector(x), out var key)) return;
                     if (hasLast && EqualityComparer<TKey>.Default.Equals(last, key)) return;
                     hasLast = true;
                     last = key;
@@ -214,7 +239,7 @@ namespace UniRx
         public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted)
         {
             return Create<T>(o => source.Subscribe(Observer<T>(
-                x => { onNext(x); o.OnNext(x); },
+                x => { if (Call(o, () => { onNext(x); return true; }, out _)) o.OnNext(x); },
                 e => { onError(e); o.OnError(e); },
                 () => { onCompleted(); o.OnCompleted(); })));
         }
@@ -274,7 +299,8 @@ namespace UniRx
         {
             return Create<T>(o => source.Subscribe(Observer<T>(x =>
             {
-                if (predicate(x)) o.OnNext(x);
+                if (!Call(o, () => predicate(x), out var pass)) return;
+                if (pass) o.OnNext(x);
                 else o.OnCompleted();
             }, o.OnError, o.OnCompleted)));
         }
@@ -297,7 +323,7 @@ namespace UniRx
         {
             return Create<T>(o => source.Subscribe(Observer<T>(x =>
             {
-                if (!predicate(x)) return;
+                if (!Call(o, () => predicate(x), out var pass) || !pass) return;
                 o.OnNext(x);
                 o.OnCompleted();
             }, o.OnError, () => o.OnError(new InvalidOperationException("sequence is empty")))));
@@ -519,7 +545,7 @@ namespace UniRx
                             has[index] = true;
                             hasCount++;
                         }
-                        if (hasCount == n) o.OnNext(selector((object[])values.Clone()));
+                        if (hasCount == n && Call(o, () => selector((object[])values.Clone()), out var r)) o.OnNext(r);
                     }, o.OnError, () =>
                     {
                         doneCount++;
@@ -540,7 +566,11 @@ namespace UniRx
                 bool lDone = false, rDone = false;
                 Action drain = () =>
                 {
-                    while (lq.Count > 0 && rq.Count > 0) o.OnNext(selector(lq.Dequeue(), rq.Dequeue()));
+                    while (lq.Count > 0 && rq.Count > 0)
+                    {
+                        if (!Call(o, () => selector(lq.Dequeue(), rq.Dequeue()), out var r)) return;
+                        o.OnNext(r);
+                    }
                     if ((lDone && lq.Count == 0) || (rDone && rq.Count == 0)) o.OnCompleted();
                 };
                 var group = new CompositeDisposable();
