@@ -95,9 +95,10 @@ namespace PlayFab.Internal
 		}
 
 		/// <summary>
-		/// op "add": the crate capsuleId goes into the inventory (one use); method "open": one use of
-		/// the crate instance dropId is spent and its rewards, drawn by weight from the balance data
-		/// (twice with adBonus), go into the inventory and are returned.
+		/// op "add": the crate capsuleId goes into the inventory, with no use count, so the login
+		/// step's consuming of items with uses left passes it by; method "open": one use of the crate
+		/// instance dropId is spent and its rewards, drawn by weight from the balance data (twice with
+		/// adBonus), go into the inventory and are returned.
 		/// </summary>
 		static object LimitedCrateHandler(PlayerRecord player, JObject args)
 		{
@@ -105,7 +106,7 @@ namespace PlayFab.Internal
 			{
 				var crateId = (string) args["capsuleId"];
 				Crate(crateId);
-				var crate = GrantItem(player, crateId, 1);
+				var crate = GrantItem(player, crateId, null);
 				crate.ItemClass = "Crate";
 				return JObject.FromObject(crate);
 			}
