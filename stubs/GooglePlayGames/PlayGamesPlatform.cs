@@ -1,14 +1,15 @@
-// Google Play Games stand-in: sign-in of the device's local player, server auth codes and achievement progress (GooglePlayGames).
+// Google Play Games stand-in: sign-in of the device's local player, server auth codes, achievement progress and the achievements UI, as the active social platform (GooglePlayGames).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames
 {
-	public class PlayGamesPlatform
+	public class PlayGamesPlatform : ISocialPlatform
 	{
 		static PlayGamesPlatform instance;
 		static PlayGamesClientConfiguration configuration;
@@ -18,6 +19,9 @@ namespace GooglePlayGames
 
 		/// <summary>Achievement progress reported, by achievement id (0..100).</summary>
 		public static readonly Dictionary<string, double> Achievements = new Dictionary<string, double>();
+
+		/// <summary>How many times the achievements UI was shown.</summary>
+		public static int AchievementsShown { get; private set; }
 
 		/// <summary>
 		/// For a test: with an error message every sign-in from now on fails with it (and any session
@@ -54,6 +58,7 @@ namespace GooglePlayGames
 		{
 			if (DebugLogEnabled)
 				Debug.Log("PlayGamesPlatform activated, scopes: " + (configuration == null ? "" : string.Join(",", configuration.Scopes.ToArray())));
+			Social.Active = Instance;
 			return Instance;
 		}
 
@@ -109,6 +114,18 @@ namespace GooglePlayGames
 				Achievements[achievementId] = Math.Max(progress, Achievements.ContainsKey(achievementId) ? Achievements[achievementId] : 0);
 			if (callback != null)
 				callback(ok);
+		}
+
+		/// <summary>Shows the achievements to the signed-in player; without a sign-in, only an error is printed.</summary>
+		public void ShowAchievementsUI()
+		{
+			if (!IsAuthenticated())
+			{
+				Debug.Log("PlayGamesPlatform: ShowAchievementsUI can only be called after authentication");
+				return;
+			}
+			AchievementsShown++;
+			Debug.Log("PlayGamesPlatform: achievements shown (" + Achievements.Count + " with progress)");
 		}
 
 		public ISavedGameClient SavedGame
