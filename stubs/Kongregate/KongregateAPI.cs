@@ -1,6 +1,7 @@
-// Kongregate SDK stand-in: the API (a guest player, a portal window that opens nothing) and its analytics, which record and print what they are given.
+// Kongregate SDK stand-in: the API (a guest player until they sign in from the portal window, kept signed in on the device) and its analytics, which record and print what they are given.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 public class KongregateAPI
@@ -24,22 +25,41 @@ public class KongregateAPI
 	{
 		public int WindowsOpened { get; private set; }
 		public bool NativeRendering { get; private set; }
-		public void OpenKongregateWindow() { WindowsOpened++; Debug.Log("Kongregate: open window"); }
+		/// <summary>Opens the portal; a guest signs in there, and on the next frame the login completes.</summary>
+		public void OpenKongregateWindow()
+		{
+			WindowsOpened++;
+			Debug.Log("Kongregate: open window");
+			if (!api.Services.IsGuest())
+				return;
+			File.WriteAllText(UserServices.SignedInFile, "signed in");
+			Debug.Log("Kongregate: the player signed in");
+			EngineLoop.Later(KongregateManager.LoginComplete);
+		}
 		public void ButtonSetNativeRendering(bool enabled) { NativeRendering = enabled; }
 	}
 
 	public class UserServices
 	{
-		/// <summary>Nobody signs in to Kongregate here.</summary>
-		public bool IsGuest() { return true; }
+		/// <summary>The device's sign-in, kept in persistentDataPath.</summary>
+		internal static string SignedInFile { get { return Path.Combine(Application.persistentDataPath, "kongregate-signed-in"); } }
+
+		/// <summary>A guest until the player signs in from the Kongregate window.</summary>
+		public bool IsGuest() { return !File.Exists(SignedInFile); }
 	}
 }
 
-/// <summary>The SDK's events; the API is ready at start, so neither fires.</summary>
+/// <summary>The SDK's events; the API is ready at start, so eventReady never fires; eventLoginComplete fires when the player signs in.</summary>
 public static class KongregateManager
 {
 	public static event Action eventReady;
 	public static event Action eventLoginComplete;
+
+	internal static void LoginComplete()
+	{
+		if (eventLoginComplete != null)
+			eventLoginComplete();
+	}
 }
 
 namespace Kongregate
