@@ -5,7 +5,6 @@ using Adic;
 using AdComm.Command;
 using Platforms;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace AdComm.Tests
@@ -64,19 +63,10 @@ namespace AdComm.Tests
 
 		static double Science() { return GameRun.Resolve<GameModel>().Resources[Resources.GetByCurrency("SC")].Value; }
 
-		/// <summary>The Kongregate button on the Game scene's menu, placed there when the scene lacks it.</summary>
-		static void KongregateButton()
-		{
-			if (UnityEngine.Object.FindObjectOfType<KongregateButtonPresenter>() != null) return;
-			var button = new GameObject("Btn_Kongregate", typeof(RectTransform), typeof(Image), typeof(Button), typeof(KongregateButtonPresenter));
-			button.transform.SetParent(Host.PlayerInput.Find("Menu").transform, false);
-		}
-
 		[Fact]
 		public void SigningInToKongregateGivesTheBonusOnce()
 		{
 			GameRun.Start(dataPath);
-			KongregateButton();
 			var science = Science();
 			GameRun.Play("wait 1", "tap Btn_Kongregate", "wait 1", "tap KongregateModal(Clone)/Btn_SignIn", "wait 1");
 			Assert.Equal(science + 100, Science());
@@ -88,7 +78,6 @@ namespace AdComm.Tests
 			GameRun.Start(dataPath);
 			science = Science();
 			Assert.True(science >= 100);
-			KongregateButton();
 			GameRun.Play("wait 1");
 			Assert.Equal(science, Science());
 		}
