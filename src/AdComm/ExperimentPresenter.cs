@@ -158,7 +158,9 @@ namespace AdComm {
             elemTransform.SetParent(LoopScrollRect.transform);
             elemTransform.localPosition = OFF_SCREEN_POSITION;
             if (elemTransform == activeExperimentsHeader || elemTransform == inactiveExperimentsHeader) {
-                ListSectionHeaderView.SetSubHeaderEnabled(elemTransform.GetComponentInChildren<TMPro.TextMeshProUGUI>(), isScrollingUp);
+                // A header hidden for its emptied section is handed back too, so its text is looked
+                // up on inactive objects as well.
+                ListSectionHeaderView.SetSubHeaderEnabled(elemTransform.GetComponentInChildren<TMPro.TextMeshProUGUI>(true), isScrollingUp);
             } else {
                 var experimentItemView = elemTransform.GetComponent<ExperimentItemView>();
                 experimentItemViewPool.Release(experimentItemView);
