@@ -67,7 +67,8 @@ namespace AdComm {
 
 		private void OnReceivedNews( PlayFab.ClientModels.GetTitleNewsResult news ) {
 			this.NewsItems = news.News;
-			this.LastViewedTimeStamp.Value = this.model.ViewedNewsTime.UtcDateTime;
+			// Forced, as the time is unchanged: its subscribers recount the news that just came.
+			this.LastViewedTimeStamp.SetValueAndForceNotify( this.model.ViewedNewsTime.UtcDateTime );
 		}
 	}
 }
