@@ -16,8 +16,9 @@ public class TriggerService
 
         public static string GetPrefix()
         {
-            // Prepended to a BundleExpired trigger value to form the catalog item id.
-            return "com.kongregate.mobile.adventurecommunist.google.";           
+            // The prefix of every store id, prepended to a BundleExpired trigger value to form the
+            // catalog item id.
+            return AdComm.JsonData.StoreItemData.ANDROID_ID;
         }
     }
 
