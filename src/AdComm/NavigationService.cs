@@ -2,6 +2,7 @@ namespace AdComm {
 	using System.Collections.Generic;
 	using UniRx;
 	using UnityEngine;
+	using UnityEngine.SceneManagement;
 	using Logger = Platforms.Logger.Logger;
 
 	/// <summary>
@@ -95,6 +96,11 @@ namespace AdComm {
 			}
 
 			var modal = Object.Instantiate( prefab ).GetComponent< ModalBase >();
+			// A modal goes with the newest loaded scene, if any: one the Game scene opens as it starts,
+			// before Loading hands it the active scene, must not be unloaded with Loading.
+			if ( SceneManager.sceneCount > 0 ) {
+				SceneManager.MoveGameObjectToScene( modal.gameObject, SceneManager.GetSceneAt( SceneManager.sceneCount - 1 ) );
+			}
 			this.modalPrefabs[ modal ] = prefab;
 			modal.Init( args );
 			return modal;

@@ -55,6 +55,7 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetSceneAt(int index) { return loaded[index]; }
 		public static Scene GetSceneByName(string name) { return loaded.FirstOrDefault(s => s.name == name); }
 		public static Scene GetSceneByBuildIndex(int index) { return loaded.FirstOrDefault(s => s.buildIndex == index); }
+		public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.MoveToScene(scene); }
 
 		public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
 		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Load(sceneBuildIndex, mode); }
