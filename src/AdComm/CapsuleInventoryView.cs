@@ -59,7 +59,8 @@ namespace AdComm
             defaultTitleText = Txt_Status.text;
             openButtonText = Btn_Open.GetComponentInChildren<TextMeshProUGUI>();
             window = GetComponent<Window>();
-            // Close buttons start disabled; nothing in this class re-enables them.
+            // Close buttons start disabled; nothing in this class re-enables them: the window's Intro
+            // animation does as it ends.
             window.CloseBtns.ForEach(x => x.interactable = false);
             uiStateMachine = new StateMachine<uiStates>();
             uiStateMachine.AddState(uiStates.Idle,
