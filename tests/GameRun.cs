@@ -14,16 +14,15 @@ namespace AdComm.Tests
 	/// <summary>The game as the host runs it: a launch from build index 0 through the host's scenes on one device's data folder, frames, and the player's input lines.</summary>
 	public static class GameRun
 	{
-		/// <summary>Launches the game as a new process on this device would: no game data, platform objects, localization or broker subscribers, no replayed events.</summary>
+		/// <summary>Launches the game as a new process on this device would: no game data, platform objects or localization, no replayed events.</summary>
 		public static void Launch(string dataPath)
 		{
 			EngineLoop.Reset(dataPath);
 			ServicesTests.NewDataServiceInstance();
-			// What lives as long as the process starts afresh: the platform objects, the localization and the broker's subscribers.
+			// What lives as long as the process starts afresh: the platform objects and the localization.
 			foreach (var field in new[] { "platformAccount", "platformStore", "platformAd" })
 				typeof(Platforms.Helper).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(LocalizationService).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			((System.Collections.IDictionary)typeof(MessageBroker).GetField("notifiers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessageBroker.Default)).Clear();
 			Resources.Clear();
 			((ReplayBroker)ReplayBroker.Default).Reset();
 			// A new process has no subscribers: an earlier launch's services, left without a quit, hear nothing more.

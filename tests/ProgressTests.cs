@@ -46,11 +46,13 @@ namespace AdComm.Tests
 		public void AMissionsClaimAppliesItsRewardAndTheNextOneFollows()
 		{
 			GameRun.Start(dataPath);
-			var science = Science.Value;
+			var farmers = Model.GeneratorMap[Resources.Get("Farmer")];
 			Resource("Farmer").Value = 10;
+			var yield = farmers.YieldAmount.Value;
 			GameRun.Play("tap Menu/Btn_Unlocks", "wait 1", "tap Potato/Content/Potato Farmer/Btn_Claim", "wait 1");
 
-			Assert.Equal(science + 5, Science.Value);
+			// Its reward: one more potato from each farmer.
+			Assert.Equal(2 * yield, farmers.YieldAmount.Value);
 			Assert.Equal("1/2 claimed", Text("Unlocks(Clone)/Potato/Txt_Unlocked"));
 			// The farmers' one mission is done: the tab goes on with the communes'.
 			Assert.Equal(new[] { "Communal Living" }, PlayerInput.Find("Unlocks(Clone)/Potato/Content").transform.Cast<Transform>().Select(t => t.name));
@@ -118,24 +120,32 @@ namespace AdComm.Tests
 			Restart(path);
 		}
 
+		/// <summary>The game runs that long untouched, in frames of a second.</summary>
+		static void Idle(float seconds)
+		{
+			for (var end = Time.time + seconds; Time.time < end;) EngineLoop.Frame(1f);
+		}
+
 		[Fact]
 		public void TheRatePromptOpensTwoMinutesIntoTheFifthSessionRateOpensTheStoreAndNoIsNeverAgain()
 		{
 			StartBeforeSession(dataPath, 4);
-			GameRun.Play("wait 125");
+			Idle(125);
 			Assert.Null(Shown<RateModal>());
 			Restart(dataPath);
-			GameRun.Play("wait 110");
+			Idle(110);
 			Assert.Null(Shown<RateModal>());
-			GameRun.Play("wait 15", "tap RateModal(Clone)/Btn_Rate", "wait 1");
+			Idle(15);
+			GameRun.Play("tap RateModal(Clone)/Btn_Rate", "wait 1");
 			Assert.Equal(new[] { "market://details?id=com.example.mobile.adventurecommunist.google" }, EngineLoop.OpenedUrls);
 
 			var other = Path.Combine(dataPath, "other-device");
 			StartBeforeSession(other, 5);
-			GameRun.Play("wait 125", "tap RateModal(Clone)/Btn_No", "wait 1");
+			Idle(125);
+			GameRun.Play("tap RateModal(Clone)/Btn_No", "wait 1");
 			Assert.Null(Shown<RateModal>());
 			Restart(other);
-			GameRun.Play("wait 125");
+			Idle(125);
 			Assert.Null(Shown<RateModal>());
 			Assert.Empty(EngineLoop.OpenedUrls);
 		}
@@ -197,14 +207,13 @@ namespace AdComm.Tests
 		[Fact]
 		public void TheHacksPanelSetsAResourceAndItsHardResetWipesBothSavesAndQuits()
 		{
-			GameRun.ServeContent(dataPath, "TitleData.json", "\"EnableHacksCode\": \"\"", "\"EnableHacksCode\": \"red-october\"");
 			GameRun.Start(dataPath);
 			GameRun.Play("tap Menu/Btn_News", "wait 1", "tap Hidden/Btn_0", "tap Hidden/Btn_2", "tap Hidden/Btn_1", "tap Hidden/Btn_3",
-				"tap Hidden/Btn_0", "tap Hidden/Btn_2", "tap Hidden/Btn_1", "tap Hidden/Btn_3", "type CodeRedemtion/Input red-october", "wait 1",
+				"tap Hidden/Btn_0", "tap Hidden/Btn_2", "tap Hidden/Btn_1", "tap Hidden/Btn_3", "type CodeRedemtion/Input motherland", "wait 1",
 				"tap Canvas/Btn_Hacks", "wait 1", "type Hacks/Container/HacksItemView(Clone)/Txt_Quantity 1000000", "tap Hacks/Container/HacksItemView(Clone)/Btn_Set");
 			Assert.Equal(1000000, Resource("Comrade").Value);
 
-			GameRun.Play("wait 61");
+			Idle(61);
 			var player = GameRun.Resolve<PlatformAccount>().LastLoginResult.PlayFabId;
 			Assert.True(PlayerPrefs.HasKey("gameModel"));
 			Assert.True(PlayFabServer.Update(player, p => p.UserData.ContainsKey("gameModel")));
