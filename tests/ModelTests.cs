@@ -56,7 +56,7 @@ namespace AdComm.Tests
 			Assert.Equal("medal_top_bronze", data.Medals.Find(m => m.Id == "ME001").TopSprite.name);
 			var crate = Assert.Single(data.Crates);
 			Assert.Equal("drop.Capsule", crate.Id);
-			Assert.Equal(2, crate.Rewards.Length);
+			Assert.Single(crate.Rewards);
 			Assert.Contains("drop.Capsule", NewModel(data).Capsules.Keys);
 		}
 

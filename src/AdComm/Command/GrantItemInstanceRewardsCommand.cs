@@ -67,7 +67,7 @@ namespace AdComm.Command
 
 					// SC from every bundle is summed into one reward entry, for example 50 and 100
 					// become a single 150.
-					var reward = rewards.FirstOrDefault(r => r.RewardId == "SC");
+					var reward = rewards.FirstOrDefault(r => r.RewardId == Resources.GetByCurrency("SC").Id);
 
 					if(reward == null)
 					{
