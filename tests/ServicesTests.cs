@@ -64,6 +64,8 @@ namespace AdComm.Tests
 		{
 			EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "adcomm-services-test"));
 			ContextRoot.containersData = null;
+			// No start replayed from an earlier test's game reaches this one's services before it starts.
+			((ReplayBroker)ReplayBroker.Default).Reset();
 			NewDataServiceInstance();
 			var json = UnityEngine.Resources.Load<TextAsset>(DataService.GAME_DATA_RESOURCE_PATH).text;
 			new ProcessGameDataCommand().Execute(DataService.Instance, json, (Action<Exception>)(e => { throw e; }));

@@ -61,6 +61,8 @@ public class ViewsTests
 		EngineLoop.Reset(data);
 		// The game loads its data once a run: a fresh start gets a fresh DataService.
 		typeof(DataService).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		// No start replayed from an earlier test's game reaches this one's services before it starts.
+		((ReplayBroker)ReplayBroker.Default).Reset();
 		try
 		{
 			Scenes.Register();
