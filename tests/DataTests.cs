@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace AdComm.Tests
+{
+	/// <summary>The shipped game data at work: the jobs it once stopped, through the Game scene the host builds and the player's input.</summary>
+	public class DataTests : IDisposable
+	{
+		readonly string dataPath = Path.Combine(Path.GetTempPath(), "adcomm-data-" + Guid.NewGuid().ToString("N"));
+
+		public void Dispose()
+		{
+			GameRun.End(dataPath);
+		}
+
+		static string Text(string path) { return Host.PlayerInput.Find(path).GetComponent<TextMeshProUGUI>().text; }
+
+		[Fact]
+		public void HoldingTheBigButtonPastItsFirstUpgradeRaisesTheLevelAndPlayGoesOn()
+		{
+			GameRun.Start(dataPath);
+			var manual = GameRun.Resolve<GameModel>().GeneratorMap[Resources.Get("Potato")];
+			// With a rate of 1 the upgrade would loop for ever instead of failing here.
+			Assert.True(manual.UpgradeRateIncrease > 1);
+			GameRun.Play("hold ManualGenerator/Btn_Activate 25");
+			Assert.Equal(1, manual.UpgradeLevel.Value);
+			Assert.Equal("2", Text("ManualGenerator/Txt_RewardAmount"));
+		}
+
+		[Fact]
+		public void AnAutoclickerDigsPotatoes()
+		{
+			GameRun.Start(dataPath);
+			var model = GameRun.Resolve<GameModel>();
+			model.Resources[Resources.Get("Farmer")].Value = 0;
+			var potatoes = model.Resources[Resources.Get("Potato")];
+			potatoes.Value = 0;
+			GameRun.Resolve<ExperimentRunnerService>().WireExperiment(model.Experiments.Find(e => e.Id == "EX003"), 1);
+			GameRun.Play("wait 5");
+			Assert.Equal(2, potatoes.Value);
+		}
+
+		[Fact]
+		public void AClaimedMissionsRewardIsNotGivenAgainAtTheNextStart()
+		{
+			GameRun.Start(dataPath);
+			var model = GameRun.Resolve<GameModel>();
+			model.Resources[Resources.Get("Farmer")].Value = 10;
+			GameRun.Play("wait 1");
+			var mission = model.Unlocks.Find(u => u.Id == "UN001");
+			GameRun.Resolve<UnlockService>().ClaimUnlock(mission);
+			var science = model.Resources[Resources.Get("Scientist")].Value;
+			var yield = model.GeneratorMap[Resources.Get("Farmer")].YieldAmount.Value;
+			Application.Quit();
+			GameRun.RunUntil(() => EngineLoop.HasQuit);
+
+			GameRun.Start(dataPath);
+			model = GameRun.Resolve<GameModel>();
+			Assert.Equal(AwardState.Claimed, model.Unlocks.Find(u => u.Id == "UN001").State);
+			Assert.Equal(science, model.Resources[Resources.Get("Scientist")].Value);
+			Assert.Equal(yield, model.GeneratorMap[Resources.Get("Farmer")].YieldAmount.Value);
+		}
+
+		[Fact]
+		public void ABoughtSpeedExperimentShortensACompletion()
+		{
+			GameRun.Start(dataPath);
+			var model = GameRun.Resolve<GameModel>();
+			model.Resources[Resources.Get("Scientist")].Value = 10;
+			var farmer = model.GeneratorMap[Resources.Get("Farmer")];
+			var before = farmer.RealCompletionTime.Value;
+			GameRun.Play("tap Menu/Btn_Store", "wait 1", "tap Store(Clone)/Tabs/Tgl_Boost", "wait 1", "tap Boost/Trn_StateContainer/EX002/Btn_Purchase", "wait 1");
+			Assert.Equal(0, model.Resources[Resources.Get("Scientist")].Value);
+			Assert.Equal(before / 2, farmer.RealCompletionTime.Value);
+		}
+
+		[Fact]
+		public void TheStoreShowsTheStarterBundleWithItsPromoCountingDown()
+		{
+			GameRun.Start(dataPath);
+			GameRun.Play("tap Menu/Btn_Store", "wait 1");
+			const string bundle = "Bundles/Content/com.examplepublisher.mobile.adventurecommunist.google.bundle_starter";
+			var first = Text(bundle + "/Txt_TimeRemaining");
+			Assert.StartsWith("23:59:", first);
+			GameRun.Play("wait 2", "tap " + bundle + "/Btn_Info", "wait 1");
+			Assert.NotEqual(first, Text(bundle + "/Txt_TimeRemaining"));
+			Assert.Equal("Starter Bundle", Text("RMBundleModal(Clone)/StoreBundleView/Txt_BundleName"));
+		}
+	}
+}
