@@ -19,6 +19,12 @@ namespace AdComm.Tests
 
 		static string Text(string path) { return Host.PlayerInput.Find(path).GetComponent<TextMeshProUGUI>().text; }
 
+		/// <summary>Buys a boost in the store's Boost panel, as the player does.</summary>
+		static void BuyBoost(string experimentId)
+		{
+			GameRun.Play("tap Menu/Btn_Store", "wait 1", "tap Store(Clone)/Tabs/Tgl_Boost", "wait 1", "tap Boost/Trn_StateContainer/" + experimentId + "/Btn_Purchase");
+		}
+
 		[Fact]
 		public void HoldingTheBigButtonPastItsFirstUpgradeRaisesTheLevelAndPlayGoesOn()
 		{
@@ -39,7 +45,8 @@ namespace AdComm.Tests
 			model.Resources[Resources.Get("Farmer")].Value = 0;
 			var potatoes = model.Resources[Resources.Get("Potato")];
 			potatoes.Value = 0;
-			GameRun.Resolve<ExperimentRunnerService>().WireExperiment(model.Experiments.Find(e => e.Id == "EX003"), 1);
+			model.Resources[Resources.Get("Scientist")].Value = 5;
+			BuyBoost("EX003");
 			GameRun.Play("wait 5");
 			Assert.Equal(2, potatoes.Value);
 		}
@@ -73,7 +80,8 @@ namespace AdComm.Tests
 			model.Resources[Resources.Get("Scientist")].Value = 10;
 			var farmer = model.GeneratorMap[Resources.Get("Farmer")];
 			var before = farmer.RealCompletionTime.Value;
-			GameRun.Play("tap Menu/Btn_Store", "wait 1", "tap Store(Clone)/Tabs/Tgl_Boost", "wait 1", "tap Boost/Trn_StateContainer/EX002/Btn_Purchase", "wait 1");
+			BuyBoost("EX002");
+			GameRun.Play("wait 1");
 			Assert.Equal(0, model.Resources[Resources.Get("Scientist")].Value);
 			Assert.Equal(before / 2, farmer.RealCompletionTime.Value);
 		}
