@@ -89,7 +89,9 @@ namespace PlayFab.Internal
 			{
 				if (!create)
 					throw new PlayFabException(PlayFabErrorCode.AccountNotFound, "User not found");
-				player = new PlayerRecord { PlayFabId = NewId(), Created = DateTime.UtcNow };
+				// A new player starts with each of the title's currencies at its initial deposit (PlayFab/Currencies.json).
+				player = new PlayerRecord { PlayFabId = NewId(), Created = DateTime.UtcNow,
+					VirtualCurrency = JsonConvert.DeserializeObject<Dictionary<string, int>>(File.ReadAllText(Path.Combine(ContentPath, "Currencies.json"))) };
 				player.Logins.Add(loginId);
 				store.Players[player.PlayFabId] = player;
 				created = true;
