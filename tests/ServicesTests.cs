@@ -64,6 +64,8 @@ namespace AdComm.Tests
 		{
 			EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "adcomm-services-test"));
 			ContextRoot.containersData = null;
+			// A new run replays nothing: the last game's GameStartedEvent would reach this game's setup.
+			((ReplayBroker)ReplayBroker.Default).Reset();
 			NewDataServiceInstance();
 			var json = UnityEngine.Resources.Load<TextAsset>(DataService.GAME_DATA_RESOURCE_PATH).text;
 			new ProcessGameDataCommand().Execute(DataService.Instance, json, (Action<Exception>)(e => { throw e; }));
