@@ -26,7 +26,7 @@ namespace AdComm.Tests
 			Resources.Clear();
 			((ReplayBroker)ReplayBroker.Default).Reset();
 			// A new process has no subscribers: an earlier launch's services, left without a quit, hear nothing more.
-			((System.Collections.IDictionary)typeof(MessageBroker).GetField("notifiers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MessageBroker.Default)).Clear();
+			((System.Collections.IDictionary)typeof(MessageBroker).GetField("notifiers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessageBroker.Default)).Clear();
 			ContextRoot.containersData = null;
 			Scenes.Register();
 			EngineLoop.Start(0);
