@@ -62,8 +62,7 @@ namespace AdComm.Tests
 			GameRun.Resolve<UnlockService>().ClaimUnlock(mission);
 			var science = model.Resources[Resources.Get("Scientist")].Value;
 			var yield = model.GeneratorMap[Resources.Get("Farmer")].YieldAmount.Value;
-			Application.Quit();
-			GameRun.RunUntil(() => EngineLoop.HasQuit);
+			GameRun.Quit();
 
 			GameRun.Start(dataPath);
 			model = GameRun.Resolve<GameModel>();

@@ -71,8 +71,7 @@ namespace AdComm.Tests
 			GameRun.Play("wait 1", "tap IndustryCelebrationModal(Clone)/Btn_Click", "wait 1");
 			// The save's time is the load time plus the time played: a load an hour earlier dates it an hour back.
 			GameRun.Resolve<GameModel>().LoadTime -= TimeSpan.FromHours(1);
-			Application.Quit();
-			GameRun.RunUntil(() => EngineLoop.HasQuit);
+			GameRun.Quit();
 
 			GameRun.Start(dataPath);
 			GameRun.RunUntil(() => Shown<WelcomeBackModal>() != null);

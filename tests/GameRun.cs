@@ -61,6 +61,13 @@ namespace AdComm.Tests
 			RunUntil(() => Started() && SceneManager.sceneCount == 1);
 		}
 
+		/// <summary>The player closes the game: Application.Quit, and frames until the save lets the quit go through.</summary>
+		public static void Quit()
+		{
+			Application.Quit();
+			RunUntil(() => EngineLoop.HasQuit);
+		}
+
 		public static void RunUntil(Func<bool> done, float seconds = 10f)
 		{
 			for (var end = Time.time + seconds; Time.time < end && !done();) EngineLoop.Frame(0.1f);

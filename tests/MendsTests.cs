@@ -49,8 +49,7 @@ namespace AdComm.Tests
 			// Saved at quit as an hour ago: the next start catches up an hour, which unlocks Land Labour.
 			var model = GameRun.Resolve<GameModel>();
 			model.LoadTime = model.LoadTime.AddHours(-1);
-			Application.Quit();
-			GameRun.RunUntil(() => EngineLoop.HasQuit);
+			GameRun.Quit();
 			GameRun.Start(dataPath);
 			Assert.NotNull(Shown<IndustryCelebrationModal>());
 			Assert.Null(Shown<WelcomeBackModal>());

@@ -37,8 +37,7 @@ namespace AdComm.Tests
 		/// <summary>The player closes the game, which saves, and starts it again on the same device.</summary>
 		void Restart(string path = null)
 		{
-			Application.Quit();
-			GameRun.RunUntil(() => EngineLoop.HasQuit);
+			GameRun.Quit();
 			GameRun.Start(path ?? dataPath);
 		}
 
@@ -186,8 +185,7 @@ namespace AdComm.Tests
 			GameRun.Start(dataPath);
 			var first = GameRun.Resolve<PlatformAccount>().LastLoginResult.PlayFabId;
 			Resource("Comrade").Value = 777;
-			Application.Quit();
-			GameRun.RunUntil(() => EngineLoop.HasQuit);
+			GameRun.Quit();
 
 			StartOnANewDeviceWithoutGoogle();
 			GameRun.Play("tap Btn_LinkAccount", "wait 1");

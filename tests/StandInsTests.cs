@@ -51,8 +51,7 @@ namespace AdComm.Tests
 		public void ACrateGrantedByTheServerIsStillThereAfterTheNextStartAndOpens()
 		{
 			StartWithACrate();
-			Application.Quit();
-			GameRun.RunUntil(() => EngineLoop.HasQuit);
+			GameRun.Quit();
 
 			GameRun.Start(dataPath);
 			GameRun.Play("wait 2", "tap Menu/Btn_Capsules", "wait 1", "tap Btn_Open", "wait 1");
@@ -73,8 +72,7 @@ namespace AdComm.Tests
 
 			// Signed in, the button opens the window, and a restart finds the player signed in: nothing more.
 			GameRun.Play("tap Btn_Kongregate", "wait 1");
-			Application.Quit();
-			GameRun.RunUntil(() => EngineLoop.HasQuit);
+			GameRun.Quit();
 			GameRun.Start(dataPath);
 			science = Science();
 			Assert.True(science >= 100);

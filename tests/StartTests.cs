@@ -28,8 +28,7 @@ namespace AdComm.Tests
 			var comrades = model.Resources[Resources.Get("Comrade")];
 			comrades.Value = 12345;
 
-			Application.Quit();
-			GameRun.RunUntil(() => EngineLoop.HasQuit);
+			GameRun.Quit();
 
 			GameRun.Start(dataPath);
 			model = GameRun.Resolve<GameModel>();
