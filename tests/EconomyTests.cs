@@ -214,9 +214,9 @@ namespace AdComm.Tests
 			Assert.Equal(5, Amount("Gold").Value);
 			Assert.False(plan.Active.Value);
 			Assert.Equal(plan.Cost, Amount("Scientist").Value);
-			// The refund's celebration is made; it waits behind the LoadingModal that the store's visual controller opened
-			// for the purchase and closes only for store items (seen, left as the game does it).
-			Assert.Contains(UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects(), g => g.name == "ScienceCelebrationModal(Clone)");
+			// The refund's celebration is shown: the LoadingModal that the purchase opened closed as it ended.
+			Assert.Equal("+" + plan.Cost, Find("ScienceCelebrationModal(Clone)/Txt_Reward").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Assert.DoesNotContain(SceneManager.GetActiveScene().GetRootGameObjects(), g => g.name == "LoadingModal(Clone)");
 		}
 
 		[Fact]

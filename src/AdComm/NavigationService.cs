@@ -1,5 +1,8 @@
 namespace AdComm {
 	using System.Collections.Generic;
+	using System.Linq;
+	using Adic;
+	using Platforms;
 	using UniRx;
 	using UnityEngine;
 	using UnityEngine.SceneManagement;
@@ -31,8 +34,36 @@ namespace AdComm {
 
 		private readonly Logger logger;
 
+		[Inject]
+		private IPlatformStore platformStore;
+
+		[Inject]
+		private DataService dataService;
+
 		public NavigationService() {
 			this.logger = Logger.GetLogger( this );
+		}
+
+		/// <summary>
+		/// The loading modal a purchase opens (StoreItemServiceVisualController) closes on its failure
+		/// or with the rewards of a store item of the balance data; a purchase of any other item (an
+		/// experiment bought by its id) ends with its success, so the loading modal closes then. A
+		/// container that binds no store makes no purchases.
+		/// </summary>
+		[Inject]
+		private void PostConstruct() {
+			if ( this.platformStore == null ) {
+				return;
+			}
+
+			this.platformStore.OnPurchaseSuccess
+				.Where( ev => !this.dataService.Store.Any( data => data.ItemId == ev.Item.ItemId ) )
+				.Subscribe( _ => {
+					this.DropDestroyed();
+					foreach ( var modal in this.modals.OfType< LoadingModal >().ToList() ) {
+						modal.CloseModal( Unit.Default );
+					}
+				} );
 		}
 
 		/// <summary>
