@@ -308,9 +308,10 @@ namespace UnityEngine
 		public Vector3 eulerAngles { get { return localEulerAngles; } set { localEulerAngles = value; } }
 		public Vector3 position
 		{
-			get { return parentField == null ? localPosition : parentField.position + localPosition; }
-			set { localPosition = parentField == null ? value : value - parentField.position; }
+			get { return parentField == null ? localPosition + RootOrigin() : parentField.position + localPosition; }
+			set { localPosition = parentField == null ? value - RootOrigin() : value - parentField.position; }
 		}
+		internal virtual Vector3 RootOrigin() { return Vector3.zero; }
 		public Transform parent { get { return parentField; } set { SetParent(value); } }
 		public Transform root { get { var t = this; while (t.parentField != null) t = t.parentField; return t; } }
 		public int childCount { get { return children.Count; } }
@@ -383,10 +384,14 @@ namespace UnityEngine
 					var ps = p.rect.size;
 					size = new Vector2(size.x + ps.x * (anchorMax.x - anchorMin.x), size.y + ps.y * (anchorMax.y - anchorMin.y));
 				}
+				else if (IsScreen) size = new Vector2(Screen.width, Screen.height);
 				else if (anchorMin != anchorMax) size = new Vector2(size.x + Screen.width * (anchorMax.x - anchorMin.x), size.y + Screen.height * (anchorMax.y - anchorMin.y));
 				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
 			}
 		}
+		// A root Canvas is the screen, as in Unity: the screen's size, centred on it.
+		bool IsScreen { get { return parentField == null && gameObject.GetComponent<Canvas>() != null; } }
+		internal override Vector3 RootOrigin() { return IsScreen ? new Vector3(Screen.width / 2f, Screen.height / 2f, 0) : Vector3.zero; }
 		public void GetWorldCorners(Vector3[] corners)
 		{
 			var r = rect;
