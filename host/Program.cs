@@ -39,6 +39,8 @@ namespace AdComm.Host
 			}
 			if (frames == int.MaxValue && seconds == float.MaxValue) seconds = 10f;
 
+			// The device the engine stand-in reports runs in English (Application.systemLanguage): its culture.
+			Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
 			EngineLoop.Reset();
 			if (offline) Application.internetReachability = NetworkReachability.NotReachable;
 			Scenes.Register();
