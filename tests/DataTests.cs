@@ -52,6 +52,22 @@ namespace AdComm.Tests
 		}
 
 		[Fact]
+		public void WithTheRunAllBoostHoldingTheBigButtonWorksTheOtherManualGenerators()
+		{
+			GameRun.Start(dataPath);
+			var model = GameRun.Resolve<GameModel>();
+			// The land survey shows at 500 potatoes and unlocks at 50 comrades.
+			model.Resources[Resources.Get("Potato")].Value = 500;
+			GameRun.Play("wait 0.2");
+			model.Resources[Resources.Get("Comrade")].Value = 50;
+			model.Resources[Resources.Get("Scientist")].Value = 25;
+			BuyBoost("EX007");
+			GameRun.Play("wait 1", "tap Store(Clone)/Btn_Close", "wait 1", "hold ManualGenerator/Btn_Activate 2");
+			Assert.Equal(0, model.Resources[Resources.Get("Scientist")].Value);
+			Assert.True(model.Resources[Resources.Get("Land")].Value > 0);
+		}
+
+		[Fact]
 		public void AClaimedMissionsRewardIsNotGivenAgainAtTheNextStart()
 		{
 			GameRun.Start(dataPath);

@@ -159,6 +159,8 @@ namespace AdComm.Tests
 			Amount("Potato").Value = 100;
 			GameRun.Play("wait 0.2");
 			Assert.True(commune.Unlocked.Value.Has(UnlockState.Unlocked));
+			// Its row is in view: it is New no more.
+			Assert.False(commune.Unlocked.Value.Has(UnlockState.New));
 			Assert.Equal(1, unlocks);
 			Assert.Null(Shown<IndustryCelebrationModal>());
 

@@ -264,16 +264,18 @@ namespace AdComm.Tests
 			GameRun.Start(dataPath);
 			Assert.Equal(1, Model.Stats["Game.Sessions.Total"].Value);
 			AppStore.Pays = true;
-			GameRun.Play("tap Menu/Btn_Store", "wait 1", "tap Tabs/Tgl_Gold", "wait 1",
-				"tap Gold/Content/com.examplepublisher.mobile.adventurecommunist.google.gold_small/Btn_Purchase", "wait 2");
+			GameRun.Play("tap Menu/Btn_Store", "wait 1",
+				"tap Bundles/Content/com.examplepublisher.mobile.adventurecommunist.google.bundle_starter/Btn_Purchase", "wait 2");
 			Assert.Equal(1, Model.Stats["Store.Bundle.Purchased"].Value);
-			Assert.Equal(99, Model.Stats["Store.RealMoney.Spent"].Value);
-			Assert.Equal(50, Model.Stats["Store.Gold.Purchased"].Value);
+			Assert.Equal(499, Model.Stats["Store.RealMoney.Spent"].Value);
+			Assert.Equal(200, Model.Stats["Store.Gold.Purchased"].Value);
+			// The bundle's two rewards, gold and the Tractor, each have their modal.
+			Assert.Equal(2, SceneManager.GetActiveScene().GetRootGameObjects().Count(g => g.name == "PurchaseModal(Clone)"));
 
 			Restart();
 			Assert.Equal(2, Model.Stats["Game.Sessions.Total"].Value);
 			Assert.Equal(1, Model.Stats["Store.Bundle.Purchased"].Value);
-			Assert.Equal(50, Model.Stats["Store.Gold.Purchased"].Value);
+			Assert.Equal(200, Model.Stats["Store.Gold.Purchased"].Value);
 		}
 
 		[Fact]

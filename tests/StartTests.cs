@@ -23,6 +23,9 @@ namespace AdComm.Tests
 			GameRun.Start(dataPath);
 			var model = GameRun.Resolve<GameModel>();
 			Assert.NotEmpty(DataService.Instance.Resources);
+			// A fresh player has the TV buttons and the top bar's store button: no tutorial runs in this build.
+			Host.PlayerInput.Find("Tv/TvButtons/Btn_Propaganda");
+			Host.PlayerInput.Find("Topbar/Btn_Store");
 			foreach (var resource in DataService.Instance.Resources)
 				Assert.True(model.Resources.ContainsKey(Resources.Get(resource.Id)), resource.Id);
 			var comrades = model.Resources[Resources.Get("Comrade")];
