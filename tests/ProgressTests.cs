@@ -79,7 +79,7 @@ namespace AdComm.Tests
 		}
 
 		[Fact]
-		public void PrestigeResetsTheResourcesPutsThePiggyBankIntoScienceAndRaisesTheRank()
+		public void PrestigeResetsTheResourcesPutsThePiggyBankIntoScienceAndRaisesTheRankAndTheGoldSkipKeepsTheResources()
 		{
 			GameRun.Start(dataPath);
 			Resource("Potato").Value = 100;
@@ -95,6 +95,21 @@ namespace AdComm.Tests
 			Assert.Equal(0, Model.PiggyBank.Value);
 			Assert.Equal(2, Model.PrestigeTier.Value);
 			GameRun.Play("wait 3");
+			Assert.Equal("2", Text("RankUpCelebrationModal(Clone)/Txt_CurrentRankValue"));
+
+			// Short of rank 3's medals with science in the piggy bank, the window travels back, or skips the reset for the gold experiment's 50 gold.
+			GameRun.Play("tap RankUpCelebrationModal(Clone)/Btn_Click", "wait 1", "tap ScienceCelebrationModal(Clone)/Btn_Click", "wait 1");
+			Model.PiggyBank.Value = 10;
+			Resource("Potato").Value = 100;
+			PlayFabServer.Update(Player().PlayFabId, p => p.VirtualCurrency["GO"] = 100);
+			Resource("Gold").Value = 100;
+			science = Science.Value;
+			GameRun.Play("tap Menu/Btn_Prestige", "wait 1", "tap PrestigeView/Btn_PrestigeButton", "wait 1",
+				"tap PrestigeConfirmModal(Clone)/Go_ButtonTravelBack/Btn_SkipButton", "wait 3");
+			Assert.Equal(50, Player().VirtualCurrency["GO"]);
+			Assert.Equal(50, Resource("Gold").Value);
+			Assert.True(Resource("Potato").Value >= 100);
+			Assert.Equal(science + 10, Science.Value);
 			Assert.Equal("2", Text("RankUpCelebrationModal(Clone)/Txt_CurrentRankValue"));
 		}
 
