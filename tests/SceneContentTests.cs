@@ -54,13 +54,16 @@ namespace AdComm.Tests
 			PlayFabServer.Update(GameRun.Resolve<PlatformAccount>().LastLoginResult.PlayFabId, p => p.VirtualCurrency["GO"] = 100);
 			GameRun.Resolve<GameModel>().Resources[gold].Value = 100;
 
-			// The science pack, bought with gold, celebrates the science.
+			// The science pack, bought with gold, celebrates the science and half of it, rounded up, goes to the piggy bank.
 			GameRun.Play("tap Menu/Btn_Store", "wait 1");
 			GameRun.Play(BuyIn("Science"), "wait 1");
 			var science = Shown<ScienceCelebrationModal>();
 			Assert.NotNull(science);
 			Assert.Equal(LocalizationService.Instance.TranslateToken("science.purchased"), science.Txt_Title.text);
 			Assert.Null(Shown<LoadingModal>());
+			Assert.Equal(13, GameRun.Resolve<GameModel>().PiggyBank.Value);
+			Assert.True(science.RewardGo.activeSelf);
+			Assert.Equal("+13 next rank", science.Txt_ResetBonus.text);
 
 			// A real-money purchase fails unpaid, with its popup.
 			GameRun.Play("tap ScienceCelebrationModal(Clone)/Btn_Click", "wait 1", BuyIn("Gold"), "wait 1");
