@@ -68,5 +68,52 @@ namespace AdComm.Tests
 			Assert.Equal(LocalizationService.Instance.TranslateToken("error.update.required.title"), PopupHeader());
 			Assert.False(GameRun.Started());
 		}
+
+		[Fact]
+		public void GameDataThatCannotBeReadStopsAtTheDownloadErrorPopupAndALaterInitDownloadsAgain()
+		{
+			var server = Path.Combine(dataPath, "server");
+			var badBalance = Path.Combine(dataPath, "bad-balance");
+			Directory.CreateDirectory(dataPath);
+			File.WriteAllText(badBalance + ".txt", "not json");
+			foreach (var replaced in new[]
+			{
+				// The title data lacks the balance key that the data config names.
+				new[] { "\"GameBalanceKey\": \"GameBalance\"", "\"GameBalanceKey\": \"Missing\"" },
+				// The data config is a list, not the config model.
+				new[] { "\"DataConfig\": {", "\"DataConfig\": \"[]\", \"Unused\": {" },
+				// The balance data is not JSON.
+				new[] { "\"resource\": \"Data/StandaloneGameData\"", "\"resource\": \"" + badBalance + "\"" },
+			})
+			{
+				if (Directory.Exists(server)) Directory.Delete(server, true);
+				GameRun.ServeContent(dataPath, "TitleData.json", replaced[0], replaced[1]);
+				GameRun.Launch(dataPath);
+				GameRun.RunUntil(() => PopupHeader() != null);
+				Assert.Equal(LocalizationService.Instance.TranslateToken("error.data.downloading.title"), PopupHeader());
+			}
+
+			// No data was loaded: another Init downloads again, and fails again.
+			var completed = false;
+			Exception failed = null;
+			DataService.Instance.Init(() => completed = true, e => failed = e);
+			GameRun.RunUntil(() => failed != null);
+			Assert.False(completed);
+		}
+
+		[Fact]
+		public void StartReachesTheGameWithoutReadOnlyDataAndASecondInitDuringTheDownloadWaitsForTheData()
+		{
+			GameRun.Launch(dataPath);
+			GameRun.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameRoot>() != null);
+			// The login payload carries no read-only user data.
+			GameRun.Resolve<Platforms.PlayFabWrapper>().StandardLoginRequestParams.GetUserReadOnlyData = false;
+			GameRun.RunUntil(() => GameRun.Resolve<Platforms.PlatformAccount>().IsLoggedIn);
+			// The import's download of the game data is under way.
+			var generators = -1;
+			DataService.Instance.Init(() => generators = DataService.Instance.Generators.Count, e => { });
+			GameRun.RunUntil(GameRun.Started);
+			Assert.True(generators > 0);
+		}
 	}
 }

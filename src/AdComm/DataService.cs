@@ -129,8 +129,8 @@ namespace AdComm
         }
 
         /// <summary>
-        /// Runs the download only once; later calls complete at once, even if the first attempt
-        /// failed or is still running.
+        /// Runs the download once: a call during it is answered when it ends, a call after it
+        /// completes at once, and a call after a failed download starts a new one.
         /// </summary>
         public void Init(Action onComplete, Action<Exception> onError)
         {
@@ -140,10 +140,14 @@ namespace AdComm
                 return;
             }
 
+            if (this.onComplete != null)
+            {
+                this.onComplete += onComplete;
+                this.onError += onError;
+                return;
+            }
+
             logger.Debug("Initializing...");
-            // Set before the download starts, so a second call during the download reports
-            // completion early.
-            initialized = true;
 
             this.onError = onError;
             this.onComplete = () =>
@@ -153,8 +157,9 @@ namespace AdComm
             };
 
             // Completion comes through this.onComplete so the log line is written before the
-            // caller's callback.
-            GetGameData().AsSingleUnitObservable().Subscribe(_ => this.onComplete(), this.onError);
+            // caller's callback. Only loaded data marks the service initialized; a failure clears
+            // this.onComplete, so the next call downloads again.
+            GetGameData().AsSingleUnitObservable().Subscribe(_ => { initialized = true; this.onComplete(); }, exception => { this.onComplete = null; this.onError(exception); });
         }
 
         private IObservable<Unit> GetGameData()
@@ -166,7 +171,7 @@ namespace AdComm
                 Action<Exception> commandErrorWrapper = (exception) =>
                 {
                     WipeCachedGameData();
-                    onError(exception);
+                    observer.OnError(exception);
                 };
 
                 // Retry(2) re-subscribes up to two more times, so the cloud script and title data
@@ -174,12 +179,12 @@ namespace AdComm
                 return GetGameDataStream().Retry(2).Subscribe(
                     (json) =>
                     {
-                        // Completion is signalled even if processing reported an error through the
-                        // wrapper.
+                        // An error reported through the wrapper has ended the stream, so the
+                        // completion below is not passed on.
                         processGameDataCommand.Execute(this, json, commandErrorWrapper);
                         observer.OnNext(Unit.Default);
                         observer.OnCompleted();
-                    }, onError);
+                    }, observer.OnError);
             });
         }
 
@@ -209,7 +214,7 @@ namespace AdComm
                     {
                         titleDataConfig = JsonWrapper.DeserializeObject<TitleDataConfigModel>(result.FunctionResult.ToString());
                     }
-                    catch (NullReferenceException exception)
+                    catch (Exception exception)
                     {
                         observer.OnError(exception);
                         observer.OnCompleted();
@@ -259,7 +264,7 @@ namespace AdComm
                                 observer.OnNext(data);
                                 observer.OnCompleted();
                             }
-                            catch (ZlibException exception)
+                            catch (Exception exception)
                             {
                                 observer.OnError(exception);
                             }

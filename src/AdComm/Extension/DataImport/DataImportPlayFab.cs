@@ -200,7 +200,7 @@ namespace AdComm.Extension.DataImport
         private void ProcessUserData ( Dictionary<string , UserDataRecord> data )
         {
             UserDataRecord record;
-            // A missing or null user data set is allowed here, unlike in the read-only data below.
+            // A missing or null user data set is allowed here, as in the read-only data below.
             if ( data != null && data.TryGetValue ( "gameModel" , out record ) )
             {
                 var bytes = Convert.FromBase64String ( record.Value );
@@ -216,7 +216,7 @@ namespace AdComm.Extension.DataImport
             UserDataRecord record;
             // Each flag is read with Boolean.Parse, so a stored value other than true or false
             // throws.
-            if ( data.TryGetValue ( "hacks" , out record ) )
+            if ( data != null && data.TryGetValue ( "hacks" , out record ) )
             {
                 ReplayBroker
                     .Default
@@ -227,7 +227,7 @@ namespace AdComm.Extension.DataImport
             }
 
             UserDataRecord bypassRecord;
-            if ( data.TryGetValue ( "bypassFTUE" , out bypassRecord ) &&
+            if ( data != null && data.TryGetValue ( "bypassFTUE" , out bypassRecord ) &&
                  Boolean.Parse ( bypassRecord.Value ) )
             {
                 ReplayBroker
@@ -238,7 +238,7 @@ namespace AdComm.Extension.DataImport
             UserDataRecord hardReset;
             // When a hard reset is flagged, its hold is not released, so loading waits on the
             // modal and the reset command.
-            if ( data.TryGetValue ( "hardReset" , out hardReset ) && Boolean.Parse ( hardReset.Value ) )
+            if ( data != null && data.TryGetValue ( "hardReset" , out hardReset ) && Boolean.Parse ( hardReset.Value ) )
             {
                 // The modal arguments are title, body, button text, action and two flags, in the
                 // same order as the Lockout call.
