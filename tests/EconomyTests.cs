@@ -108,6 +108,18 @@ namespace AdComm.Tests
 		}
 
 		[Fact]
+		public void ARebootRequestedDuringASaveResetsTheDataServiceOnceTheSaveEnds()
+		{
+			GameRun.Start(dataPath);
+			var external = DataService.Instance.ExternalData;
+			GameRun.Resolve<AdComm.Service.Save.SaveService>().Save(null);
+			GameRun.Resolve<ICommandDispatcher>().Dispatch<RebootCommand>();
+			GameRun.RunUntil(() => Shown<SceneRootLoading>() != null);
+			GameRun.RunUntil(() => GameRun.Started() && SceneManager.sceneCount == 1);
+			Assert.NotSame(external, DataService.Instance.ExternalData);
+		}
+
+		[Fact]
 		public void BuyingTakesTheCostOrShowsThePriceCheckWithItsColoursAndTheModifierBuysTenOrTwentyFivePercent()
 		{
 			GameRun.Start(dataPath);

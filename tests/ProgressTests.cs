@@ -237,6 +237,17 @@ namespace AdComm.Tests
 		}
 
 		[Fact]
+		public void AWipeWhoseRemoteResetFailsStillCompletes()
+		{
+			GameRun.Start(dataPath);
+			// The game server no longer knows the logged-in player, so the remote reset fails.
+			File.Delete(Path.Combine(dataPath, PlayFabServer.DataFileName));
+			var wiped = false;
+			GameRun.Resolve<AdComm.Service.Save.SaveService>().Wipe(() => wiped = true);
+			GameRun.RunUntil(() => wiped);
+		}
+
+		[Fact]
 		public void AMissingLocalizationTokenShowsMarkedAndADownloadedTableReplacesTheTexts()
 		{
 			var table = Path.Combine(dataPath, "downloaded-english");

@@ -136,6 +136,33 @@ namespace AdComm.Tests
 		}
 
 		[Fact]
+		public void InitializingTheModelAgainKeepsOneEntryPerAdAndExperiment()
+		{
+			LoadData();
+			var game = StartGame();
+			var ads = game.Model.Ads.Count;
+			var experiments = game.Model.Experiments.Count;
+			game.InitializeGameModel.Execute(game.Model);
+			Assert.Equal(ads, game.Model.Ads.Count);
+			Assert.Equal(experiments, game.Model.Experiments.Count);
+		}
+
+		[Fact]
+		public void ActiveTimePlayedCountsTheClockOnceWhateverTheStartsDelivered()
+		{
+			LoadData();
+			var game = StartGame();
+			var active = game.Model.Stats["Game.TimePlayed.Active"];
+			var total = game.Model.Stats["Game.TimePlayed.Total"];
+			ReplayBroker.Default.Publish(new GameController.GameStartedEvent());
+			var activeBefore = active.Value;
+			var totalBefore = total.Value;
+			Run(2f);
+			Assert.True(total.Value > totalBefore);
+			Assert.Equal(total.Value - totalBefore, active.Value - activeBefore, 3);
+		}
+
+		[Fact]
 		public void QuitIsCancelledUntilTheGameIsSavedAndThenGoesThrough()
 		{
 			LoadData();

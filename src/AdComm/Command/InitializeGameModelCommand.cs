@@ -16,8 +16,7 @@ namespace AdComm.Command
         
         public void Execute(GameModel gameModel)
         {
-            // Clearing first lets the model be initialised again. Ads and Experiments are not
-            // cleared, so calling this twice duplicates them.
+            // Clearing first lets the model be initialised again.
             gameModel.Resources.Clear();
             gameModel.Generators.Clear();
             gameModel.GeneratorMap.Clear();
@@ -25,6 +24,8 @@ namespace AdComm.Command
             gameModel.Stats.Clear();
             gameModel.Medals.Clear();
             gameModel.Unlocks.Clear();
+            gameModel.Ads.Clear();
+            gameModel.Experiments.Clear();
             
             for (int index = 0; index < Resources.ResourceList.Count; index++)
             {

@@ -20,8 +20,8 @@ namespace AdComm.Command
 		}
 
 		/// <summary>
-		/// If a save is in progress, the reboot waits for it to complete. Only the immediate path
-		/// calls DataService.Instance.Reset.
+		/// If a save is in progress, the reboot waits for it to complete. Either way the reboot
+		/// resets DataService.Instance first.
 		/// </summary>
 		public override void Execute (params object[] parameters)
 		{
@@ -30,13 +30,13 @@ namespace AdComm.Command
 			if (saveService.IsSaving) {
 				saveService.SaveComplete += Reboot;
 			} else {
-				DataService.Instance.Reset ();
 				Reboot ();
 			}
 
 		}
 
 		private void Reboot() {
+			DataService.Instance.Reset ();
 			for (int i = 0; i < SceneManager.sceneCount; i++) {
 				var scene = SceneManager.GetSceneAt (i);
 

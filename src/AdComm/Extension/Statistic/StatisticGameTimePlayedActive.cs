@@ -14,17 +14,17 @@ namespace AdComm.Extension.Statistic
         {
             service.Model.Stats.Add(Key, value);
 
-            // ReplayBroker also delivers game-started events published before wiring. Each event
-            // adds another timer subscription, and these are not added to service.Disposables.
-            ReplayBroker.Default.Receive<GameController.GameStartedEvent>().Subscribe(_ =>
+            // ReplayBroker also delivers game-started events published before wiring. Only the
+            // first starts the count, and its timer subscription goes to service.Disposables.
+            ReplayBroker.Default.Receive<GameController.GameStartedEvent>().Take(1).Subscribe(_ =>
             {
-                OnGameStarted(service.Timer);
+                OnGameStarted(service.Timer).AddTo(service.Disposables);
             }).AddTo(service.Disposables);
         }
 
-        private void OnGameStarted(IObservable<TimeSpan> timer)
+        private IDisposable OnGameStarted(IObservable<TimeSpan> timer)
         {
-            timer.Subscribe(v =>
+            return timer.Subscribe(v =>
             {
                 value.Value += v.TotalSeconds;
             });

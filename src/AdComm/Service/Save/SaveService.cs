@@ -180,7 +180,8 @@ namespace AdComm.Service.Save {
                 }
             }
 
-            Observable.WhenAll(commands.ToArray()).Subscribe(_ => onComplete());
+            // A failed wipe completes too, as a failed save flushes, so the caller goes on.
+            Observable.WhenAll(commands.ToArray()).Subscribe(_ => onComplete(), _ => onComplete());
         }
 
         public void Dispose() {
