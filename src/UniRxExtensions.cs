@@ -352,29 +352,32 @@ public static class UniRxExtensions
         scheduler = scheduler ?? Scheduler.DefaultSchedulers.TimeBasedOperations;
         retryOnError = retryOnError ?? (e => true);
 
-        // attempt lives outside Defer, so it is shared by every subscriber of the returned
-        // sequence and is never reset after success.
-        var attempt = 0;
-        // The first subscription is immediate. The next one waits strategy(1) = 2 s, then
-        // strategy(2) = 4 s, and so on; strategy(0) is never used. Items are wrapped as
-        // notifications. Errors rejected by retryOnError become an OnError notification, which
-        // Retry does not see. Accepted errors are rethrown so that Retry subscribes again.
-        var ret = Observable.Defer (() => (attempt++ == 0 ? @this : @this.DelaySubscription (strategy (attempt - 1), scheduler))
-                .Select (Notification.CreateOnNext<T>)
-                .Catch ((Exception ex) => (!retryOnError (ex)) ? Observable.Return (Notification.CreateOnError<T> (ex)) : Observable.Throw<Notification<T>> (ex)));
-
-        // A negative count retries without limit for every error that retryOnError accepts.
-        if (retryCount >= 0)
+        // attempt lives inside the outer Defer, so each subscriber of the returned sequence
+        // counts its own attempts from zero.
+        return Observable.Defer (() =>
         {
-            ret = ret.Retry (retryCount);
-        }
-        else
-        {
-            ret = ret.Retry ();
-        }
+            var attempt = 0;
+            // The first subscription is immediate. The next one waits strategy(1) = 2 s, then
+            // strategy(2) = 4 s, and so on; strategy(0) is never used. Items are wrapped as
+            // notifications. Errors rejected by retryOnError become an OnError notification, which
+            // Retry does not see. Accepted errors are rethrown so that Retry subscribes again.
+            var ret = Observable.Defer (() => (attempt++ == 0 ? @this : @this.DelaySubscription (strategy (attempt - 1), scheduler))
+                    .Select (Notification.CreateOnNext<T>)
+                    .Catch ((Exception ex) => (!retryOnError (ex)) ? Observable.Return (Notification.CreateOnError<T> (ex)) : Observable.Throw<Notification<T>> (ex)));
 
-        // Unwraps the notifications. A wrapped error ends the output with that exception.
-        return ret.Dematerialize ();
+            // A negative count retries without limit for every error that retryOnError accepts.
+            if (retryCount >= 0)
+            {
+                ret = ret.Retry (retryCount);
+            }
+            else
+            {
+                ret = ret.Retry ();
+            }
+
+            // Unwraps the notifications. A wrapped error ends the output with that exception.
+            return ret.Dematerialize ();
+        });
     }
 
     /// <summary>
@@ -400,8 +403,8 @@ public static class UniRxExtensions
     /// <typeparam name="TSource">Source object type.</typeparam>
     public static IObservable<TSource> TakeUntil<TSource>(this IObservable<TSource> source, Func<TSource, bool> predicate)
     {
-        // Inclusive: the item that satisfies predicate is emitted before completion. Only OnNext
-        // is passed on from source; its errors and completion are not forwarded.
+        // Inclusive: the item that satisfies predicate is emitted before completion. The source's
+        // errors and completion are forwarded.
         return Observable.Create<TSource> (o =>
         {
             return source.Subscribe (x =>
@@ -411,7 +414,7 @@ public static class UniRxExtensions
                 {
                     o.OnCompleted ();
                 }
-            });
+            }, o.OnError, o.OnCompleted);
         });
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using GooglePlayGames;
+using GooglePlayGames.BasicApi;
+using GooglePlayGames.BasicApi.SavedGame;
 using Platforms;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -98,6 +100,21 @@ namespace AdComm.Tests
 			account.OnLogin.Subscribe(r => late = r);
 
 			Assert.Same(results[0], late);
+		}
+
+		[Fact]
+		public void ASavedGameReadThatFailsCompletesWithNoData()
+		{
+			var google = new GooglePlayWrapper();
+			google.Init();
+			google.Authenticate(() => { }, null);
+			ISavedGameMetadata save = null;
+			google.OpenFile("save", default(DataSource), default(ConflictResolutionStrategy), r => save = r.Metadata);
+			google.SignOut();
+			GooglePlayWrapper.SavedGameResult? read = null;
+			google.ReadBinaryData(save, r => read = r);
+			Assert.Equal(SavedGameRequestStatus.AuthenticationError, read.Value.Status);
+			Assert.Empty(read.Value.Bytes);
 		}
 
 		[Fact]

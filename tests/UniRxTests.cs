@@ -30,6 +30,34 @@ public class UniRxTests
     }
 
     [Fact]
+    public void TakeUntilAPredicatePassesOnTheSourcesCompletionAndError()
+    {
+        var completing = new Subject<int>();
+        var completed = false;
+        completing.TakeUntil(x => x > 5).Subscribe(_ => { }, () => completed = true);
+        completing.OnNext(1);
+        completing.OnCompleted();
+        Assert.True(completed);
+
+        var failing = new Subject<int>();
+        System.Exception error = null;
+        failing.TakeUntil(x => x > 5).Subscribe(_ => { }, e => error = e);
+        failing.OnError(new System.InvalidOperationException());
+        Assert.IsType<System.InvalidOperationException>(error);
+    }
+
+    [Fact]
+    public void RetryWithBackoffStartsEachSubscriberWithoutDelay()
+    {
+        EngineLoop.Reset();
+        var retrying = Observable.Return(1).RetryWithBackoff(3);
+        var seen = new List<int>();
+        retrying.Subscribe(seen.Add);
+        retrying.Subscribe(seen.Add);
+        Assert.Equal(new[] { 1, 1 }, seen);
+    }
+
+    [Fact]
     public void HoldControllerReportsOnlyOnceEveryHeldKeyIsReleased()
     {
         EngineLoop.Reset();

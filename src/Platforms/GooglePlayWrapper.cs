@@ -101,6 +101,8 @@ namespace Platforms {
 
         public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameResult> onComplete) {
             PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(metadata, (status, bytes) => {
+                // A failed read passes null data; the result carries an empty array instead.
+                bytes = bytes ?? new byte[0];
                 logger.Debug("ReadBinaryData status=[{0}], bytes.Length=[{1}]", status, bytes.Length);
                 onComplete(new SavedGameResult(status, metadata, bytes));
             });

@@ -108,7 +108,8 @@ namespace GooglePlayGames.BasicApi.SavedGame
 		{
 			if (!signedIn())
 			{
-				completedCallback(SavedGameRequestStatus.AuthenticationError, new byte[0]);
+				// A failed read passes no data, as the plugin does.
+				completedCallback(SavedGameRequestStatus.AuthenticationError, null);
 				return;
 			}
 			var file = PathOf(metadata.Filename);

@@ -57,6 +57,11 @@ namespace UniRx
             return source.Subscribe(Observer(onNext, Rethrow, onCompleted));
         }
 
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted)
+        {
+            return source.Subscribe(Observer(onNext, onError, onCompleted));
+        }
+
         // ------------------------------------------------------------ factories
 
         public static IObservable<T> Create<T>(Func<IObserver<T>, IDisposable> subscribe)
