@@ -292,7 +292,7 @@ namespace AdComm {
 
             // Only send the OnGoingInBackground if this is not the first Start/Unpause after login
             disposables.Add(MainThreadDispatcher.OnApplicationPauseAsObservable()
-                .Concat(MainThreadDispatcher.OnApplicationFocusAsObservable().Select(v => !v))
+                .Merge(MainThreadDispatcher.OnApplicationFocusAsObservable().Select(v => !v))
                 .DistinctUntilChanged()
                 .Where(v => v).Subscribe(OnGoingToBackground));
 

@@ -27,7 +27,7 @@ namespace AdComm {
 
 			// Once the app is paused or un-focused (comes back after being paused or un-focused) clear all existing notifications
 			Observable.EveryApplicationPause()
-				.Concat( Observable.EveryApplicationFocus().Select( v => !v ) )
+				.Merge( Observable.EveryApplicationFocus().Select( v => !v ) )
 				.DistinctUntilChanged()
 				.Subscribe( this.ScheduleNotifications ).AddTo( this.disposables );
 		}

@@ -25,7 +25,7 @@ namespace AdComm {
 				.Subscribe( _ => {
 					// Once the game has started, track when the app is paused or un-focused and when it comes back
 					Observable.EveryApplicationPause()
-						.Concat( Observable.EveryApplicationFocus().Select( v => !v ) )
+						.Merge( Observable.EveryApplicationFocus().Select( v => !v ) )
 						.DistinctUntilChanged()
 						.Subscribe( this.OnPauseEvent ).AddTo( this.disposables );
 				} ).AddTo( this.disposables );

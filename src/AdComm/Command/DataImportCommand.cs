@@ -53,6 +53,7 @@ namespace AdComm.Command {
 			// finishes means it is never called.
 			Observable.Concat(observableList)
 				.AsSingleUnitObservable()
+				.DoOnError(_ => timerDisposable.Dispose())
 				.Subscribe(_ => {
 					timerDisposable.Dispose();
 					if (postProcessCommand != null) {

@@ -12,11 +12,10 @@ namespace AdComm.Analytic.Kongregate
         {
             this.service = service;
 
-            // Every offerwall credit sends an Adjust event. This subscription is not added to the
-            // service's disposables, so it lives as long as the ad source does.
+            // Every offerwall credit sends an Adjust event, until the service is disposed.
             service.Ad.OfferWallCreditsReceived.Subscribe(_ =>
                 service.SendAdjustEvent(service.GetAdjustToken(ADJUST_KEY))
-            );
+            ).AddTo(service.Disposables);
         }
     }
 }
