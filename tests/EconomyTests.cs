@@ -214,6 +214,8 @@ namespace AdComm.Tests
 			GameRun.Play("wait 1", "tap ExperimentResetModal(Clone)/ExperimentItemView/Btn_Purchase", "wait 1");
 			Assert.Equal(5, ServerBalance("GO"));
 			Assert.Equal(5, Amount("Gold").Value);
+			// The experiment researched in gold is started as one researched in science.
+			Assert.Equal(1, model.Experiments.First(e => e.Id == "EX157").ActiveCount);
 			Assert.False(plan.Active.Value);
 			Assert.Equal(plan.Cost, Amount("Scientist").Value);
 			// The refund's celebration is shown: the LoadingModal that the purchase opened closed as it ended.

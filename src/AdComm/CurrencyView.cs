@@ -83,7 +83,7 @@ namespace AdComm
       // every language change.
       OnLocalizationChanged ( LocalizationService.Instance );
 
-      LocalizationService.Instance.LocalizationChangedSecond.Subscribe ( OnLocalizationChanged );
+      LocalizationService.Instance.LocalizationChangedSecond.Subscribe ( OnLocalizationChanged ).AddTo ( this );
     }
 
     private void OnQtyChanged ( double qty )

@@ -81,6 +81,7 @@ namespace AdComm
 
         private void TrackExperiment(ExperimentModel experiment)
         {
+            experimentDisposable.Dispose();
             experimentDisposable = experiment.TimeRemaining.Subscribe(x =>
             {
                 // Remaining time as a fraction of lifetime times active count. 30 left of a 60

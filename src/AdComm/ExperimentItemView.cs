@@ -125,8 +125,8 @@ namespace AdComm {
         }
 
         /// <summary>
-        /// Called each time data is wired. The Active subscription made just below is removed again
-        /// by the Clear further down.
+        /// Called each time data is wired; WireData has already cleared the earlier wiring's
+        /// subscriptions.
         /// </summary>
         void OnDataWired(ExperimentModel experiment) {
             ViewModel.Experiment.Active
@@ -153,10 +153,6 @@ namespace AdComm {
                 Img_Icon.sprite = IconService.LargeIcon(experiment.IconKey);
             }
 
-            // Clear disposes everything added so far, including the Active binding above and the
-            // onBecameActive hook from WireData. Only the Unlocked binding survives until the next
-            // wiring.
-            dataWiredDisposables.Clear();
             experiment.Unlocked.Subscribe(gameObject.SetActive).AddTo(dataWiredDisposables);
 
             if (Txt_Description!=null) {

@@ -65,7 +65,7 @@ namespace AdComm {
             } else {
                 // dispatch to buy
                 void OnPurchased(PurchaseEvent evt) {
-                    ResearchComplete.OnNext(Experiment);
+                    OnResearchComplete();
                 }
 
                 // Purchase failures are ignored; the caller gets no signal.

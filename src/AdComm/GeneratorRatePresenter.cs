@@ -38,7 +38,7 @@ namespace AdComm
 
             if (Icn_Resource != null)
             {
-                Icn_Resource.sprite = icon.SmallIcon(generator.ResourceType);
+                Icn_Resource.sprite = icon.SmallIcon(generator.Generate.Resource);
             }
 
             if (Txt_Generator != null)

@@ -254,7 +254,10 @@ namespace AdComm
                     // disposables stay alive.
                     this.completionTimeDisposables.Clear();
                     this.Img_Progress.fillAmount = 1f;
-                    this.Txt_TimeRemaining.text = string.Empty;
+                    if (this.Txt_TimeRemaining != null)
+                    {
+                        this.Txt_TimeRemaining.text = string.Empty;
+                    }
                     this.Img_BarberPole.gameObject.SetActive(true);
                 }).AddTo(this.disposables);
 

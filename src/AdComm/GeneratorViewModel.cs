@@ -101,6 +101,7 @@ namespace AdComm {
         //we want to dispose all observers when the view is destroyed
         public void Dispose() {
             disposables.Dispose();
+            UnlockDisposables.Dispose();
             qtyChangedDisposable.Dispose();
         }
 

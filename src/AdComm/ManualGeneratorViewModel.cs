@@ -30,12 +30,13 @@ namespace AdComm {
                     .ToArray();
             }
 
+            // Sets the starting generator from the Potato group straight away; the current group,
+            // once one is chosen, replaces it below.
+            OnResourceChanged(Resources.Get("Potato").Group);
+
             Game.CurrentResourceGroup
                 .Subscribe(OnResourceChanged)
                 .AddTo(disposables);
-
-            // Sets the starting generator from the Potato group straight away.
-            OnResourceChanged(Resources.Get("Potato").Group);
 
             MessageBroker.Default.Receive<GeneratorRunnerService.GeneratorCompleteEvent>()
                 .Where(evt => evt.Generator == CurrentGenerator.Value)

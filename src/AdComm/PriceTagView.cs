@@ -33,6 +33,7 @@ namespace AdComm
 		private string defaultCostOfText;
 
 		private List<CostItemView> costItemViewList = new List<CostItemView>();
+		private readonly CompositeDisposable costDisposables = new CompositeDisposable();
 
 		private void Start()
 		{
@@ -48,6 +49,7 @@ namespace AdComm
 			Icn_Heading.gameObject.SetActive(false);
 
 			presenter.OnNewCost.Subscribe(OnNewCost).AddTo(gameObject);
+			costDisposables.AddTo(gameObject);
 			presenter.Heading.Subscribe((string heading) =>
 			{
 				Txt_Heading.gameObject.SetActive(!string.IsNullOrEmpty(heading));
@@ -114,6 +116,7 @@ namespace AdComm
 		private void OnNewCost(List<CostItemModel> costs)
 		{
 			gameObject.SetActive(true);
+			costDisposables.Clear();
 			costItemViewList.ForEach(x => x.gameObject.SetActive(false));
 			for (int i = 0; i < costs.Count; i++)
 			{
@@ -121,16 +124,16 @@ namespace AdComm
 				CostItemModel cost = costs[i];
 				view.Img_ResourceIcon.sprite = iconService.SmallIcon(cost.Resource);
 				view.gameObject.SetActive(true);
-				// Quantity subscriptions end with the item view but Color subscriptions end with
-				// the panel, so a later cost list adds to them rather than replacing them.
+				// The reused item views outlive a cost list, so its subscriptions end when the next
+				// list arrives.
 				cost.Quantity.Subscribe((double qty) =>
 				{
 					view.Txt_Value.text = qty.CurrencyString();
-				}).AddTo(view.gameObject);
+				}).AddTo(costDisposables);
 				cost.Color.Subscribe(x =>
 				{
 					view.Txt_Value.color = x;
-				}).AddTo(gameObject);
+				}).AddTo(costDisposables);
 
 				Btn_Buy.gameObject.SetActive(true);
 			}

@@ -25,9 +25,9 @@ namespace AdComm
     {
       this.Inject();
       
-      // StartWith(false) keeps the panel hidden until a hacks event arrives. The value passed on
-      // is this component's enabled flag, not anything carried in the event.
-      ReplayBroker.Default.Receive<HacksEvent>().Select(evt => enabled).StartWith(false).Subscribe(OnHacksEvent).AddTo(gameObject);
+      // StartWith(false) keeps the panel hidden until a hacks event arrives; the event's flag then
+      // shows or hides it.
+      ReplayBroker.Default.Receive<HacksEvent>().Select(evt => evt.Enabled).StartWith(false).Subscribe(OnHacksEvent).AddTo(gameObject);
       Btn_HardReset.onClick.AsObservable().Subscribe(_ => OnHardReset());
     }
 

@@ -93,12 +93,12 @@ namespace AdComm
                 view.transform.SetParent(this.Trn_Container);
                 view.transform.localScale = Vector3.one;
                 view.Img_ResourceIcon.sprite = this.iconService.SmallIcon(c.Resource);
-                // Tied to the row's lifetime, so the subscription ends when the row is destroyed
+                // Tied to the row's lifetime, so the subscriptions end when the row is destroyed
                 // on the next rebuild.
                 c.Quantity.Subscribe(qty => { view.Txt_Value.text = qty.CurrencyString(); })
                     .AddTo(view.gameObject);
                 c.Color.Subscribe(x => { view.Txt_Value.color = x; })
-                    .AddTo(this.gameObject);
+                    .AddTo(view.gameObject);
                 this.Btn_Buy.gameObject.SetActive(true);
             }
         }

@@ -48,7 +48,7 @@ namespace AdComm
             }
             else
             {
-                gameModel.Flags[FlagKeyToMonitor] = GameModel.FLAG_OFF;
+                SetInteractable(gameModel.Flags[FlagKeyToMonitor]);
             }
         }
 
