@@ -51,6 +51,11 @@ namespace AdComm
                 .AddTo(gameObject);
         }
 
+        private void OnDestroy()
+        {
+            sidebarAnimatorMonitor.Dispose();
+        }
+
         private void OnCurrencyChanged(string resourceGroup)
         {
             // Iterating backwards keeps indices valid as released views are detached.

@@ -102,6 +102,7 @@ namespace AdComm
         {
             this.ViewModel.Dispose();
             this.disposables.Dispose();
+            this.completionTimeDisposables.Dispose();
         }
 
         private void OnDataUnwired()

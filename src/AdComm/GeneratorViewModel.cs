@@ -95,6 +95,7 @@ namespace AdComm {
             }
 
             disposables.Clear();
+            UnlockDisposables.Clear();
             qtyChangedDisposable.Dispose();
         }
 

@@ -152,6 +152,7 @@ namespace AdComm
             // The view disposes its own view model, so it must not be shared with another view.
             ViewModel.Dispose();
             disposables.Dispose();
+            burstSequence.Kill();
         }
 
         private void PlayAnimationAndSfx()

@@ -154,6 +154,7 @@ namespace AdComm
         public void Dispose()
         {
             disposables.Dispose();
+            qtyDisposables.Dispose();
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,6 +9,7 @@ namespace AdComm
     {
         public Button Btn_Hacks;
         public GameObject Go_Hacks;
+        private IDisposable clickDisposable = Disposable.Empty;
         void Start()
         {
             gameObject.SetActive(false);
@@ -15,7 +17,8 @@ namespace AdComm
             ReplayBroker.Default.Receive<HacksEvent>().Select(evt => evt.Enabled).Subscribe((e) =>
             {
                 gameObject.SetActive(e);
-                Btn_Hacks.OnClickAsObservable().Subscribe(_ =>
+                clickDisposable.Dispose();
+                clickDisposable = Btn_Hacks.OnClickAsObservable().Subscribe(_ =>
                 {
                     Go_Hacks.SetActive(e);
                 }).AddTo(gameObject);

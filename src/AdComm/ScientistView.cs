@@ -125,10 +125,10 @@ namespace AdComm
 
             this.Txt_PlayFabId.GetComponent<Selectable>().OnPointerClickAsObservable()
                 .Subscribe(_ => this.OnPlayFabIdClicked());
-            // Uses the label's current text as the format on each login, so the {0} placeholder is
-            // only there for the first login.
+            // The label's authored text is the format for every login.
+            var playFabIdFormat = this.Txt_PlayFabId.text;
             this.platformAccount.OnLogin
-                .SubscribeToText(this.Txt_PlayFabId, v => string.Format(this.Txt_PlayFabId.text, v.PlayFabId))
+                .SubscribeToText(this.Txt_PlayFabId, v => string.Format(playFabIdFormat, v.PlayFabId))
                 .AddTo(this.gameObject);
         }
 

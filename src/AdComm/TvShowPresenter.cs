@@ -32,6 +32,10 @@ public class TvShowPresenter : MonoBehaviour {
         this.conditions = conditions;
     }
 
+    private void OnDestroy() {
+        Destroy(materialInstance);
+    }
+
     private void OnEnable() {
         if (conditions == null) return;
 
