@@ -102,6 +102,7 @@ namespace AdComm
         {
             this.ViewModel.Dispose();
             this.disposables.Dispose();
+            this.completionTimeDisposables.Dispose();
         }
 
         private void OnDataUnwired()
@@ -254,7 +255,10 @@ namespace AdComm
                     // disposables stay alive.
                     this.completionTimeDisposables.Clear();
                     this.Img_Progress.fillAmount = 1f;
-                    this.Txt_TimeRemaining.text = string.Empty;
+                    if (this.Txt_TimeRemaining != null)
+                    {
+                        this.Txt_TimeRemaining.text = string.Empty;
+                    }
                     this.Img_BarberPole.gameObject.SetActive(true);
                 }).AddTo(this.disposables);
 

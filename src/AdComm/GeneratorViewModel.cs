@@ -95,12 +95,14 @@ namespace AdComm {
             }
 
             disposables.Clear();
+            UnlockDisposables.Clear();
             qtyChangedDisposable.Dispose();
         }
 
         //we want to dispose all observers when the view is destroyed
         public void Dispose() {
             disposables.Dispose();
+            UnlockDisposables.Dispose();
             qtyChangedDisposable.Dispose();
         }
 
