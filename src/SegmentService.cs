@@ -60,9 +60,9 @@ public class SegmentService {
                 return prestigeService.CurrentTier.Select(x => Compare<double>(triggerData.Operator, x.Rank, triggerData.Value));
 
             case SegmentModel.SegmentTriggerData.ESegmentType.DaysSinceLastSpend:
-                // The stat value is taken as ticks and floored to whole days, e.g. 1.9 days counts
-                // as 1.
-                return model.Stats["Store.LastSpend.Date"].Select(x => Compare(triggerData.Operator, Math.Floor(new TimeSpan((long)x).TotalDays), triggerData.Value));
+                // The stat holds the last spend time in UTC ticks; the days since then are floored
+                // to whole days, e.g. 1.9 days counts as 1.
+                return model.Stats["Store.LastSpend.Date"].Select(x => Compare(triggerData.Operator, Math.Floor(new TimeSpan(DateTime.UtcNow.Ticks - (long)x).TotalDays), triggerData.Value));
 
             case SegmentModel.SegmentTriggerData.ESegmentType.NumberOfPurchases:
                 return model.Stats["Store.Bundle.Purchased"].Select(x => Compare(triggerData.Operator, x, triggerData.Value));

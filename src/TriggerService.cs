@@ -114,7 +114,11 @@ public class TriggerService
             case ETriggerType.BundleExpired:
                 var prefix = TriggerData.GetPrefix();
                 var item = storeService.AllCatalogItems.FirstOrDefault(x => x.ItemId == prefix + triggerData.Value);
-                return item.Purchased.Select(x => x == true);
+                if (item != null)
+                {
+                    return item.Purchased.Select(x => x == true);
+                }
+                break;
 
             case ETriggerType.MedalCount:
                 if (double.TryParse(triggerData.Value, out threshold))
@@ -142,7 +146,8 @@ public class TriggerService
                 return Observable.Return(true);
         }
 
-        // Unparseable values and unhandled types, UTCTime included, stay false forever.
+        // Unparseable values, bundles missing from the catalog and unhandled types, UTCTime
+        // included, stay false forever.
         return Observable.Return(false);
     }
 

@@ -17,21 +17,22 @@ public class UnclaimedMedals : MonoBehaviour {
 	/// </summary>
 	static ReactiveProperty<bool> unclaimedMedals = new ReactiveProperty<bool>();
 	static IObservable<bool> unclaimedMedalsObservable; 
+	// The latest badge's game model, which a reboot replaces; a claim counts what it still holds.
+	static AdComm.GameModel gameModel;
 
 	void Start() {
+		this.Inject();
+		gameModel = container.Resolve<AdComm.GameModel>();
 		if (null == unclaimedMedalsObservable) {
-			this.Inject();
-			var gameModel = container.Resolve<AdComm.GameModel>();
-
 			// DistinctUntilChanged keeps the badge event from firing again when the value is set
 			// to the same value.
 			unclaimedMedalsObservable = unclaimedMedals.DistinctUntilChanged();
 			unclaimedMedals.Value = gameModel.Medals.Exists(medal => medal.State == AdComm.AwardState.Unlocked);
 
 			// These broker subscriptions are never disposed and last for the whole app session;
-			// any claim clears the flag even if other medals stay unclaimed.
+			// a claim clears the flag only when no other medal stays unclaimed.
 			MessageBroker.Default.Receive<AdComm.MedalService.UnlockEvent>().Subscribe(_ => unclaimedMedals.Value = true);
-			MessageBroker.Default.Receive<AdComm.MedalService.ClaimEvent>().Subscribe(_ => unclaimedMedals.Value = false);
+			MessageBroker.Default.Receive<AdComm.MedalService.ClaimEvent>().Subscribe(_ => unclaimedMedals.Value = gameModel.Medals.Exists(medal => medal.State == AdComm.AwardState.Unlocked));
 		}
 		
 		unclaimedMedalsObservable.Subscribe(v => { OnUnclaimedMedals.Invoke(v); }).AddTo(gameObject);

@@ -18,21 +18,22 @@ public class UnclaimedUnlocks : MonoBehaviour {
 	/// </summary>
 	static ReactiveProperty<bool> unclaimedUnlocks = new ReactiveProperty<bool>();
 	static IObservable<bool> unclaimedUnlocksObservable;
+	// The latest badge's game model, which a reboot replaces; a claim counts what it still holds.
+	static AdComm.GameModel gameModel;
 
 	void Start() {
+		this.Inject();
+		gameModel = container.Resolve<AdComm.GameModel>();
 		if(null == unclaimedUnlocksObservable) {
-			this.Inject();
-			var gameModel = container.Resolve<AdComm.GameModel>();
-
 			// DistinctUntilChanged keeps the badge event from firing again when the value is set
 			// to the same value.
 			unclaimedUnlocksObservable = unclaimedUnlocks.DistinctUntilChanged();
 			unclaimedUnlocks.Value = gameModel.Unlocks.Exists(unlock => unlock.State == AdComm.AwardState.Unlocked);
 
-			// These broker subscriptions live for the whole app session; any single claim clears
-			// the flag.
+			// These broker subscriptions live for the whole app session; a claim clears the flag
+			// only when no other unlock stays unclaimed.
 			MessageBroker.Default.Receive<AdComm.UnlockService.UnlockEvent>().Subscribe(_ => unclaimedUnlocks.Value = true);
-			MessageBroker.Default.Receive<AdComm.UnlockService.ClaimEvent>().Subscribe(_ => unclaimedUnlocks.Value = false);
+			MessageBroker.Default.Receive<AdComm.UnlockService.ClaimEvent>().Subscribe(_ => unclaimedUnlocks.Value = gameModel.Unlocks.Exists(unlock => unlock.State == AdComm.AwardState.Unlocked));
 		}
 
 		unclaimedUnlocksObservable.Subscribe(v => { OnUnclaimedUnlocks.Invoke(v); }).AddTo(gameObject);

@@ -119,6 +119,22 @@ namespace AdComm.Tests
 		}
 
 		[Fact]
+		public void StepsOnATargetNotYetRegisteredAreSkippedAndTheTutorialGoesOn()
+		{
+			StartGame(null);
+			var block = AddTutorial("Tut01");
+			var setActive = block.gameObject.AddComponent<AdcommSetActive>();
+			setActive.Object = "Btn_Missing";
+			block.CommandList.Add(setActive);
+			var setInteractable = block.gameObject.AddComponent<AdcommSetButtonInteractable>();
+			setInteractable.Object = "Btn_Missing";
+			block.CommandList.Add(setInteractable);
+			SetFlag(block, "FTUE_First");
+			Frames(5);
+			Assert.Equal(1, model.Flags["FTUE_First"]);
+		}
+
+		[Fact]
 		public void CompletedTutorialIsNotStartedAgain()
 		{
 			StartGame(null);

@@ -23,6 +23,8 @@ namespace AdComm.Tests
 			foreach (var field in new[] { "platformAccount", "platformStore", "platformAd" })
 				typeof(Platforms.Helper).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(LocalizationService).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(UnclaimedMedals).GetField("unclaimedMedalsObservable", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(UnclaimedUnlocks).GetField("unclaimedUnlocksObservable", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Resources.Clear();
 			((ReplayBroker)ReplayBroker.Default).Reset();
 			// A new process has no subscribers: an earlier launch's services, left without a quit, hear nothing more.
@@ -32,16 +34,35 @@ namespace AdComm.Tests
 			EngineLoop.Start(0);
 		}
 
-		/// <summary>Ends a test's game: destroys everything, forgets the replayed events, deletes the device's data folder and serves the shipped content again.</summary>
+		/// <summary>Ends a test's game: destroys everything, forgets the replayed events, deletes the device's data folder and serves the shipped content and Resources again.</summary>
 		public static void End(string dataPath)
 		{
 			EngineLoop.Reset(dataPath);
 			((ReplayBroker)ReplayBroker.Default).Reset();
 			Directory.Delete(dataPath, true);
 			PlayFabServer.ContentPath = shippedContent;
+			EngineLoop.ResourcesPath = shippedResources;
 		}
 
 		static readonly string shippedContent = PlayFabServer.ContentPath;
+		static readonly string shippedResources = EngineLoop.ResourcesPath;
+
+		/// <summary>The game loads a copy of its Resources, kept in the data folder, with texts of its balance data replaced, each followed by its replacement.</summary>
+		public static void ServeData(string dataPath, params string[] replacements)
+		{
+			var resources = Path.Combine(dataPath, "Resources");
+			foreach (var dir in Directory.GetDirectories(shippedResources, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(dir.Replace(shippedResources, resources));
+			foreach (var file in Directory.GetFiles(shippedResources, "*", SearchOption.AllDirectories)) File.Copy(file, file.Replace(shippedResources, resources));
+			var data = Path.Combine(resources, "Data/StandaloneGameData.json");
+			var text = File.ReadAllText(data);
+			for (var i = 0; i < replacements.Length; i += 2)
+			{
+				Assert.Contains(replacements[i], text);
+				text = text.Replace(replacements[i], replacements[i + 1]);
+			}
+			File.WriteAllText(data, text);
+			EngineLoop.ResourcesPath = resources;
+		}
 
 		/// <summary>The game server serves a copy of its content, kept in the data folder, with one text replaced in one file.</summary>
 		public static void ServeContent(string dataPath, string file, string from, string to)

@@ -13,12 +13,10 @@ namespace AdComm.Tests
 	{
 		readonly string dataPath = Path.Combine(Path.GetTempPath(), "adcomm-mends-" + Guid.NewGuid().ToString("N"));
 		readonly string serverContent = PlayFabServer.ContentPath;
-		readonly string resourcesPath = EngineLoop.ResourcesPath;
 
 		public void Dispose()
 		{
 			PlayFabServer.ContentPath = serverContent;
-			EngineLoop.ResourcesPath = resourcesPath;
 			GameRun.End(dataPath);
 		}
 
@@ -89,16 +87,15 @@ namespace AdComm.Tests
 		[Fact]
 		public void StoreItemTriggeredByAnExpiredBundleDoesNotStopTheStart()
 		{
-			var resources = Path.Combine(dataPath, "Resources");
-			foreach (var dir in Directory.GetDirectories(resourcesPath, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(dir.Replace(resourcesPath, resources));
-			foreach (var file in Directory.GetFiles(resourcesPath, "*", SearchOption.AllDirectories)) File.Copy(file, file.Replace(resourcesPath, resources));
-			var data = Path.Combine(resources, "Data/StandaloneGameData.json");
-			File.WriteAllText(data, File.ReadAllText(data).Replace("\"Triggers\": [], \"TriggerDelay\": 0, \"Segments\": null",
-				"\"Triggers\": [{\"Type\": \"BundleExpired\", \"Operator\": \"==\", \"Value\": \"science_small\"}], \"TriggerDelay\": 0, \"Segments\": null"));
-			EngineLoop.ResourcesPath = resources;
+			// Each item without triggers waits for a bundle of the catalog, or for one the catalog doesn't hold.
+			GameRun.ServeData(dataPath, "\"Triggers\": [], \"TriggerDelay\": 0, \"Segments\": null",
+				"\"Triggers\": [{\"Type\": \"BundleExpired\", \"Operator\": \"==\", \"Value\": \"science_small\"}, {\"Type\": \"BundleExpired\", \"Operator\": \"==\", \"Value\": \"no_such_bundle\"}], \"TriggerDelay\": 0, \"Segments\": null");
 			GameRun.Start(dataPath);
-			var gold = GameRun.Resolve<StoreItemService>().Catalog.First(i => i.ItemId.EndsWith(".gold_small"));
+			var store = GameRun.Resolve<StoreItemService>();
+			var gold = store.Catalog.First(i => i.ItemId.EndsWith(".gold_small"));
 			Assert.False(gold.IsActive.Value);
+			store.AllCatalogItems.First(i => i.ItemId.EndsWith(".science_small")).Purchased.Value = true;
+			Assert.True(gold.IsActive.Value);
 		}
 
 		[Fact]

@@ -95,9 +95,9 @@ namespace AdComm
 					continue;
 				}
 
-				// The run count only goes up for crates under their cap. A crate reaching
-				// LowerRunCount always drops; otherwise RollDice decides.
-				if (++capsule.CurrentRunCount.Value >= capsule.BaseData.LowerRunCount || RollDice(capsule))
+				// The run count only goes up for crates under their cap. From LowerRunCount on,
+				// RollDice decides.
+				if (++capsule.CurrentRunCount.Value >= capsule.BaseData.LowerRunCount && RollDice(capsule))
 				{
 					if (!playFab.IsClientLoggedIn())
 					{

@@ -164,7 +164,7 @@ namespace AdComm
             // A missing "Statistic" key leaves ConditionId null.
             conditionJson.TryGetValue("Statistic", out conditionModel.ConditionId);
             string thresholdToken; if (!conditionJson.TryGetValue("Threshold", out thresholdToken)) thresholdToken = "0";
-            conditionModel.Threshold = Convert.ToDouble(thresholdToken);
+            conditionModel.Threshold = Convert.ToDouble(thresholdToken, System.Globalization.CultureInfo.InvariantCulture);
 
             return conditionModel;
         }

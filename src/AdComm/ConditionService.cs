@@ -158,7 +158,7 @@ namespace AdComm
                 case ConditionModel.EConditionType.GeneratorUpgradeLevel:
                 {
                     return Model.GeneratorMap[condition.ResourceModel].UpgradeLevel
-                        .Select(v => v < threshold);
+                        .Select(v => v >= threshold);
                 }
 
                 case ConditionModel.EConditionType.GeneratorUnlocked:
@@ -288,14 +288,14 @@ namespace AdComm
 
                 case ConditionModel.EConditionType.GeneratorComplete:
                 {
-                    // This reports the completions still remaining over the original threshold.
-                    // With a threshold of 4 it gives 0.75, 0.5 and 0.25, then ends when the count
+                    // This reports the completions done over the original threshold. With a
+                    // threshold of 4 it gives 0.25, 0.5, 0.75 and 1, then ends when the count
                     // reaches 0.
                     return MessageBroker.Default.Receive<GeneratorRunnerService.GeneratorCompleteEvent>()
                         .Where(evt => evt.Generator.ResourceType == condition.ResourceModel)
                         .Select(_ => threshold -= 1)
-                        .TakeWhile(v => v > 0)
-                        .Select(v => (float)(v / condition.Threshold));
+                        .TakeUntil(v => v <= 0)
+                        .Select(v => 1f - (float)(v / condition.Threshold));
                 }
 
                 case ConditionModel.EConditionType.GeneratorUpgradeLevel:

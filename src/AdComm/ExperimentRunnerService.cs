@@ -346,7 +346,7 @@ namespace AdComm {
 
 		void RemoveExperimentPayoutMultiplierBonus(ExperimentModel experiment, ExperimentRewardModel reward, int rewardMultiplier) {
 			for(int i = 0; i < reward.Resources.Count; i++) {
-				var generator = generators[reward.Resources[i]];
+				var generator = generators.TryGetValue(reward.Resources[i]);
 				try {
 					generator.RemovePayoutMultiplier(experiment.RewardPool, reward.Value * rewardMultiplier);
 				} catch(NullReferenceException) {
@@ -362,8 +362,8 @@ namespace AdComm {
 
 		void RemoveExperimentSpeedMultiplierBonus(ExperimentModel experiment, ExperimentRewardModel reward, int rewardMultiplier) {
 			for(int i = 0; i < reward.Resources.Count; i++) {
-				var generator = generators[reward.Resources[i]];
-				generator.RemoveSpeedMultiplier((float)reward.Value * rewardMultiplier);
+				var generator = generators.TryGetValue(reward.Resources[i]);
+				if(generator != null) generator.RemoveSpeedMultiplier((float)reward.Value * rewardMultiplier);
 			}
 
 			if(experiment.Lifespan == ExperimentModel.ELifespan.Permanent) {
@@ -390,7 +390,7 @@ namespace AdComm {
 
 		void RemoveExperimentBaseOutputBonus(ExperimentModel experiment, ExperimentRewardModel reward, int rewardMultiplier) {
 			for(int i = 0; i < reward.Resources.Count; i++) {
-				var generator = generators[reward.Resources[i]];
+				var generator = generators.TryGetValue(reward.Resources[i]);
 				try {
 					generator.RemoveGenerationQty(reward.Value * rewardMultiplier);
 				} catch(NullReferenceException) {

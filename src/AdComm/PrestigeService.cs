@@ -62,10 +62,13 @@ namespace AdComm {
                 .AddTo(disposables);
 
 		    prestigeTier.Subscribe(tier => {
-				// Tiers are matched by their Rank field, not by list position.
+				// Tiers are matched by their Rank field, not by list position. At the highest rank
+				// the next tier is the current one, which views read as the top rank.
 				CurrentTier.Value = models.FirstOrDefault(m => m.Rank == tier);
-				NextTier.Value = models.FirstOrDefault(m => m.Rank == tier + 1);
+				NextTier.Value = models.FirstOrDefault(m => m.Rank == tier + 1) ?? CurrentTier.Value;
 				NextTierRequirement.Value = NextTier.Value.Medals;
+				// The readiness below skips a span of zero, so at the highest rank it is cleared here.
+				if (NextTier.Value == CurrentTier.Value) PrestigeReady.Value = false;
 
 			}).AddTo(disposables);
 

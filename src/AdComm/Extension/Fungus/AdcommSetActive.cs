@@ -25,12 +25,13 @@ namespace AdComm.Extension.Fungus
 		{
 			// find the element by key string
 			UnityEngine.GameObject target = TutorialTarget.Get(this.Object, true);
-			if(Child >= 0)
+			if(null != target && Child >= 0)
 			{
 				target = target.transform.GetChild(Child).gameObject;
 			}
+			// A missing target is logged by the lookup and skipped, so the tutorial goes on.
 			// Forcing a canvas update applies the layout change before the next command runs.
-			target.SetActive(IsSetActive);
+			if(null != target) target.SetActive(IsSetActive);
 
 			//HACK for fungus that doesn't  update  properly shouldn't need this after updating fungus
 			Canvas.ForceUpdateCanvases();

@@ -22,14 +22,14 @@ namespace AdComm.Extension.Fungus
 		{
 			// find the element by key string
 			UnityEngine.GameObject target = TutorialTarget.Get(this.Object, true);
-			if(Child >= 0)
+			if(null != target && Child >= 0)
 			{
 				target = target.transform.GetChild(Child).gameObject;
 			}
 
-			// A missing Button only logs an error. The step still continues, so the tutorial does
-			// not stall.
-			Button button = target.GetComponent<Button>();
+			// A missing target or Button only logs an error. The step still continues, so the
+			// tutorial does not stall.
+			Button button = null != target ? target.GetComponent<Button>() : null;
 			if(null != button)
 			{
 				button.interactable = this.IsSetInteractable;
