@@ -51,7 +51,7 @@ public class SegmentService {
 
         // CombineLatest emits only after every trigger has produced a value, and the segment is
         // active only when all of them are true.
-        Observable.CombineLatest(observables).Subscribe(x => segment.IsActive.Value = x.All(y => y == true));
+        Observable.CombineLatest(observables).Subscribe(x => segment.IsActive.Value = x.All(y => y == true)).AddTo(disposables);
     }
 
     private IObservable<bool> MonitorTriggerInternal(SegmentModel.SegmentTriggerData triggerData) {

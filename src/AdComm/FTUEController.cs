@@ -65,7 +65,7 @@ namespace AdComm
 				.Subscribe(_ =>
 				{
 					BypassFtueInBuilds = true;
-				});
+				}).AddTo(this);
 
 			// When bypassed, the flags are set as if the tutorials were done and this object is
 			// switched off; setup below still runs.
@@ -95,11 +95,11 @@ namespace AdComm
 			if(!TutorialIsRunning && QueuedTutorials.Count > 0 && CanStartTutorial(QueuedTutorials[0]))
 			{
                 TutorialAnimator.ResetTrigger("TimeOut");
-                // Dropping inactive tutorials can empty the queue, so the count is checked again
-                // before starting.
+                // Dropping inactive tutorials can empty the queue or change its head, so both are
+                // checked again before starting.
                 ClearDisabledTutorials();
 
-				if (QueuedTutorials.Count > 0)
+				if (QueuedTutorials.Count > 0 && CanStartTutorial(QueuedTutorials[0]))
 				{
 					// The started tutorial stays in the queue until CompleteTutorial removes it,
 					// so the debug listing skips it.

@@ -95,6 +95,7 @@ namespace AdComm {
 
 		public void ClaimMedal( MedalModel medal, Action onSuccess = null, Action onFailure = null ) {
 			if ( medal.State != AwardState.Unlocked ) {
+				if ( onFailure != null ) onFailure();
 				return;
 			}
 

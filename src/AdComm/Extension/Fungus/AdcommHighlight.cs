@@ -70,6 +70,7 @@ namespace AdComm.Extension.Fungus
 				}
 				return;
 			}
+			failedOnce = false;
 
 			// Child is an index into the found object's direct children. The default of -1 keeps
 			// the found object itself.
