@@ -51,7 +51,7 @@ public class SegmentService {
 
         // CombineLatest emits only after every trigger has produced a value, and the segment is
         // active only when all of them are true.
-        Observable.CombineLatest(observables).Subscribe(x => segment.IsActive.Value = x.All(y => y == true));
+        Observable.CombineLatest(observables).Subscribe(x => segment.IsActive.Value = x.All(y => y == true)).AddTo(disposables);
     }
 
     private IObservable<bool> MonitorTriggerInternal(SegmentModel.SegmentTriggerData triggerData) {
@@ -60,9 +60,9 @@ public class SegmentService {
                 return prestigeService.CurrentTier.Select(x => Compare<double>(triggerData.Operator, x.Rank, triggerData.Value));
 
             case SegmentModel.SegmentTriggerData.ESegmentType.DaysSinceLastSpend:
-                // The stat value is taken as ticks and floored to whole days, e.g. 1.9 days counts
-                // as 1.
-                return model.Stats["Store.LastSpend.Date"].Select(x => Compare(triggerData.Operator, Math.Floor(new TimeSpan((long)x).TotalDays), triggerData.Value));
+                // The stat holds the last spend time in UTC ticks; the days since then are floored
+                // to whole days, e.g. 1.9 days counts as 1.
+                return model.Stats["Store.LastSpend.Date"].Select(x => Compare(triggerData.Operator, Math.Floor(new TimeSpan(DateTime.UtcNow.Ticks - (long)x).TotalDays), triggerData.Value));
 
             case SegmentModel.SegmentTriggerData.ESegmentType.NumberOfPurchases:
                 return model.Stats["Store.Bundle.Purchased"].Select(x => Compare(triggerData.Operator, x, triggerData.Value));
