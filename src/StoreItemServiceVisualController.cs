@@ -43,7 +43,9 @@ public class StoreItemServiceVisualController : MonoBehaviour
 
     private void OnPurchaseFailed(Platforms.PurchaseEvent ev)
     {
-        loadingModal.CloseModal(Unit.Default);
+        // Each handler closes the loading modal only if a purchase start opened one: a restored
+        // purchase arrives without a start.
+        if (loadingModal != null) loadingModal.CloseModal(Unit.Default);
         // A user cancellation only closes the loading modal and shows no error popup.
         if (ev.Error.ErrorMessage != "UserCancelled")
         {
@@ -53,7 +55,7 @@ public class StoreItemServiceVisualController : MonoBehaviour
 
     private void OnPurchaseProcessFailed(Unit a)
     {
-        loadingModal.CloseModal(Unit.Default);
+        if (loadingModal != null) loadingModal.CloseModal(Unit.Default);
         ShowPopupMessage(LocalizationService.Instance.TranslateToken("purchase.failedcontent.panel.img_background.txt_header"), LocalizationService.Instance.TranslateToken("general.failure"), LocalizationService.Instance.TranslateToken("general.close"), null);
     }
 
@@ -73,7 +75,7 @@ public class StoreItemServiceVisualController : MonoBehaviour
 
     private void ShowSuccess(AdComm.PurchaseSuccessfulData data)
     {
-        loadingModal.CloseModal(Unit.Default);
+        if (loadingModal != null) loadingModal.CloseModal(Unit.Default);
         var icon = string.Empty;
         AdComm.Resources.ResourceModel resource = null;
         // Each reward opens its own modal, so an item with several rewards shows several modals in

@@ -26,13 +26,15 @@ public class ToastCtaModal : ModalBase
 	private const float ONE_ITEM_HEIGHT = 220f;
 	private const float TWO_ITEM_HEIGHT = 440f;
 	private const float THREE_ITEM_HEIGHT = 600f;
+	private CompositeDisposable disposables = new CompositeDisposable();
 	
 	public override void Init(params object[] args)
 	{
 		viewModel = args[0] as AdComm.ToastViewModel;
-		// The modal can be reused, so old item views are cleared before the current items are
-		// rebuilt.
-		ItemContent.DestroyChildren();
+		// The modal can be reused, so the earlier Init's subscriptions are dropped and old item
+		// views are cleared at once, leaving the item count to the current items.
+		disposables.Clear();
+		ItemContent.DestroyChildrenImmediate();
 
 		var theme = Resources.Load<HHButtonTheme>("Themes/" + viewModel.StandardButtonKey);
 		Img_Banner.color = theme.DefaultColor;
@@ -44,15 +46,15 @@ public class ToastCtaModal : ModalBase
 				viewModel.OnCtaActionClicked();
 				CloseModal(Unit.Default);
 			   })
-		           .AddTo(gameObject);
+		           .AddTo(disposables);
 
 		Btn_Close.OnClickAsObservable()
 		         .Subscribe(CloseModal)
-		         .AddTo(gameObject);
+		         .AddTo(disposables);
 
-		viewModel.Icon.SubscribeToImage(Img_Icon).AddTo(gameObject);
-		viewModel.Header.SubscribeToText(Txt_Header).AddTo(gameObject);
-		viewModel.ButtonCopy.SubscribeToText(Txt_ButtonText).AddTo(gameObject);
+		viewModel.Icon.SubscribeToImage(Img_Icon).AddTo(disposables);
+		viewModel.Header.SubscribeToText(Txt_Header).AddTo(disposables);
+		viewModel.ButtonCopy.SubscribeToText(Txt_ButtonText).AddTo(disposables);
 
 		// Adds the existing items first, then follows later additions; removals from Items are not
 		// reflected.
@@ -62,9 +64,14 @@ public class ToastCtaModal : ModalBase
 		viewModel.Items.ObserveAdd()
 				 .Select(x => x.Value)
 				 .Subscribe(OnItemAdded)
-				 .AddTo(gameObject);
+				 .AddTo(disposables);
 
 		base.Init(args);
+	}
+
+	private void OnDestroy()
+	{
+		disposables.Dispose();
 	}
 
 	private void OnItemAdded(AdComm.ToastViewModel.ToastItemData itemData)

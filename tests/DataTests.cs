@@ -113,5 +113,15 @@ namespace AdComm.Tests
 			Assert.NotEqual(first, Text(bundle + "/Txt_TimeRemaining"));
 			Assert.Equal("Starter Bundle", Text("RMBundleModal(Clone)/StoreBundleView/Txt_BundleName"));
 		}
+
+		[Fact]
+		public void WithoutTheAppStoresPriceTheStarterBundleShowsItsCatalogPricesInDollars()
+		{
+			GameRun.Start(dataPath);
+			GameRun.Resolve<StoreItemService>().Catalog.First(i => i.ItemId.EndsWith(".bundle_starter")).Metadata = null;
+			GameRun.Play("tap Menu/Btn_Store", "wait 1");
+			const string bundle = "Bundles/Content/com.examplepublisher.mobile.adventurecommunist.google.bundle_starter";
+			Assert.Equal(9.98.ToString("C2"), Text(bundle + "/Txt_OriginalPrice"));
+		}
 	}
 }

@@ -39,9 +39,10 @@ namespace AdComm.Tests
 			((ReplayBroker)ReplayBroker.Default).Reset();
 			Directory.Delete(dataPath, true);
 			PlayFabServer.ContentPath = shippedContent;
+			EngineLoop.ResourcesPath = shippedResources;
 		}
 
-		static readonly string shippedContent = PlayFabServer.ContentPath;
+		static readonly string shippedContent = PlayFabServer.ContentPath, shippedResources = EngineLoop.ResourcesPath;
 
 		/// <summary>The game server serves a copy of its content, kept in the data folder, with one text replaced in one file.</summary>
 		public static void ServeContent(string dataPath, string file, string from, string to)
@@ -52,6 +53,18 @@ namespace AdComm.Tests
 			var path = Path.Combine(content, file);
 			File.WriteAllText(path, File.ReadAllText(path).Replace(from, to));
 			PlayFabServer.ContentPath = content;
+		}
+
+		/// <summary>The game reads a copy of its Resources, kept in the data folder, whose balance data has one text replaced.</summary>
+		public static void ServeData(string dataPath, string from, string to)
+		{
+			var resources = Path.Combine(dataPath, "Resources");
+			foreach (var dir in Directory.GetDirectories(shippedResources, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(dir.Replace(shippedResources, resources));
+			foreach (var file in Directory.GetFiles(shippedResources, "*", SearchOption.AllDirectories)) File.Copy(file, file.Replace(shippedResources, resources));
+			var data = Path.Combine(resources, "Data/StandaloneGameData.json");
+			Assert.Contains(from, File.ReadAllText(data));
+			File.WriteAllText(data, File.ReadAllText(data).Replace(from, to));
+			EngineLoop.ResourcesPath = resources;
 		}
 
 		/// <summary>Launches the game and runs it until GameController.Init has run to its end and the Loading scene is gone.</summary>

@@ -89,13 +89,8 @@ namespace AdComm.Tests
 		[Fact]
 		public void StoreItemTriggeredByAnExpiredBundleDoesNotStopTheStart()
 		{
-			var resources = Path.Combine(dataPath, "Resources");
-			foreach (var dir in Directory.GetDirectories(resourcesPath, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(dir.Replace(resourcesPath, resources));
-			foreach (var file in Directory.GetFiles(resourcesPath, "*", SearchOption.AllDirectories)) File.Copy(file, file.Replace(resourcesPath, resources));
-			var data = Path.Combine(resources, "Data/StandaloneGameData.json");
-			File.WriteAllText(data, File.ReadAllText(data).Replace("\"Triggers\": [], \"TriggerDelay\": 0, \"Segments\": null",
-				"\"Triggers\": [{\"Type\": \"BundleExpired\", \"Operator\": \"==\", \"Value\": \"science_small\"}], \"TriggerDelay\": 0, \"Segments\": null"));
-			EngineLoop.ResourcesPath = resources;
+			GameRun.ServeData(dataPath, "\"Triggers\": [], \"TriggerDelay\": 0, \"Segments\": null",
+				"\"Triggers\": [{\"Type\": \"BundleExpired\", \"Operator\": \"==\", \"Value\": \"science_small\"}], \"TriggerDelay\": 0, \"Segments\": null");
 			GameRun.Start(dataPath);
 			var gold = GameRun.Resolve<StoreItemService>().Catalog.First(i => i.ItemId.EndsWith(".gold_small"));
 			Assert.False(gold.IsActive.Value);

@@ -218,6 +218,20 @@ namespace AdComm.Tests
 		}
 
 		[Fact]
+		public void AForcedLinkThatFailsClosesItsLoadingModalAndShowsTheLinkError()
+		{
+			GameRun.Start(dataPath);
+			GameRun.Quit();
+			StartOnANewDeviceWithoutGoogle();
+			GameRun.Play("tap Btn_LinkAccount", "wait 1");
+			// The Google sign-in is declined as Yes forces the link.
+			PlayGamesPlatform.FailSignIn("declined");
+			GameRun.Play("tap QuestionModal(Clone)/Btn_Yes", "wait 1");
+			Assert.Null(Shown<LoadingModal>());
+			Assert.Equal(LocalizationService.Instance.TranslateToken("Link.Error.Header"), Text("PopupModal(Clone)/Txt_Header"));
+		}
+
+		[Fact]
 		public void TheHacksPanelSetsAResourceAndItsHardResetWipesBothSavesAndQuits()
 		{
 			GameRun.Start(dataPath);

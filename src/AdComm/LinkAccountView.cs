@@ -138,7 +138,7 @@ namespace AdComm
             };
             
             // The answer opens a new loading modal. Only Yes closes it here. It forces the link,
-            // and a failure there has no error handler.
+            // and a failure there closes it and shows the link error.
             this.navService.CreateModal<QuestionModal>("Prefabs/Modals/QuestionModal", m).OnClick
                 .Subscribe(answer =>
                 {
@@ -150,7 +150,7 @@ namespace AdComm
                             this.viewModel.LinkAccount(true, () =>
                             {
                                 this.loadingModal.CloseModal(Unit.Default);
-                            }, null);
+                            }, OnLinkError);
                             break;
                         case QuestionModal.ClickedButton.No:
                             this.viewModel.SwitchAccount();

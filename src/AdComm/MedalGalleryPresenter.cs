@@ -65,14 +65,14 @@ namespace AdComm
 			IntReactiveProperty unlocked = new IntReactiveProperty(medals.Count((MedalModel x) => x.State == AwardState.Unlocked));
 			IntReactiveProperty claimed = new IntReactiveProperty(medals.Count((MedalModel x) => x.State == AwardState.Claimed));
 			this.MedalsPresenter.WireData(medals, unlocked);
-			// Counts are kept locally from broker events. A claim moves one medal from unlocked to
-			// claimed, and an unlock adds one.
-			MessageBroker.Default.Receive<MedalService.ClaimEvent>().Subscribe(delegate(MedalService.ClaimEvent evt)
+			// Counts are kept locally from broker events of this group's medals. A claim moves one
+			// medal from unlocked to claimed, and an unlock adds one.
+			MessageBroker.Default.Receive<MedalService.ClaimEvent>().Where(evt => evt.Medal.Group.Group == @group).Subscribe(delegate(MedalService.ClaimEvent evt)
 			{
 				unlocked.Value--;
 				claimed.Value++;
 			}).AddTo(this.resourceDisposable);
-			MessageBroker.Default.Receive<MedalService.UnlockEvent>().Subscribe(delegate(MedalService.UnlockEvent evt)
+			MessageBroker.Default.Receive<MedalService.UnlockEvent>().Where(evt => evt.Medal.Group.Group == @group).Subscribe(delegate(MedalService.UnlockEvent evt)
 			{
 				unlocked.Value++;
 			}).AddTo(this.resourceDisposable);

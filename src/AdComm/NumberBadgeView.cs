@@ -30,9 +30,9 @@ namespace AdComm
       // Hides only when HideWhenZero is true and the value is zero or negative.
       this.HideWhenZero.CombineLatest(this.Value, (l, r) => l && r <= 0).Subscribe(hide =>
       {
-        // Plays the clip only when the badge goes from hidden to shown, judged by the text's
-        // enabled state before it changes.
-        if (audioController != null && hide == false && Txt_Badge.enabled == false)
+        // Plays the clip only when the badge goes from hidden to shown, judged by the image's
+        // enabled state before it changes (the text, where there is one, follows it).
+        if (audioController != null && hide == false && Img_Badge.enabled == false)
         {
           audioController.PlaySfxOneShot(Aud_OnEnableClip);
         }

@@ -42,8 +42,9 @@ namespace AdComm
 
 		/// <summary>
 		/// The args are positional: 0 header, 1 message, 2 close text (default " Got it!"), 3
-		/// action, 4 show version, 5 show close, 6 version callback. To pass a later arg, every
-		/// earlier one must also be given, and 4 and 5 must be bools when present.
+		/// action, 4 show version, 5 show close (default: when no action), 6 version callback. To
+		/// pass a later arg, every earlier one must also be given, and 4 and 5 must be bools when
+		/// present.
 		/// </summary>
 		public override void Init(params object[] args)
 		{
@@ -53,7 +54,7 @@ namespace AdComm
 			string actionText = (args.Length <= 2) ? " Got it!" : (args[2] as string);
 			Action action = (args.Length <= 3) ? null : (args[3] as Action);
 			bool showVersion = args.Length > 4 && (bool)args[4];
-			bool showCloseBtn = args.Length > 5 && (bool)args[5];
+			bool showCloseBtn = args.Length > 5 ? (bool)args[5] : action == null;
 			Action showVersionPopup = (args.Length <= 6) ? null : (args[6] as Action);
 			this.Txt_Header.text = header;
 			this.Txt_Message.text = message;

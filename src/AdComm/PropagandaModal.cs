@@ -120,8 +120,9 @@ namespace AdComm
 						if (reward != null)
 						{
 							var experiment = gameModel.Experiments.Find((ExperimentModel e) => e.Id == reward.RewardId);
-							// Lifetime is divided by 3600 to give hours, e.g. 7200 becomes 2.
-							Txt_Copy.text = string.Format(defaultDescriptionText, experiment.Rewards[0].Value, (float)experiment.Lifetime / 3600);
+							// Lifetime is divided by 3600 to give hours, e.g. 7200 becomes 2. A reward
+							// that is no experiment has no boost to describe: it shows its description.
+							Txt_Copy.text = experiment == null ? reward.Description : string.Format(defaultDescriptionText, experiment.Rewards[0].Value, (float)experiment.Lifetime / 3600);
 						}
 						else
 						{

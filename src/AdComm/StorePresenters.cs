@@ -250,7 +250,8 @@ namespace AdComm
 
                 if (Txt_OriginalPrice)
                 {
-                    double itemPrice = item.Metadata == null ? price.Value : (double)item.Metadata.localizedPrice;
+                    // Without metadata an RM price is in hundredths, as in GetPrice.
+                    double itemPrice = item.Metadata == null ? (price.Key == "RM" ? price.Value / 100.0 : price.Value) : (double)item.Metadata.localizedPrice;
                     // Strike-through price is rebuilt from the discount, e.g. 4.99 with Discount
                     // 0.5 gives 4.99 / 0.5 = 9.98; a Discount of 1 divides by zero.
                     double discountedPrice = itemPrice / (1f - storeItem.Discount);
@@ -365,8 +366,8 @@ namespace AdComm
                 {
                     if (Txt_TimeRemaining)
                     {
-                        // Each call overwrites timerDisposable without disposing the earlier timer
-                        // subscription.
+                        // Each call disposes the earlier timer subscription before replacing it.
+                        timerDisposable.Dispose();
                         timerDisposable = escItem.TimeRemaining
                             .Select(v => TimeSpan.FromSeconds(v))
                             .DistinctUntilChanged(v => v.Seconds)
