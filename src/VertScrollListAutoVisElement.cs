@@ -99,13 +99,14 @@ public class VertScrollListAutoVisElement : MonoBehaviour
         rectTrans.GetWorldCorners( fourCornersArray );
         viewPortRectTransform.GetWorldCorners( viewPortFourCorners );
 
-        // Visible when the bottom or top edge lies within the viewport's vertical span. Only y is
-        // compared. Example: with a viewport spanning y 0..500, an element spanning 450..550
-        // shows, because its bottom edge at 450 is inside. An element taller than the viewport,
-        // with both edges outside, stays hidden.
+        // Visible when the bottom or top edge lies within the viewport's vertical span, or the
+        // element spans the whole viewport. Only y is compared. Example: with a viewport spanning
+        // y 0..500, an element spanning 450..550 shows, because its bottom edge at 450 is inside.
         if( ( fourCornersArray[0].y >= viewPortFourCorners[0].y && fourCornersArray[0].y <= viewPortFourCorners[1].y )
             ||
-            ( fourCornersArray[1].y >= viewPortFourCorners[0].y && fourCornersArray[1].y <= viewPortFourCorners[1].y ) )
+            ( fourCornersArray[1].y >= viewPortFourCorners[0].y && fourCornersArray[1].y <= viewPortFourCorners[1].y )
+            ||
+            ( fourCornersArray[0].y < viewPortFourCorners[0].y && fourCornersArray[1].y > viewPortFourCorners[1].y ) )
         {
             contentVisibilityContainer.SetActive( true );
         }

@@ -62,6 +62,7 @@ namespace AdComm
             // Close buttons start disabled; nothing in this class re-enables them: the window's Intro
             // animation does as it ends.
             window.CloseBtns.ForEach(x => x.interactable = false);
+            buttonDisposables.AddTo(gameObject);
             uiStateMachine = new StateMachine<uiStates>();
             uiStateMachine.AddState(uiStates.Idle,
                 () =>
@@ -115,8 +116,7 @@ namespace AdComm
             uiStateMachine.CurrentState = uiStates.Idle;
             buttonDisposables.Clear();
 
-            // This subscription is not added to buttonDisposables, so subscriptions from earlier
-            // inventories stay alive.
+            // Added to buttonDisposables, so an earlier inventory no longer drives the view.
             inventory.TotalCrates
                 .Select(v => v > 0)
                 .Subscribe(cratesAvailable =>
@@ -126,7 +126,7 @@ namespace AdComm
 
                     Img_Lock.enabled = !cratesAvailable;
                     Img_CapsuleLeft.color = Img_CapsuleRight.color = cratesAvailable ? Color.white : Color.gray;
-                });
+                }).AddTo(buttonDisposables);
 
             Btn_Open
                 .onClick.AsObservable()

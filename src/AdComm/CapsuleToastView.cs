@@ -18,7 +18,7 @@ namespace AdComm {
 
 		public string Header = "New Caspule";
 		public string PluralHeader = "{0} New Capsules";
-		public string ClaimText = "{0} capsule unlocked";
+		public string ClaimText = "{0} capsule{1} unlocked";
 
 		CompositeDisposable disposable = new CompositeDisposable();
 
@@ -30,9 +30,9 @@ namespace AdComm {
 
 			Btn_Claim.OnClickAsObservable().Subscribe(_ => OnClaimClicked()).AddTo(disposable);
 			Txt_Header.text = crates.Count <= 1 ? Header : string.Format(PluralHeader, crates.Count);
-			// The count is not inserted; only the plural suffix "s" fills the placeholder, and it
+			// The count fills the first placeholder and the plural suffix "s" the second; the suffix
 			// is empty when there is exactly one crate.
-			Txt_Copy.text = string.Format(ClaimText, crates.Count != 1 ? "s" : string.Empty);
+			Txt_Copy.text = string.Format(ClaimText, crates.Count, crates.Count != 1 ? "s" : string.Empty);
 		}
 
 		/// <summary>

@@ -36,9 +36,9 @@ namespace AdComm
       // commit must be at least 8 characters or Substring throws.
       Txt_GameVersion.text = string.Format(Txt_GameVersion.text, Application.version + "." + WelveFen.BuildArtifact.Load().version + "-" + WelveFen.BuildArtifact.Load().commit.Substring(0, 8));
 
-      // Formats from the label's current text on each login, so only the first login fills the
-      // placeholder; later ones reuse the already formatted text.
-      platformAccount.OnLogin.SubscribeToText(Txt_PlayFabId, v => string.Format(Txt_PlayFabId.text, v.PlayFabId)).AddTo(this);
+      // The label's own text is kept as the format string, so every login fills the placeholder.
+      var playFabIdFormat = Txt_PlayFabId.text;
+      platformAccount.OnLogin.SubscribeToText(Txt_PlayFabId, v => string.Format(playFabIdFormat, v.PlayFabId)).AddTo(this);
 
       // Items must be built before the timestamp below is updated, otherwise nothing would ever be
       // flagged as new.

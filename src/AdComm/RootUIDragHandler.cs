@@ -234,14 +234,14 @@ namespace AdComm
 		private System.Collections.IEnumerator AutoScroll()
 		{
 			float delta = 0;
-			// All steps run within one call, not over several frames. The delta shrinks by 0.05
+			// One step a frame, so Update can report atMax between steps. The delta shrinks by 0.05
 			// per step and stops at -5, or sooner once atMax turns true.
 			while (!atMax.Value && delta > -5)
 			{
 				delta -= 0.05f;
 				ScrollOutter(delta);
+				yield return null;
 			}
-			yield return null;
 		}
 
 		/// <summary>

@@ -62,7 +62,9 @@ public class UnlockGalleryPresenter : BaseBehavior {
                 resourceGroupUnlockedCounts[evt.Unlock.Group.Id].Value--;
             }).AddTo(gameObject);
 
+        // Only Unlocked events count; UnapplyUnlock publishes Locked ones.
         MessageBroker.Default.Receive<UnlockService.UnlockEvent>()
+            .Where(ev => ev.Type == UnlockService.UnlockEvent.EType.Unlocked)
             .Subscribe(ev => {
                 // Every event's group id must be a key in UnlockGroups. Otherwise the dictionary
                 // indexer throws KeyNotFoundException.

@@ -39,12 +39,12 @@ public class WelcomeBackModal : ModalBase {
 
         // The bonus is 20% of offline earnings rounded up, e.g. 1234 gives 246.8, which becomes
         // 247.
-        rewardModel = new RewardModel { RewardId = "Comrade", Reward = RewardModel.RewardType.Resources, Value = Math.Ceiling(offlineEarnings * 0.2f) };
+        rewardModel = new RewardModel { RewardId = "Comrade", Reward = RewardModel.RewardType.Resources, Value = Math.Ceiling(offlineEarnings * 0.2) };
 
         //fill text
         Txt_OfflineTime.text = string.Format(Txt_OfflineTime.text, (int)offlineTime.TotalHours, offlineTime.Minutes, offlineTime.Seconds);
         Txt_EarnedComrades.text = string.Format(Txt_EarnedComrades.text, NumberFormat.Convert(offlineEarnings));
-        Txt_BonusComrades.text = string.Format(Txt_BonusComrades.text, NumberFormat.Convert(offlineEarnings * .2f));
+        Txt_BonusComrades.text = string.Format(Txt_BonusComrades.text, NumberFormat.Convert(offlineEarnings * .2));
         // SpriteName is itself a format string whose {0} becomes "woman" or "man".
         Img_Portrait.sprite = UnityEngine.Resources.Load<Sprite>("Sprites/Career Portraits/" + string.Format(prestigeService.CurrentTier.Value.SpriteName, gameModel.IsFemale.Value ? "woman" : "man"));
 
