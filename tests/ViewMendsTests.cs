@@ -113,26 +113,16 @@ namespace AdComm.Tests
 		public void TheBadgeOfTwoRunningBoostsStaysWhileTheLaterRunsAndTheEarlierEnds()
 		{
 			// The tractor digs for the farmers, as the propaganda boosts them.
-			var resources = Path.Combine(dataPath, "Resources");
-			foreach (var dir in Directory.GetDirectories(EngineLoop.ResourcesPath, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(dir.Replace(EngineLoop.ResourcesPath, resources));
-			foreach (var file in Directory.GetFiles(EngineLoop.ResourcesPath, "*", SearchOption.AllDirectories)) File.Copy(file, file.Replace(EngineLoop.ResourcesPath, resources));
-			var data = Path.Combine(resources, "Data/StandaloneGameData.json");
-			File.WriteAllText(data, File.ReadAllText(data).Replace("\"SingleResource\": \"Potato\"", "\"SingleResource\": \"Farmer\""));
-			var shipped = EngineLoop.ResourcesPath;
-			EngineLoop.ResourcesPath = resources;
-			try
-			{
-				GameRun.Start(dataPath);
-				var runner = GameRun.Resolve<ExperimentRunnerService>();
-				var tractor = Experiment("EX003");
-				runner.WireExperiment(tractor, 1);
-				runner.WireExperiment(Experiment("EX210"), 1);
-				var badge = Find("PrimaryGenerator/Go_Unlocked/ExperimentBadge");
-				Assert.True(badge.activeSelf);
-				tractor.TimeRemaining.Value = 0;
-				Assert.True(badge.activeSelf);
-			}
-			finally { EngineLoop.ResourcesPath = shipped; }
+			GameRun.ServeData(dataPath, "\"SingleResource\": \"Potato\"", "\"SingleResource\": \"Farmer\"");
+			GameRun.Start(dataPath);
+			var runner = GameRun.Resolve<ExperimentRunnerService>();
+			var tractor = Experiment("EX003");
+			runner.WireExperiment(tractor, 1);
+			runner.WireExperiment(Experiment("EX210"), 1);
+			var badge = Find("PrimaryGenerator/Go_Unlocked/ExperimentBadge");
+			Assert.True(badge.activeSelf);
+			tractor.TimeRemaining.Value = 0;
+			Assert.True(badge.activeSelf);
 		}
 
 		[Fact]
