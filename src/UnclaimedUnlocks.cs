@@ -31,8 +31,9 @@ public class UnclaimedUnlocks : MonoBehaviour {
 			unclaimedUnlocks.Value = gameModel.Unlocks.Exists(unlock => unlock.State == AdComm.AwardState.Unlocked);
 
 			// These broker subscriptions live for the whole app session; a claim clears the flag
-			// only when no other unlock stays unclaimed.
-			MessageBroker.Default.Receive<AdComm.UnlockService.UnlockEvent>().Subscribe(_ => unclaimedUnlocks.Value = true);
+			// only when no other unlock stays unclaimed. Only Unlocked events set it; UnapplyUnlock
+			// publishes Locked ones.
+			MessageBroker.Default.Receive<AdComm.UnlockService.UnlockEvent>().Where(evt => evt.Type == AdComm.UnlockService.UnlockEvent.EType.Unlocked).Subscribe(_ => unclaimedUnlocks.Value = true);
 			MessageBroker.Default.Receive<AdComm.UnlockService.ClaimEvent>().Subscribe(_ => unclaimedUnlocks.Value = gameModel.Unlocks.Exists(unlock => unlock.State == AdComm.AwardState.Unlocked));
 		}
 

@@ -115,13 +115,15 @@ namespace AdComm.Tests
 		}
 
 		[Fact]
-		public void WithoutTheAppStoresPriceTheStarterBundleShowsItsCatalogPricesInDollars()
+		public void WithoutTheAppStoresPriceTheBundlesShowTheirCatalogPricesInTheirCurrency()
 		{
 			GameRun.Start(dataPath);
 			GameRun.Resolve<StoreItemService>().Catalog.First(i => i.ItemId.EndsWith(".bundle_starter")).Metadata = null;
 			GameRun.Play("tap Menu/Btn_Store", "wait 1");
 			const string bundle = "Bundles/Content/com.examplepublisher.mobile.adventurecommunist.google.bundle_starter";
 			Assert.Equal(9.98.ToString("C2"), Text(bundle + "/Txt_OriginalPrice"));
+			// A bundle priced in science shows its original price in science too.
+			Assert.Equal("30", Text("Bundles/Content/com.examplepublisher.mobile.adventurecommunist.google.crate_science/Txt_OriginalPrice"));
 		}
 	}
 }

@@ -43,6 +43,8 @@ namespace AdComm.Tests
 			Resource("Potato").Value = 100;
 			Resource("Commune").Value = 1;
 			Resource("Land").Value = 100;
+			Resource("Farmer").Value = 10;
+			GameRun.Play("wait 1", "tap Menu/Btn_Unlocks", "wait 1", "tap Potato/Content/Potato Farmer/Btn_Claim", "wait 1", "tap Unlocks(Clone)/Btn_Close");
 			// The three medals, claimed on both tabs, take rank 1 straight to rank 3, the highest.
 			GameRun.Play("wait 1", "tap Menu/Btn_Medals", "wait 1", "tap Medals(Clone)/List/Btn_ClaimAll", "wait 1", "tap ScienceCelebrationModal(Clone)/Btn_Click",
 				"tap Medals(Clone)/Tabs/Tgl_Land", "wait 1", "tap Medals(Clone)/List/Btn_ClaimAll", "wait 1", "tap ScienceCelebrationModal(Clone)/Btn_Click",
@@ -52,6 +54,8 @@ namespace AdComm.Tests
 			Assert.True(Find("CareerView/Go_Max").activeSelf);
 			// No rank is left to prestige to: the window offers the travel back.
 			Assert.False(GameRun.Resolve<PrestigeService>().PrestigeReady.Value);
+			// The reset locked the claimed unlock again, which leaves none to claim.
+			Assert.False(Find("Menu/Btn_Unlocks").transform.Find("Badge").gameObject.activeSelf);
 		}
 
 		[Fact]

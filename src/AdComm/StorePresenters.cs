@@ -256,7 +256,8 @@ namespace AdComm
                     // 0.5 gives 4.99 / 0.5 = 9.98; a Discount of 1 divides by zero.
                     double discountedPrice = itemPrice / (1f - storeItem.Discount);
 
-                    this.Txt_OriginalPrice.text = discountedPrice.ToString("C2");
+                    // Any other currency is shown as the plain number, as GetPrice shows it.
+                    this.Txt_OriginalPrice.text = price.Key == "RM" ? discountedPrice.ToString("C2") : discountedPrice.ToString("0");
                 }
             }
 
