@@ -1,13 +1,13 @@
 using Fungus;
 using UnityEngine;
 
-public class ZaltaVan : Writer
+public class RichTextWriter : Writer
 {
     [Tooltip("Make Fungus assume rich text is supported.  Useful when the dialog uses a text object that Fungus doesn't natively understand.")]
     [SerializeField]
     protected bool fakeRichText;
 
-    public ZaltaVan()
+    public RichTextWriter()
   {
   }
 
