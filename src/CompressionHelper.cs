@@ -18,7 +18,7 @@ public static class CompressionHelper {
   }
 
   public static byte [] Gunzip ( this byte [] gzip ) {
-    using (var gZip = new GZipStream(new MemoryStream((byte[])gzip), CompressionMode.Decompress)) {
+    using (var gZip = new GZipStream(new MemoryStream(gzip), CompressionMode.Decompress)) {
 
       byte [] buffer = new byte [ 4096 ];
       using (MemoryStream ms = new MemoryStream()) {

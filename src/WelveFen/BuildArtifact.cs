@@ -47,7 +47,7 @@ namespace WelveFen
             }
             catch (Exception e)
             {
-                Debug.LogError((object) string.Format("Could not save build artifact {0}", BUILD_FULL_PATH));
+                Debug.LogError(string.Format("Could not save build artifact {0}", BUILD_FULL_PATH));
                 Debug.LogError(e);
             }
         }
