@@ -119,12 +119,11 @@ public static class UniRxExtensions
     /// <typeparam name="T">The 1st type parameter.</typeparam>
     public static IObservable<T> DebugLog<T> (this IObservable<T> source, string id)
     {
-        var tmpId = id;
         // Create defers the work, so each subscriber logs "Subscribed" and makes its own
         // subscription to source.
         return Observable.Create<T> (observer =>
             {
-                Debug.LogFormat ("[{0}] Subscribed", tmpId);
+                Debug.LogFormat ("[{0}] Subscribed", id);
                 return source.Subscribe (observer);
             })
             .Do (onNext =>
@@ -153,10 +152,9 @@ public static class UniRxExtensions
     /// <typeparam name="T">The 1st type parameter.</typeparam>
     public static IObservable<T> DebugLog<T> (this IObservable<T> source, string id, Func<T, string> selector)
     {
-        var tmpId = id;
         return Observable.Create<T> (observer =>
             {
-                Debug.LogFormat ("[{0}] Subscribed", tmpId);
+                Debug.LogFormat ("[{0}] Subscribed", id);
                 return source.Subscribe (observer);
             })
             .Do (onNext =>
@@ -260,10 +258,9 @@ public static class UniRxExtensions
 
     public static IObservable<T> DebugLog<T> (this IObservable<T> source, string id, Platforms.Logger.Logger logger)
     {
-        var tmpId = id;
         return Observable.Create<T> (observer =>
             {
-                Debug.LogFormat ("[{0}] Subscribed", tmpId);
+                Debug.LogFormat ("[{0}] Subscribed", id);
                 return source.Subscribe (observer);
             })
             .Do (onNext =>
