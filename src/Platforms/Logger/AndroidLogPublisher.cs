@@ -39,17 +39,17 @@ namespace Platforms.Logger
 				
 				if (stackTrace != null)
 				{
-					string[]			strack;
+					string[]			traceLines;
 					StringBuilder		stBuilder;
 					
-					strack = stackTrace.Split('\n');
+					traceLines = stackTrace.Split('\n');
 					
 					stBuilder = new StringBuilder(msg);
 					
 					// Skips the first two trace lines and the last split element, which is empty
 					// when the trace ends in a newline.
-					for(int i = 2; i < strack.Length - 1; i++)
-						stBuilder.AppendFormat("\n -- {0}", strack[i]);
+					for(int i = 2; i < traceLines.Length - 1; i++)
+						stBuilder.AppendFormat("\n -- {0}", traceLines[i]);
 					
 					msg = stBuilder.ToString();
 				}

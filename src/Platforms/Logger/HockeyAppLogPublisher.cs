@@ -24,8 +24,6 @@ namespace Platforms.Logger
 
 		public void Publish(LogEntry log)
 		{
-			IDisposable unRegister;
-			
 			// Only error entries are forwarded to HockeyApp.
 			if (log.LogLevel != LogLevel.Error)
 				return;
@@ -33,15 +31,15 @@ namespace Platforms.Logger
 			// The lookup repeats on each error until a HockeyAppAndroid object exists.
 			if (hockeyAppLogCallbackHandler == null)
 			{
-				var ha2 = UnityEngine.Object.FindObjectOfType<HockeyAppAndroid>();
+				var hockeyApp = UnityEngine.Object.FindObjectOfType<HockeyAppAndroid>();
 
-				if (ha2 != null)
+				if (hockeyApp != null)
 				{
-					hockeyAppLogCallbackHandler = ha2.OnHandleLogCallback;
+					hockeyAppLogCallbackHandler = hockeyApp.OnHandleLogCallback;
 					// When the HockeyAppAndroid object is destroyed, the cached handler is
 					// cleared, so the next error searches again.
-					unRegister = Disposable.Create(() => hockeyAppLogCallbackHandler = null)
-						.AddTo(ha2.gameObject);
+					Disposable.Create(() => hockeyAppLogCallbackHandler = null)
+						.AddTo(hockeyApp.gameObject);
 				}
 			}
 
@@ -55,22 +53,22 @@ namespace Platforms.Logger
 			if (tplus)
 				loggerName = string.Format("[{0:F2}] {1}", (DateTime.UtcNow - startTime).TotalSeconds, loggerName);
 			
-			LogType lt = LogType.Log;
+			LogType logType = LogType.Log;
 			switch (log.LogLevel)
 			{
 			case LogLevel.Error:
-				lt = LogType.Error;
+				logType = LogType.Error;
 				break;
 			case LogLevel.Warning:
-				lt = LogType.Warning;
+				logType = LogType.Warning;
 				break;
 			case LogLevel.Info:
-				lt = LogType.Log;
+				logType = LogType.Log;
 				break;
 			}
 
 			// The logger name and message are joined with no separator.
-			hockeyAppLogCallbackHandler(loggerName + log.Message, StackTraceUtility.ExtractStackTrace(), lt);
+			hockeyAppLogCallbackHandler(loggerName + log.Message, StackTraceUtility.ExtractStackTrace(), logType);
 		}
 	}
 }
