@@ -29,7 +29,7 @@ public class StoreItemServiceVisualController : MonoBehaviour
         platformStore.OnPurchaseFail.Subscribe(OnPurchaseFailed).AddTo(gameObject);
     }
 
-    private void OnPurchaseStarted(Platforms.PurchaseEvent a)
+    private void OnPurchaseStarted(Platforms.PurchaseEvent ev)
     {
         // The reference is kept so the success and failure handlers can close this loading modal.
         loadingModal = navService.CreateModal<LoadingModal>("Prefabs/Modals/LoadingModal", new object[0]);
@@ -53,7 +53,7 @@ public class StoreItemServiceVisualController : MonoBehaviour
         }
     }
 
-    private void OnPurchaseProcessFailed(Unit a)
+    private void OnPurchaseProcessFailed(Unit _)
     {
         if (loadingModal != null) loadingModal.CloseModal(Unit.Default);
         ShowPopupMessage(LocalizationService.Instance.TranslateToken("purchase.failedcontent.panel.img_background.txt_header"), LocalizationService.Instance.TranslateToken("general.failure"), LocalizationService.Instance.TranslateToken("general.close"), null);

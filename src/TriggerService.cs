@@ -161,8 +161,8 @@ public class TriggerService
 
         var utc = DefaultScheduler.Now.Ticks;
         var diff = utc - ticks;
-        var t = TimeSpan.FromTicks((long)diff);
-        var value = Math.Floor(t.TotalDays);
+        var elapsed = TimeSpan.FromTicks((long)diff);
+        var value = Math.Floor(elapsed.TotalDays);
 
         return Compare(op, value, threshold);
     }

@@ -56,7 +56,7 @@ namespace Platforms
 
 		public void LinkAccount(bool force, Action onSuccess, Action<PlayFabError> onError)
 		{
-			Action<LinkAndroidDeviceIDResult> loginSuccess = delegate(LinkAndroidDeviceIDResult result)
+			Action<LinkAndroidDeviceIDResult> linkSuccess = delegate(LinkAndroidDeviceIDResult result)
 			{
 				logger.Trace("Android device id successfully linked to PlayFab account.");
 
@@ -67,7 +67,7 @@ namespace Platforms
 			logger.Trace("Linking Android device id to PlayFab account...");
 			// force is passed through unchanged, and PlayFab errors reach onError directly without
 			// a log line.
-			playFab.LinkAndroidDeviceId(SystemInfo.deviceUniqueIdentifier, force, loginSuccess, onError);
+			playFab.LinkAndroidDeviceId(SystemInfo.deviceUniqueIdentifier, force, linkSuccess, onError);
 		}
 
 		public void UnlinkAccount(Action onSuccess, Action<PlayFabError> onError)
@@ -76,7 +76,7 @@ namespace Platforms
 			if (onSuccess == null)
 				onSuccess = () => {};
 
-			Action<UnlinkAndroidDeviceIDResult> logoutSuccess = delegate(UnlinkAndroidDeviceIDResult result)
+			Action<UnlinkAndroidDeviceIDResult> unlinkSuccess = delegate(UnlinkAndroidDeviceIDResult result)
 			{
 				logger.Trace("Android device id successfully unlinked from PlayFab account.");
 
@@ -85,7 +85,7 @@ namespace Platforms
 			};
 
 			logger.Trace("Unlinking Android device id from PlayFab account...");
-			playFab.UnlinkAndroidDeviceId(logoutSuccess, onError);
+			playFab.UnlinkAndroidDeviceId(unlinkSuccess, onError);
 		}
 	}
 }
