@@ -5,10 +5,8 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Token: 0x020000E2 RID: 226
 public class IndustryCelebrationModal : ModalBase
 {
-	// Token: 0x06000697 RID: 1687 RVA: 0x000272C0 File Offset: 0x000254C0
 	public override void Init(params object[] args)
 	{
 		base.Init(args);
@@ -32,7 +30,6 @@ public class IndustryCelebrationModal : ModalBase
 		}).AddTo(gameObject);
 	}
 
-	// Token: 0x06000698 RID: 1688 RVA: 0x00027373 File Offset: 0x00025573
 	public override void CloseModal(Unit a)
 	{
 		base.CloseModal(a);
@@ -40,16 +37,12 @@ public class IndustryCelebrationModal : ModalBase
 		Btn_Click.interactable = false;
 	}
 
-	// Token: 0x04000325 RID: 805
 	public Image Img_Icon;
 
-	// Token: 0x04000326 RID: 806
 	public Button Btn_Click;
 
-	// Token: 0x04000327 RID: 807
 	public TextMeshProUGUI Txt_Message;
 
-	// Token: 0x04000328 RID: 808
 	[Inject]
 	private AdComm.IconService iconService;
 }
