@@ -34,16 +34,16 @@ namespace AdComm.Command {
 			// Saved resources unknown to the model are registered as new dynamic resources instead
 			// of being dropped.
 			for (int i = 0; i < savedData.Resources2Length; i++) {
-				var tmpResource = savedData.Resources2(i);
-				if (tmpResource.HasValue) {
+				var savedResource = savedData.Resources2(i);
+				if (savedResource.HasValue) {
 					try {
-						this.gameModel.Resources[Resources.Get(tmpResource.Value.Id)].Value = tmpResource.Value.Qty;
+						this.gameModel.Resources[Resources.Get(savedResource.Value.Id)].Value = savedResource.Value.Qty;
 					} catch (KeyNotFoundException) {
 						var newDynamicResource = new Resources.ResourceModel();
-						newDynamicResource.Id = tmpResource.Value.Id;
+						newDynamicResource.Id = savedResource.Value.Id;
 
 						Resources.Add(newDynamicResource);
-						this.gameModel.Resources.Add(newDynamicResource, new UniRx.ReactiveProperty<double>(tmpResource.Value.Qty));
+						this.gameModel.Resources.Add(newDynamicResource, new UniRx.ReactiveProperty<double>(savedResource.Value.Qty));
 					}
 				}
 			}
@@ -80,39 +80,39 @@ namespace AdComm.Command {
             }
 
 			for (int i = 0; i < savedData.UnlocksLength; i++) {
-				var tmpUnlockModel = savedData.Unlocks(i);
-				if (tmpUnlockModel.HasValue) {
-					var unlock = tmpUnlockModel.Value;
+				var savedUnlock = savedData.Unlocks(i);
+				if (savedUnlock.HasValue) {
+					var unlock = savedUnlock.Value;
 					// Saved numeric ids become base-36 text padded to five characters to match
 					// model ids; ad ids below are not padded.
 					string unlockId = Base36Helper.Encode (unlock.Id).PadLeft (5, '0');
 
 					var unlockModel = this.gameModel.Unlocks.Find(v => v.Id == unlockId);
 					if (unlockModel != null) {
-						unlockModel.State = tmpUnlockModel.Value.State;
+						unlockModel.State = savedUnlock.Value.State;
 					}
 				}
 			}
 
 			for (int i = 0; i < savedData.MedalsLength; i++) {
-				var tmpMedalModel = savedData.Medals(i);
-				if (tmpMedalModel.HasValue) {
-					var medal = tmpMedalModel.Value;
+				var savedMedal = savedData.Medals(i);
+				if (savedMedal.HasValue) {
+					var medal = savedMedal.Value;
 					string medalId = Base36Helper.Encode (medal.Id).PadLeft (5, '0');
 
 					var medalModel = this.gameModel.Medals.Find(v => v.Id == medalId);
 
 					if (medalModel != null) {
-						medalModel.State = tmpMedalModel.Value.State;
+						medalModel.State = savedMedal.Value.State;
 					}
 				}
 			}
 
 			for (int i = 0; i < savedData.CratesLength; i++) {
-				var tmpCrateModel = savedData.Crates(i);
-				if (tmpCrateModel.HasValue) {
-					if(this.gameModel.Capsules.ContainsKey(tmpCrateModel.Value.Id)) {
-						this.gameModel.Capsules[tmpCrateModel.Value.Id].DailyDropCount.Value = (int)tmpCrateModel.Value.DailyDropCount;
+				var savedCrate = savedData.Crates(i);
+				if (savedCrate.HasValue) {
+					if(this.gameModel.Capsules.ContainsKey(savedCrate.Value.Id)) {
+						this.gameModel.Capsules[savedCrate.Value.Id].DailyDropCount.Value = (int)savedCrate.Value.DailyDropCount;
 					}
 				}
 			}
@@ -120,15 +120,15 @@ namespace AdComm.Command {
 
 
 			for (int i = 0; i < savedData.Ads2Length; i++) {
-				var tmpAd2Model = savedData.Ads2(i);
-				if (tmpAd2Model.HasValue) {
-					Ad2 ad = tmpAd2Model.Value;
+				var savedAd = savedData.Ads2(i);
+				if (savedAd.HasValue) {
+					Ad2 ad = savedAd.Value;
 					string adId = Base36Helper.Encode(ad.Id);
 					AdModel adModel = this.gameModel.Ads.Find (v => v.Id == adId);
 					if(adModel != null) {
-						adModel.TimeRemaining.Value = tmpAd2Model.Value.TimeRemaining;
-						adModel.CurrentViews.Value = (int)tmpAd2Model.Value.CurrentViews;
-						adModel.ViewsToLimit.Value = (int)tmpAd2Model.Value.ViewsToLimit;
+						adModel.TimeRemaining.Value = savedAd.Value.TimeRemaining;
+						adModel.CurrentViews.Value = (int)savedAd.Value.CurrentViews;
+						adModel.ViewsToLimit.Value = (int)savedAd.Value.ViewsToLimit;
 					}
 				}
 			}
@@ -144,22 +144,22 @@ namespace AdComm.Command {
 			gameModel.TutorialCheckpoint = savedData.TutorialCheckpoint ?? string.Empty;
 
 			for (int i = 0; i < savedData.ExperimentsLength; i++) {
-				var tmpExpSaveData = savedData.Experiments(i);
-				if(!tmpExpSaveData.HasValue) {
+				var savedExperiment = savedData.Experiments(i);
+				if(!savedExperiment.HasValue) {
 					continue;
 				}
 
-				var expBacking = this.gameModel.Experiments.Find(v => v.Id == tmpExpSaveData.Value.Id);
+				var expBacking = this.gameModel.Experiments.Find(v => v.Id == savedExperiment.Value.Id);
 				if(expBacking == null) {
 					continue;
 				}
 
 				// Active count is at least 1 even if the save holds 0.
-				expBacking.ActiveCount = Math.Max(tmpExpSaveData.Value.ActiveCount, 1);
+				expBacking.ActiveCount = Math.Max(savedExperiment.Value.ActiveCount, 1);
 				if (expBacking.Lifespan == ExperimentModel.ELifespan.Permanent) {
 					this.experimentRunner.WirePermanentExperiment(expBacking, expBacking.ActiveCount);
 				} else if (expBacking.Lifespan == ExperimentModel.ELifespan.Timed) {
-					this.experimentRunner.WireTimedExperiment(expBacking, tmpExpSaveData.Value.TimeRemaining, expBacking.ActiveCount);
+					this.experimentRunner.WireTimedExperiment(expBacking, savedExperiment.Value.TimeRemaining, expBacking.ActiveCount);
 				}
 			}
 

@@ -43,7 +43,7 @@ namespace AdComm.Analytic.Kongregate
 		double firstDataVersion = -1;
 		double currentDataVersion = -1;
 
-		Resources.ResourceModel hardCurrency, softCurrency0, softCurrency1;
+		Resources.ResourceModel hardCurrency, softCurrencyScientist, softCurrencyComrade;
 
 		public CompositeDisposable Disposables = new CompositeDisposable();
 
@@ -107,16 +107,16 @@ namespace AdComm.Analytic.Kongregate
 			firstDataVersion = (firstDataVersion > 0)? firstDataVersion : Model.Stats.TryGetValue<string, UniRx.ReactiveProperty<double>>("FirstPlay.DataVersion", new UniRx.ReactiveProperty<double>()).Value;
 			currentDataVersion = (currentDataVersion <= 0)? Convert.ToDouble(dataVersion) : currentDataVersion;
 			hardCurrency = hardCurrency ?? Resources.GetByCurrency("GO");
-			softCurrency0 = softCurrency0 ?? Resources.Get("Scientist");
-			softCurrency1 = softCurrency1 ?? Resources.Get("Comrade");
+			softCurrencyScientist = softCurrencyScientist ?? Resources.Get("Scientist");
+			softCurrencyComrade = softCurrencyComrade ?? Resources.Get("Comrade");
 
 			var level = Prestige.CurrentTier.Value.Rank;
 	
 			return new Dictionary<string, object> 
 			{  
 				{ "hard_currency_balance", (int)Math.Min(int.MaxValue, Model.Resources[hardCurrency].Value) },
-				{ "soft_currency_scientist_balance", (int)Math.Min(int.MaxValue, Model.Resources[softCurrency0].Value) },
-				{ "soft_currency_comrade_balance", (int)Math.Min(int.MaxValue, Model.Resources[softCurrency1].Value) },
+				{ "soft_currency_scientist_balance", (int)Math.Min(int.MaxValue, Model.Resources[softCurrencyScientist].Value) },
+				{ "soft_currency_comrade_balance", (int)Math.Min(int.MaxValue, Model.Resources[softCurrencyComrade].Value) },
 				{ "filter_type", null },
 				{ "server_version", currentDataVersion.ToString(CultureInfo.InvariantCulture) },
 				{ "first_server_version", firstDataVersion.ToString(CultureInfo.InvariantCulture) },

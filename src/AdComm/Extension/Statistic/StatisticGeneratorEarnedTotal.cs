@@ -19,10 +19,10 @@ namespace AdComm.Extension.Statistic
 
                 service.Model.Stats.Add(key, value);
 
-                var resourceModel = service.Model.Resources[resource];
+                var amount = service.Model.Resources[resource];
                 // Only increases are counted. For example, 10 to 15 adds 5, while 15 to 12 adds
                 // nothing.
-                resourceModel.Pairwise().Where(v =>
+                amount.Pairwise().Where(v =>
                 {
                     return v.Current > v.Previous;
                 }).Subscribe(v =>
