@@ -112,7 +112,7 @@ namespace AdComm.Command {
 				var savedCrate = savedData.Crates(i);
 				if (savedCrate.HasValue) {
 					if(this.gameModel.Capsules.ContainsKey(savedCrate.Value.Id)) {
-						this.gameModel.Capsules[savedCrate.Value.Id].DailyDropCount.Value = (int)savedCrate.Value.DailyDropCount;
+						this.gameModel.Capsules[savedCrate.Value.Id].DailyDropCount.Value = savedCrate.Value.DailyDropCount;
 					}
 				}
 			}
@@ -127,8 +127,8 @@ namespace AdComm.Command {
 					AdModel adModel = this.gameModel.Ads.Find (v => v.Id == adId);
 					if(adModel != null) {
 						adModel.TimeRemaining.Value = savedAd.Value.TimeRemaining;
-						adModel.CurrentViews.Value = (int)savedAd.Value.CurrentViews;
-						adModel.ViewsToLimit.Value = (int)savedAd.Value.ViewsToLimit;
+						adModel.CurrentViews.Value = savedAd.Value.CurrentViews;
+						adModel.ViewsToLimit.Value = savedAd.Value.ViewsToLimit;
 					}
 				}
 			}

@@ -283,9 +283,7 @@ namespace AdComm.Command
 				return Enum.Parse (type, str);
 			
 			try {
-                var json = value as string;
-
-                return base.DeserializeObject (json, type);
+                return base.DeserializeObject (str, type);
 			} catch (FormatException fe)
 			{
 				var logEx = new FormatException (string.Format ("Unable to deserialize value [{0}] to type [{1}]: [{2}]", value, type, fe.Message));
