@@ -32,7 +32,7 @@ namespace AdComm.Analytic.Kongregate
 			{
 				// Sampled every 10 seconds, so one event can skip exponents: going from 1e5 to 3e8
 				// reports 1e8 only.
-				service.Model.Stats[$"Generator.{"Comrade"}.Earned.Total"]
+				service.Model.Stats["Generator.Comrade.Earned.Total"]
 					.Sample(TimeSpan.FromSeconds(SAMPLE_RATE_SECONDS))
 					.TakeWhile(v => nextReport < ANALYTIC_CUTOFF)
 					.Where(v => Math.Floor(Math.Log10(v)) >= nextReport)
