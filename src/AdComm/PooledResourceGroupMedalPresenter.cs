@@ -154,7 +154,7 @@ namespace AdComm
 		private MedalService service;
 
 		[Inject]
-		private PrestigeService prestigeViewModel;
+		private PrestigeService prestigeService;
 
 		private IEnumerable<MedalModel> medals;
 

@@ -31,7 +31,7 @@ namespace AdComm
     public ScrollRect scrollRect;
 
     [Inject] MedalService service;
-    [Inject] private PrestigeService prestigeViewModel;
+    [Inject] private PrestigeService prestigeService;
 
     private const int VIEW_CREATION_BATCH_SIZE = 3;
 
