@@ -28,7 +28,7 @@ namespace AdComm
 			MonoInjectionExtension.Inject(this);
 
 			// Records that the prestige window has been opened.
-			gameModel.Flags["FTUE_PrestigeOpened"] = 1;
+			gameModel.Flags["FTUE_PrestigeOpened"] = GameModel.FLAG_ON;
 			defaultResetReardText = Txt_ResetReward.text;
 
 			this.service.DataWired.Where(w => w).TakeUntilDestroy(this).Subscribe(_ => OnDataWired());

@@ -35,7 +35,7 @@ namespace AdComm
         {
             // The flag is set before the store opens, so it is recorded even if the app loses
             // focus.
-            gameModel.Flags[RATED_FLAG_KEY] = 1;
+            gameModel.Flags[RATED_FLAG_KEY] = GameModel.FLAG_ON;
             Application.OpenURL("market://details?id=com.example.mobile.adventurecommunist.google");
 
             CloseModal(Unit.Default);
@@ -44,7 +44,7 @@ namespace AdComm
         private void PermanentClose()
         {
             // Records the refusal under its own key, separate from RATED_FLAG_KEY.
-            gameModel.Flags[NEVER_RATE_FLAG_KEY] = 1;
+            gameModel.Flags[NEVER_RATE_FLAG_KEY] = GameModel.FLAG_ON;
             CloseModal(Unit.Default);
         }
     }

@@ -252,7 +252,7 @@ namespace AdComm
 		{
 			// Moving the outer panel is allowed only while this flag equals 1; otherwise the drag
 			// has no effect.
-			if(gameModel.Flags["FTUE_TVButtonsActive"] == 1)
+			if(gameModel.Flags["FTUE_TVButtonsActive"] == GameModel.FLAG_ON)
 			{
 				// deactivate inner scroll temporary
 				InnerScroll.enabled = false;

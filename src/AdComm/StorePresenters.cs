@@ -307,7 +307,7 @@ namespace AdComm
             this.Inject();
 
             // Marks the first-time-user store step as done as soon as the store is opened.
-            Model.Flags["FTUE_StoreOpened"] = 1;
+            Model.Flags["FTUE_StoreOpened"] = GameModel.FLAG_ON;
         }
     }
 

@@ -231,7 +231,7 @@ namespace AdComm
             foreach (var item in FlagsInTutorial)
             {
                 // Flags are stored as byte 1 or byte 0.
-                model.Flags[item.Key] = item.Value ? Convert.ToByte(1) : Convert.ToByte(0);
+                model.Flags[item.Key] = item.Value ? GameModel.FLAG_ON : GameModel.FLAG_OFF;
             }
         }
 

@@ -28,7 +28,7 @@ public class UnlockGalleryPresenter : BaseBehavior {
 
     private void Start() {
         this.Inject();
-        model.Flags["FTUE_UnlockGalleryOpened"] = 1;
+        model.Flags["FTUE_UnlockGalleryOpened"] = GameModel.FLAG_ON;
 
         // Counts must be filled before the event handlers run, because the handlers index the
         // dictionaries by group id.
