@@ -25,8 +25,7 @@ namespace AdComm
 			{
 				if (stream.Count == 3)
 				{
-					Action onVersionActivated = this.onVersionActivated;
-					return onVersionActivated != null;
+					return this.onVersionActivated != null;
 				}
 				return false;
 			}).Subscribe(delegate(IList<PointerEventData> _)
