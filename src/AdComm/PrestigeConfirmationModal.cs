@@ -197,12 +197,12 @@ namespace AdComm
     private void ShouldBuyScience()
     {
       // Prompt ok to goto store if science is zero
-      var buyGold = LocalizationService.Instance.TranslateToken("No.Reset.Bonus.Header");
+      var buyScience = LocalizationService.Instance.TranslateToken("No.Reset.Bonus.Header");
       var prompt = LocalizationService.Instance.TranslateToken("No.Reset.Bonus.Copy");
       navService.CreateModal<QuestionModal>("Prefabs/Modals/QuestionModal",
        new QuestionModal.AskModel
        {
-         Header = buyGold,
+         Header = buyScience,
          Question = prompt
        }).OnClick
        .Where(v => v == QuestionModal.ClickedButton.Yes)

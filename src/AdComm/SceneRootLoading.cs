@@ -326,12 +326,12 @@ namespace AdComm
 			particle.alignment = TMPro.TextAlignmentOptions.Center;
 			particle.raycastTarget = false;
 
-			var collider = Go_PlayFabId.GetComponent<RectTransform>();
+			var playFabIdRect = Go_PlayFabId.GetComponent<RectTransform>();
 			var textRect = particle.GetComponent<RectTransform>();
 			textRect.anchoredPosition = new Vector2(-50, 50);
 			textRect.anchorMin = new Vector2(0.5f, 0f);
 			textRect.anchorMax = new Vector2(0.5f, 0f);
-			textRect.sizeDelta = collider.sizeDelta;
+			textRect.sizeDelta = playFabIdRect.sizeDelta;
 
 			textRect.DOMoveY(40, 1).SetRelative().OnComplete(delegate {
 				Destroy(particle.gameObject);

@@ -361,15 +361,15 @@ namespace AdComm
             if (storeService.LimitedTimeItems.Any())
             {
                 // The item with the least time remaining is promoted.
-                var escItem = storeService.LimitedTimeItems.MinBy(x => x.TimeRemaining.Value);
+                var soonestItem = storeService.LimitedTimeItems.MinBy(x => x.TimeRemaining.Value);
 
-                if (escItem != null)
+                if (soonestItem != null)
                 {
                     if (Txt_TimeRemaining)
                     {
                         // Each call disposes the earlier timer subscription before replacing it.
                         timerDisposable.Dispose();
-                        timerDisposable = escItem.TimeRemaining
+                        timerDisposable = soonestItem.TimeRemaining
                             .Select(v => TimeSpan.FromSeconds(v))
                             .DistinctUntilChanged(v => v.Seconds)
                             .Subscribe(v =>
@@ -390,7 +390,7 @@ namespace AdComm
                     }
 
                     this.gameObject.SetActive(true);
-                    this.bundleItem = escItem;
+                    this.bundleItem = soonestItem;
                 }
                 else
                 {
