@@ -123,10 +123,10 @@ namespace AdComm {
                             // remaining time carries over before it is removed. Example: 120 s
                             // left plus 300 s gives 420 s.
                             if(CurrentReward.Value != null && NextReward.Value.RewardId != CurrentReward.Value.RewardId && NextReward.Value.Reward == RewardModel.RewardType.Experiment) {
-                                ExperimentModel nextReward = game.Experiments.Find(exp => exp.Id == NextReward.Value.RewardId);
-                                ExperimentModel currentReward = game.Experiments.Find(exp => exp.Id == CurrentReward.Value.RewardId);
+                                ExperimentModel nextExperiment = game.Experiments.Find(exp => exp.Id == NextReward.Value.RewardId);
+                                ExperimentModel currentExperiment = game.Experiments.Find(exp => exp.Id == CurrentReward.Value.RewardId);
 
-                                nextReward.TimeRemaining.Value += currentReward.TimeRemaining.Value;
+                                nextExperiment.TimeRemaining.Value += currentExperiment.TimeRemaining.Value;
                                 dispatcher.Dispatch<RemoveRewardCommand>(CurrentReward.Value);
                             }         
 
