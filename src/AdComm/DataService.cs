@@ -492,7 +492,7 @@ namespace AdComm
         public SaveGameModel GetEmptySaveGameModel()
         {
             FlatBuffers.FlatBufferBuilder builder = new FlatBuffers.FlatBufferBuilder(64);
-            var savegameModel = SaveGameModel.CreateSaveGameModel(builder, 0, 0, 0, new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), new FlatBuffers.StringOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), false, new FlatBuffers.VectorOffset(), ExpenseModel.AND, new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), 0, 0);
+            var savegameModel = SaveGameModel.CreateSaveGameModel(builder, 0, 0, 0, new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), new FlatBuffers.StringOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), false, new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), 0, 0);
             SaveGameModel.FinishSaveGameModelBuffer(builder, savegameModel);
             return SaveGameModel.GetRootAsSaveGameModel(builder.DataBuffer);
         }
