@@ -99,23 +99,23 @@ namespace AdComm{
 		void CreateStoreitem(CatalogStoreItem item){
 			GameObject prefabType = !item.CatalogItem.Tags.Contains ("Bundle") ? StoreItemPrefab : StoreBundleItemPrefab;
 
-			var itemHolder2 = GameObject.Instantiate (prefabType);
-			itemHolder2.transform.SetParent (StoreItemParent, false);
+			var itemHolder = GameObject.Instantiate (prefabType);
+			itemHolder.transform.SetParent (StoreItemParent, false);
 			// Naming the view by ItemId lets OnStoreItemRemoved find it with Find; two items with
 			// the same id would resolve to the first match.
-			itemHolder2.name = item.ItemId;
-			itemHolder2.GetComponent<IPlatformStoreItemView> ().Init (item, ItemPurchaseRequested);
+			itemHolder.name = item.ItemId;
+			itemHolder.GetComponent<IPlatformStoreItemView> ().Init (item, ItemPurchaseRequested);
 
 			// Bundles move to the top, so they come before regular items whatever the catalog
 			// order.
 			if (prefabType != StoreItemPrefab)
-				itemHolder2.transform.SetAsFirstSibling ();
+				itemHolder.transform.SetAsFirstSibling ();
 
 			// Destroy once the item is purchased
 			item.Purchased
 				.Where (x => x)
 				.Subscribe (x => OnStoreItemRemoved (item))
-				.AddTo (itemHolder2);
+				.AddTo (itemHolder);
 		}
 			
 		void ItemPurchaseRequested (CatalogStoreItem item, string currency){

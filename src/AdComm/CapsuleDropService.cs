@@ -140,9 +140,9 @@ namespace AdComm
 			}
 
 			float result = randomGenerator.GetFloat();
-			float guarantee = relative / total;
+			float chance = relative / total;
 
-			return result < guarantee;
+			return result < chance;
 		}
 
 		public void DailyReset()

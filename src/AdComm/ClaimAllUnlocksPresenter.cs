@@ -31,13 +31,13 @@ namespace AdComm
                     foreach (var unlock in unlocked)
                     {
                         // Per-iteration copy so each callback marks and reports its own unlock.
-                        UnlockModel unlock1 = unlock;
+                        UnlockModel unlockToClaim = unlock;
                         command.Execute(unlock.Reward, () =>
                         {
-                            unlock1.State = AwardState.Claimed;
-                            MessageBroker.Default.Publish(new UnlockService.ClaimEvent {Unlock = unlock1});
+                            unlockToClaim.State = AwardState.Claimed;
+                            MessageBroker.Default.Publish(new UnlockService.ClaimEvent {Unlock = unlockToClaim});
                         },
-                            () => { Debug.LogErrorFormat("Unable to grant reward for unlock [{0}]", unlock1.Id); });
+                            () => { Debug.LogErrorFormat("Unable to grant reward for unlock [{0}]", unlockToClaim.Id); });
                     }
                 });
         }

@@ -426,18 +426,18 @@ namespace AdComm
         /// </summary>
         public void AddOrUpdateItemInstance(ItemInstance itemInstance)
         {
-            int id = ExternalData.Inventory.FindIndex(item => item.ItemInstanceId == itemInstance.ItemInstanceId);
+            int index = ExternalData.Inventory.FindIndex(item => item.ItemInstanceId == itemInstance.ItemInstanceId);
             var before = 0;
 
-            if (id == -1)
+            if (index == -1)
             {
                 ExternalData.Inventory.Add(itemInstance);
             }
             else
             {
                 // Items without RemainingUses count as one use.
-                before = ExternalData.Inventory[id].RemainingUses ?? 1;
-                ExternalData.Inventory[id] = itemInstance;
+                before = ExternalData.Inventory[index].RemainingUses ?? 1;
+                ExternalData.Inventory[index] = itemInstance;
             }
 
             MessageBroker.Default.Publish<ItemAddedEvent>(new ItemAddedEvent { ItemInstance = itemInstance, RemainingUsesAdded = (itemInstance.RemainingUses ?? 1) - before });
