@@ -86,7 +86,7 @@ namespace AdComm
             {
                 // Remaining time as a fraction of lifetime times active count. 30 left of a 60
                 // lifetime with 1 active gives a fill of 0.5.
-                Img_Mask.fillAmount = x / ((long) experiment.Lifetime * experiment.ActiveCount);
+                Img_Mask.fillAmount = x / (experiment.Lifetime * experiment.ActiveCount);
                 gameObject.SetActive(x > 0);
             });
         }

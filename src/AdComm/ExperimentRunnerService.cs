@@ -84,7 +84,7 @@ namespace AdComm {
 		public void WireExperiment(ExperimentModel experiment, int rewardMultiplier) {
 			switch(experiment.Lifespan) {
 				case ExperimentModel.ELifespan.Timed:
-					WireTimedExperiment(experiment, (float)experiment.Lifetime, rewardMultiplier);
+					WireTimedExperiment(experiment, experiment.Lifetime, rewardMultiplier);
 					break;
 				case ExperimentModel.ELifespan.OneTime:
 					ApplyExperimentBonus(experiment, rewardMultiplier);
@@ -219,7 +219,7 @@ namespace AdComm {
 
 			// Only permanent bonuses feed the running totals, so timed bonuses never show in them.
 			if(experiment.Lifespan == ExperimentModel.ELifespan.Permanent) {
-				PermanentTotalPayoutMultiplierByType[experiment.Type].Value += (double)(reward.Value * rewardMultiplier);
+				PermanentTotalPayoutMultiplierByType[experiment.Type].Value += reward.Value * rewardMultiplier;
 				// The group entry is created on first use, since these totals are not prefilled
 				// per group.
 				PermanentTotalPayoutMultiplierByGroup.TryGetAddValue(experiment.RewardPool).Value += reward.Value * rewardMultiplier;
