@@ -15,11 +15,10 @@ namespace AdComm {
 
 		void Awake() {
 			this.Inject();
-			var vm = ViewModel;
 
 			// One hard quantity of x1 followed by 10% and 25% fractional steps, which NextModifier
 			// cycles through.
-			vm.WireData(new BuyModifier[] {
+			ViewModel.WireData(new BuyModifier[] {
 				new BuyModifier() {Hard = true, Qty = 1},
 				new BuyModifier() {Hard = false, Qty = 0.1f},
 				new BuyModifier() {Hard = false, Qty = 0.25f},

@@ -91,7 +91,7 @@ namespace AdComm {
 
             // Local inventory is only changed after the server replies, so a failed call leaves
             // the counts untouched.
-            var reward = roll.Select(itemInstances => {
+            return roll.Select(itemInstances => {
                 // Remove the item from player inventory
                 int remainingUses = data.ConsumeItemInstance(item.ItemInstanceId);
 
@@ -118,8 +118,6 @@ namespace AdComm {
 
                 return list.Count > 0 ? list[0] : new RewardModel();
             });
-
-            return reward;
         }
 
         private IObservable<List<ItemInstance>> CreateCloudscriptCall(string dropId, bool adBonus) {
