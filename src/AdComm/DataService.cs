@@ -426,18 +426,18 @@ namespace AdComm
         /// </summary>
         public void AddOrUpdateItemInstance(ItemInstance itemInstance)
         {
-            int id = ExternalData.Inventory.FindIndex(item => item.ItemInstanceId == itemInstance.ItemInstanceId);
+            int index = ExternalData.Inventory.FindIndex(item => item.ItemInstanceId == itemInstance.ItemInstanceId);
             var before = 0;
 
-            if (id == -1)
+            if (index == -1)
             {
                 ExternalData.Inventory.Add(itemInstance);
             }
             else
             {
                 // Items without RemainingUses count as one use.
-                before = ExternalData.Inventory[id].RemainingUses ?? 1;
-                ExternalData.Inventory[id] = itemInstance;
+                before = ExternalData.Inventory[index].RemainingUses ?? 1;
+                ExternalData.Inventory[index] = itemInstance;
             }
 
             MessageBroker.Default.Publish<ItemAddedEvent>(new ItemAddedEvent { ItemInstance = itemInstance, RemainingUsesAdded = (itemInstance.RemainingUses ?? 1) - before });
@@ -492,7 +492,7 @@ namespace AdComm
         public SaveGameModel GetEmptySaveGameModel()
         {
             FlatBuffers.FlatBufferBuilder builder = new FlatBuffers.FlatBufferBuilder(64);
-            var savegameModel = SaveGameModel.CreateSaveGameModel(builder, 0, 0, 0, new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), new FlatBuffers.StringOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), false, new FlatBuffers.VectorOffset(), ExpenseModel.AND, new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), 0, 0);
+            var savegameModel = SaveGameModel.CreateSaveGameModel(builder, 0, 0, 0, new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), new FlatBuffers.StringOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), new FlatBuffers.VectorOffset(), false, new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), 0, new FlatBuffers.VectorOffset(), 0, 0);
             SaveGameModel.FinishSaveGameModelBuffer(builder, savegameModel);
             return SaveGameModel.GetRootAsSaveGameModel(builder.DataBuffer);
         }
