@@ -69,9 +69,9 @@ namespace AdComm
 			// The flag makes the bonus one-time. It is set before the reward is dispatched, so a
 			// repeat call from Init and the login event grants nothing. The local save runs only
 			// from the command's success callback.
-			if (this.gameModel.Flags.TryGetValue("KongBonusAwarded", 0) == 0)
+			if (this.gameModel.Flags.TryGetValue(FLAG_KEY, GameModel.FLAG_OFF) == GameModel.FLAG_OFF)
 			{
-				this.gameModel.Flags["KongBonusAwarded"] = 1;
+				this.gameModel.Flags[FLAG_KEY] = GameModel.FLAG_ON;
 				Action onSuccess = delegate()
 				{
 					this.saveService.Save(null, SaveService.SaveLocation.Local);

@@ -17,7 +17,7 @@ namespace AdComm
 		{
 			this.Inject();
 			// Marks the gallery as opened for the first-time-user flow on every visit.
-			this.gameModel.Flags["FTUE_MedalGalleryOpened"] = 1;
+			this.gameModel.Flags["FTUE_MedalGalleryOpened"] = GameModel.FLAG_ON;
 			this.WireFTUE();
 			this.TabGroup.OnTabSelected.Subscribe(delegate(string group)
 			{
