@@ -231,8 +231,8 @@ namespace AdComm {
 
 			// The rating prompt is set up only when the player has not rated and has not chosen
 			// never to rate. It opens after the delay and statistic conditions are both met.
-			if ((int)Model.Flags.TryGetValue (RateModal.RATED_FLAG_KEY, 0) == 0 &&
-			    (int)Model.Flags.TryGetValue(RateModal.NEVER_RATE_FLAG_KEY, 0) != 1)
+			if (Model.Flags.TryGetValue (RateModal.RATED_FLAG_KEY, GameModel.FLAG_OFF) == GameModel.FLAG_OFF &&
+			    Model.Flags.TryGetValue(RateModal.NEVER_RATE_FLAG_KEY, GameModel.FLAG_OFF) != GameModel.FLAG_ON)
 			{
 				var cm = new ConditionModel [] { 
 					new ConditionModel { 
@@ -321,11 +321,11 @@ namespace AdComm {
                 // The first logged-in session revokes the old inventory through cloud script and
                 // sets the flag on success. Later sessions consume the inventory from the login
                 // result instead.
-                if ((int)Model.Flags.TryGetValue(OLD_INVENTORY_CONSUMED_FLAG, 0) == 0)
+                if (Model.Flags.TryGetValue(OLD_INVENTORY_CONSUMED_FLAG, GameModel.FLAG_OFF) == GameModel.FLAG_OFF)
                 {
                     PlatformAccount.PlayFab.ExecuteCloudScript(REVOKE_INVENTORY_CLOUDSCRIPT, _ =>
                     {
-                        Model.Flags[OLD_INVENTORY_CONSUMED_FLAG] = 1;
+                        Model.Flags[OLD_INVENTORY_CONSUMED_FLAG] = GameModel.FLAG_ON;
                     });
                 }
                 else
