@@ -60,7 +60,7 @@ namespace AdComm
                 // Progress runs from 0 to 1 as TimeRemaining falls; zero or negative time
                 // remaining counts as finished (1). With a real time of 4s and 1s remaining this
                 // gives 0.75.
-                m_PercentageCompleted = RealCompletionTime.CombineLatest(TimeRemaining, (l, r) => r > 0 ? 1 - (r / l) : 1).ToReadOnlyReactiveProperty();
+                m_PercentageCompleted = RealCompletionTime.CombineLatest(TimeRemaining, (completionTime, timeRemaining) => timeRemaining > 0 ? 1 - (timeRemaining / completionTime) : 1).ToReadOnlyReactiveProperty();
                 return m_PercentageCompleted;
             }
         }

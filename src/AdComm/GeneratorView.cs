@@ -186,7 +186,7 @@ namespace AdComm
 
             // When QtyToPurchase is zero the label shows MinimumBuyAmount, so the button never
             // reads as buying 0.
-            Observable.CombineLatest(generator.QtyToPurchase, this.ViewModel.MinimumBuyAmount, (l, r) => l != 0 ? l : r)
+            Observable.CombineLatest(generator.QtyToPurchase, this.ViewModel.MinimumBuyAmount, (qtyToPurchase, minimumBuyAmount) => qtyToPurchase != 0 ? qtyToPurchase : minimumBuyAmount)
                 .SubscribeToText(this.Txt_BuyQty, this.BuyButtonText)
                 .AddTo(this.disposables);
 

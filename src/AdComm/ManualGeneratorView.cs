@@ -188,7 +188,7 @@ namespace AdComm
             var progress = Observable.CombineLatest(
                     model.Stats[string.Format("Generator.{0}.Complete.Total", generator.Id)],
                     generator.TotalUpgradeCost,
-                    (l, r) => l / r);
+                    (completedTotal, upgradeCost) => completedTotal / upgradeCost);
 
             // DistinctUntilChanged plus Where fires only on the transition into >= 1, so one
             // upgrade is reported per crossing rather than per stat change.

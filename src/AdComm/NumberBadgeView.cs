@@ -28,7 +28,7 @@ namespace AdComm
     private void Awake()
     {
       // Hides only when HideWhenZero is true and the value is zero or negative.
-      this.HideWhenZero.CombineLatest(this.Value, (l, r) => l && r <= 0).Subscribe(hide =>
+      this.HideWhenZero.CombineLatest(this.Value, (hideWhenZero, count) => hideWhenZero && count <= 0).Subscribe(hide =>
       {
         // Plays the clip only when the badge goes from hidden to shown, judged by the image's
         // enabled state before it changes (the text, where there is one, follows it).
