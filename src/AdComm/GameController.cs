@@ -163,7 +163,7 @@ namespace AdComm {
             logger.Debug("Initializing...");
 
             // this kicks off the data retrieval
-            DataService.Init(()=> { }, (a) => { });
+            DataService.Init(()=> { }, (error) => { });
 
 
             disposables.Add(LocalizationService.LocalizationChangedFirst.Subscribe(OnLocalizationChanged));
@@ -214,8 +214,8 @@ namespace AdComm {
             if (Model.SaveTime.UtcTicks > 0 && Model.LoadTime > Model.SaveTime) {
                 offlineTime = Model.LoadTime - Model.SaveTime;
                 
-                var appleProp = Model.Resources[Resources.Get("Comrade")];
-                var startApples = appleProp.Value;
+                var comradesProp = Model.Resources[Resources.Get("Comrade")];
+                var startComrades = comradesProp.Value;
 
                 // Offline time is fed to the timers in slices that end at each experiment
                 // expiration, so experiments that expire offline stop affecting yields from that
@@ -224,8 +224,8 @@ namespace AdComm {
 
                 // Only a gain counts as offline earnings; if the resource ends up lower, the
                 // reported earnings stay zero.
-                if (appleProp.Value > startApples) {
-                    offlineEarnings = appleProp.Value - startApples;
+                if (comradesProp.Value > startComrades) {
+                    offlineEarnings = comradesProp.Value - startComrades;
                 }
             }
 
@@ -234,7 +234,7 @@ namespace AdComm {
 			if (Model.Flags.TryGetValue (RateModal.RATED_FLAG_KEY, GameModel.FLAG_OFF) == GameModel.FLAG_OFF &&
 			    Model.Flags.TryGetValue(RateModal.NEVER_RATE_FLAG_KEY, GameModel.FLAG_OFF) != GameModel.FLAG_ON)
 			{
-				var cm = new ConditionModel [] { 
+				var rateConditions = new ConditionModel [] { 
 					new ConditionModel { 
 						ConditionType = ConditionModel.EConditionType.Delay, 
 						Threshold = 120
@@ -246,7 +246,7 @@ namespace AdComm {
 					},
 				};
 
-				disposables.Add (ConditionService.MonitorConditions (cm).Subscribe (_ => {
+				disposables.Add (ConditionService.MonitorConditions (rateConditions).Subscribe (_ => {
 					NavigationService.CreateModal ("Prefabs/Modals/RateModal");
 				}));
 			}
@@ -551,7 +551,7 @@ namespace AdComm {
         /// <summary>
         /// Background saves go only to local storage.
         /// </summary>
-        private void OnGoingToBackground(bool b) {
+        private void OnGoingToBackground(bool inBackground) {
 
             logger.Debug("Game pausing, saving to local storage...");
             SaveService.Save(() => {
