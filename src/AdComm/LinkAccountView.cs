@@ -71,7 +71,7 @@ namespace AdComm
         /// A loading modal opens before every request. Every path, whether success or error, closes
         /// it.
         /// </summary>
-        private void OnClick(Unit a)
+        private void OnClick(Unit click)
         {
             this.loadingModal = this.navService.CreateModal<LoadingModal>("Prefabs/Modals/LoadingModal");
 
@@ -128,7 +128,7 @@ namespace AdComm
 
         private void GetUserConfirmation()
         {
-            var m = new QuestionModal.AskModel
+            var askModel = new QuestionModal.AskModel
             {
                 Header = LocalizationService.Instance.TranslateToken("Switch.Account.Header"),
                 Question = LocalizationService.Instance.TranslateToken("Switch.Account.Copy"),
@@ -139,7 +139,7 @@ namespace AdComm
             
             // The answer opens a new loading modal. Only Yes closes it here. It forces the link,
             // and a failure there closes it and shows the link error.
-            this.navService.CreateModal<QuestionModal>("Prefabs/Modals/QuestionModal", m).OnClick
+            this.navService.CreateModal<QuestionModal>("Prefabs/Modals/QuestionModal", askModel).OnClick
                 .Subscribe(answer =>
                 {
                     this.loadingModal = this.navService.CreateModal<LoadingModal>("Prefabs/Modals/LoadingModal");

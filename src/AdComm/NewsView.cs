@@ -77,12 +77,12 @@ namespace AdComm
       particle.text = "Copied to clipboard";
       particle.alignment = TextAlignmentOptions.Center;
       particle.raycastTarget = false;
-      var rt = Txt_PlayFabId.GetComponent<RectTransform>();
-      var nt = particle.GetComponent<RectTransform>();
-      nt.anchoredPosition = rt.anchoredPosition;
-      nt.sizeDelta = rt.sizeDelta;
+      var idRectTransform = Txt_PlayFabId.GetComponent<RectTransform>();
+      var particleRectTransform = particle.GetComponent<RectTransform>();
+      particleRectTransform.anchoredPosition = idRectTransform.anchoredPosition;
+      particleRectTransform.sizeDelta = idRectTransform.sizeDelta;
       // The copy floats up 30 units over one second and is destroyed when the move ends.
-      nt.DOMoveY(30, 1).SetRelative().OnComplete(() => Destroy(particle.gameObject));
+      particleRectTransform.DOMoveY(30, 1).SetRelative().OnComplete(() => Destroy(particle.gameObject));
 
       // The fade also lasts one second, so the text is fully transparent when the copy is
       // destroyed.

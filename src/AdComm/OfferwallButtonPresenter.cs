@@ -18,7 +18,7 @@ namespace AdComm
 			this.Btn_Offerwall.onClick.AsObservable().Subscribe(new Action<Unit>(this.ShowOfferwall)).AddTo(base.gameObject);
 		}
 
-		private void ShowOfferwall(Unit a)
+		private void ShowOfferwall(Unit click)
 		{
 			// The start, fail and finish events share type, context and origin so analytics can
 			// pair them. Origin is the runtime type's full name.
