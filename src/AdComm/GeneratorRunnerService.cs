@@ -196,8 +196,8 @@ namespace AdComm {
 					if ( isBonus ) {
 						// Multiplier is varied by up to plus or minus RangePercent and floored
 						// before scaling the yield.
-						var critication = 1 + UnityEngine.Random.Range( -generator.CritData.RangePercent, generator.CritData.RangePercent );
-						totalYield *= Math.Floor( generator.CritData.Multiplier * critication );
+						var critVariation = 1 + UnityEngine.Random.Range( -generator.CritData.RangePercent, generator.CritData.RangePercent );
+						totalYield *= Math.Floor( generator.CritData.Multiplier * critVariation );
 					}
 
 					MessageBroker.Default.Publish( new GeneratorCompleteEvent( generator, qty, totalYield, isBonus ) );

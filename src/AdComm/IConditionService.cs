@@ -10,7 +10,7 @@ namespace AdComm
     /// This supplies the model, external data and experiments that the other members take no
     /// parameters for.
     /// </summary>
-    void WireData(GameModel model, DataService.ExternalDataModel externalData, IDictionary<string, ExperimentModel> experimentRunner);
+    void WireData(GameModel model, DataService.ExternalDataModel externalData, IDictionary<string, ExperimentModel> activeExperimentsMap);
     IObservable<Unit> MonitorCondition(ConditionModel condition);
     IObservable<Unit> MonitorConditions(ConditionModel[] conditions);
     IObservable<Unit> MonitorConditionsSimultaneous(ConditionModel[] conditions);

@@ -95,8 +95,8 @@ namespace AdComm
 			Dictionary<string, string> dictionary;
 			try
 			{
-				var code = File.ReadAllText(GetPathForLanguage(CurrentLanguage));
-				dictionary = SimpleConfigFile.LoadConfigString(code, true);
+				var content = File.ReadAllText(GetPathForLanguage(CurrentLanguage));
+				dictionary = SimpleConfigFile.LoadConfigString(content, true);
 			}
 			catch (Exception)
 			{

@@ -76,8 +76,8 @@ namespace AdComm
 		{
 			// For more than one item the plural token is used as a format string with the count,
 			// e.g. 3 items fill {0} with 3.
-			var plHeader = LocalizationService.Instance.TranslateToken(Items.Count <= 1 ? defaultHeaderId : defaultPluralHeaderId);
-			Header.Value = Items.Count <= 1 ? plHeader : string.Format(plHeader, Items.Count);
+			var headerFormat = LocalizationService.Instance.TranslateToken(Items.Count <= 1 ? defaultHeaderId : defaultPluralHeaderId);
+			Header.Value = Items.Count <= 1 ? headerFormat : string.Format(headerFormat, Items.Count);
 
 			var btnCopyToken = Items.Count <= 1 ? "Claim Medal" : "Claim All";
 			ButtonCopy.Value = LocalizationService.Instance.TranslateToken(btnCopyToken);
