@@ -210,7 +210,7 @@ namespace AdComm
 
         public static GeneratorModel FromData(GeneratorData data)
         {
-            var model = new GeneratorModel()
+            return new GeneratorModel()
             {
                 Id = data.Id,
                 Name = data.Name,
@@ -227,8 +227,6 @@ namespace AdComm
                 UpgradeRateIncrease = data.UpgradeRateIncrease,
                 CritData = data.Crit
             };
-            
-            return model;
         }
 
         public override string ToString()

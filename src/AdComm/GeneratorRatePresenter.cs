@@ -58,7 +58,7 @@ namespace AdComm
             {
                 // Rate is yield over completion time; 10 per 4 seconds gives 2.5, displayed as 2.
                 generator.YieldAmount
-                    .CombineLatest(generator.RealCompletionTime, (yield, time) => yield / (double) time)
+                    .CombineLatest(generator.RealCompletionTime, (yield, time) => yield / time)
                     .SubscribeToText(Txt_QtyPerSecond, v => string.Format(defaultQtyPerSecond, Math.Round(v)))
                     .AddTo(gameObject);
             }

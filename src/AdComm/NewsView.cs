@@ -3,7 +3,6 @@ using TMPro;
 using UniRx;
 using UnityEngine;
 using DG.Tweening;
-using DG.Tweening.Core;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using PlayFab.ClientModels;
@@ -86,7 +85,7 @@ namespace AdComm
 
       // The fade also lasts one second, so the text is fully transparent when the copy is
       // destroyed.
-      DOTween.To(new DOGetter<Color>(() => Color.white),
+      DOTween.To(() => Color.white,
         x => particle.color = x,
         new Color(255, 255, 255, 0),
         1).SetEase(Ease.Linear);

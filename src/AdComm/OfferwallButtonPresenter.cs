@@ -14,8 +14,8 @@ namespace AdComm
 			this.Inject();
 			this.Btn_Offerwall = base.GetComponent<Button>();
 			// Button visibility follows offerwall readiness: true shows it and false hides it.
-			this.ads.OfferwallReady.Subscribe(new Action<bool>(this.Btn_Offerwall.gameObject.SetActive)).AddTo(base.gameObject);
-			this.Btn_Offerwall.onClick.AsObservable().Subscribe(new Action<Unit>(this.ShowOfferwall)).AddTo(base.gameObject);
+			this.ads.OfferwallReady.Subscribe(this.Btn_Offerwall.gameObject.SetActive).AddTo(base.gameObject);
+			this.Btn_Offerwall.onClick.AsObservable().Subscribe(this.ShowOfferwall).AddTo(base.gameObject);
 		}
 
 		private void ShowOfferwall(Unit click)
@@ -29,7 +29,7 @@ namespace AdComm
 				Context = "OfferWall",
 				Origin = base.GetType().FullName
 			});
-			this.ads.ShowOfferwall().Subscribe(new Action<PlatformAd.ShowResult>(this.OnShowOfferwallComplete));
+			this.ads.ShowOfferwall().Subscribe(this.OnShowOfferwallComplete);
 		}
 
 		private void OnShowOfferwallComplete(PlatformAd.ShowResult result)
