@@ -6,22 +6,15 @@ using UniRx;
 
 namespace AdComm
 {
-	// Token: 0x020000EC RID: 236
 	public class LocalizationService
 	{
-		// Token: 0x060006AF RID: 1711 RVA: 0x00027B17 File Offset: 0x00025D17
 		public LocalizationService()
 		{
 			logger = Platforms.Logger.Logger.GetLogger(this);
 		}
 
-		// Token: 0x170000C7 RID: 199
-		// (get) Token: 0x060006B0 RID: 1712 RVA: 0x00027B3F File Offset: 0x00025D3F
-		// (set) Token: 0x060006B1 RID: 1713 RVA: 0x00027B47 File Offset: 0x00025D47
 		public SystemLanguage CurrentLanguage { get; private set; }
 
-		// Token: 0x170000C8 RID: 200
-		// (get) Token: 0x060006B2 RID: 1714 RVA: 0x00027B50 File Offset: 0x00025D50
 		public static LocalizationService Instance
 		{
 			get
@@ -30,8 +23,6 @@ namespace AdComm
 			}
 		}
 
-		// Token: 0x170000C9 RID: 201
-		// (get) Token: 0x060006B3 RID: 1715 RVA: 0x00027B66 File Offset: 0x00025D66
 		public UniRx.IObservable<LocalizationService> LocalizationChangedFirst
 		{
 			get
@@ -40,8 +31,6 @@ namespace AdComm
 			}
 		}
 
-		// Token: 0x170000CA RID: 202
-		// (get) Token: 0x060006B4 RID: 1716 RVA: 0x00027B6E File Offset: 0x00025D6E
 		public UniRx.IObservable<LocalizationService> LocalizationChangedSecond
 		{
 			get
@@ -50,7 +39,6 @@ namespace AdComm
 			}
 		}
 
-		// Token: 0x060006B5 RID: 1717 RVA: 0x00027B78 File Offset: 0x00025D78
 		public void InitLanguage(SystemLanguage language)
 		{
 			var path = GetPathForLanguage(language);
@@ -73,7 +61,6 @@ namespace AdComm
 			}
 		}
 
-		// Token: 0x060006B6 RID: 1718 RVA: 0x00027C08 File Offset: 0x00025E08
 		public void SetLanguage(SystemLanguage language)
 		{
 			if (!initialized)
@@ -117,25 +104,21 @@ namespace AdComm
 			localizationChangedSecond.OnNext(this);
 		}
 
-		// Token: 0x060006B7 RID: 1719 RVA: 0x00027D0C File Offset: 0x00025F0C
 		public string TranslateTokenFormat(string token, object arg1)
 		{
 			return string.Format(TranslateToken(token), arg1);
 		}
 
-		// Token: 0x060006B8 RID: 1720 RVA: 0x00027D1B File Offset: 0x00025F1B
 		public string TranslateTokenFormat(string token, object arg1, object arg2)
 		{
 			return string.Format(TranslateToken(token), arg1, arg2);
 		}
 
-		// Token: 0x060006B9 RID: 1721 RVA: 0x00027D2B File Offset: 0x00025F2B
 		public string TranslateTokenFormat(string token, object arg1, object arg2, object arg3)
 		{
 			return string.Format(TranslateToken(token), arg1, arg2, arg3);
 		}
 
-		// Token: 0x060006BA RID: 1722 RVA: 0x00027D3E File Offset: 0x00025F3E
 		public string TranslateToken(string token, object arg1)
 		{
 			// The token is formatted before lookup, so arg1 picks the key, for example
@@ -143,7 +126,6 @@ namespace AdComm
 			return TranslateToken(string.Format(token, arg1));
 		}
 
-		// Token: 0x060006BB RID: 1723 RVA: 0x00027D54 File Offset: 0x00025F54
 		public string TranslateToken(string token)
 		{
 			if (!initialized)
@@ -173,7 +155,6 @@ namespace AdComm
 			}
 		}
 
-		// Token: 0x060006BC RID: 1724 RVA: 0x00027DD0 File Offset: 0x00025FD0
 		public static string GetPathForLanguage(SystemLanguage language)
 		{
 			// The file name is the lowercased enum name, for example English gives
@@ -181,7 +162,6 @@ namespace AdComm
 			return string.Format("{0}/{1}.localization", Application.persistentDataPath, language.ToString().ToLower());
 		}
 
-		// Token: 0x060006BD RID: 1725 RVA: 0x00027E20 File Offset: 0x00026020
 		public void InitializeFallbackLocalizations()
 		{
 			try
@@ -209,24 +189,18 @@ namespace AdComm
 			}
 		}
 
-		// Token: 0x04000336 RID: 822
 		public Dictionary<string, string> Localizations = new Dictionary<string, string>(StringComparer.Ordinal);
 
-		// Token: 0x04000337 RID: 823
 		private Platforms.Logger.Logger logger;
 
-		// Token: 0x04000338 RID: 824
 		private static LocalizationService instance;
 
 		private bool initialized;
 
-		// Token: 0x04000339 RID: 825
 		private Dictionary<string, string> fallbackLocalizations = new Dictionary<string, string>(StringComparer.Ordinal);
 
-		// Token: 0x0400033A RID: 826
 		private Subject<LocalizationService> localizationChangedFirst = new Subject<LocalizationService>();
 
-		// Token: 0x0400033B RID: 827
 		private Subject<LocalizationService> localizationChangedSecond = new Subject<LocalizationService>();
 	}
 }
