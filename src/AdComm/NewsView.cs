@@ -3,7 +3,6 @@ using TMPro;
 using UniRx;
 using UnityEngine;
 using DG.Tweening;
-using DG.Tweening.Core;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using PlayFab.ClientModels;
@@ -77,16 +76,16 @@ namespace AdComm
       particle.text = "Copied to clipboard";
       particle.alignment = TextAlignmentOptions.Center;
       particle.raycastTarget = false;
-      var rt = Txt_PlayFabId.GetComponent<RectTransform>();
-      var nt = particle.GetComponent<RectTransform>();
-      nt.anchoredPosition = rt.anchoredPosition;
-      nt.sizeDelta = rt.sizeDelta;
+      var idRectTransform = Txt_PlayFabId.GetComponent<RectTransform>();
+      var particleRectTransform = particle.GetComponent<RectTransform>();
+      particleRectTransform.anchoredPosition = idRectTransform.anchoredPosition;
+      particleRectTransform.sizeDelta = idRectTransform.sizeDelta;
       // The copy floats up 30 units over one second and is destroyed when the move ends.
-      nt.DOMoveY(30, 1).SetRelative().OnComplete(() => Destroy(particle.gameObject));
+      particleRectTransform.DOMoveY(30, 1).SetRelative().OnComplete(() => Destroy(particle.gameObject));
 
       // The fade also lasts one second, so the text is fully transparent when the copy is
       // destroyed.
-      DOTween.To(new DOGetter<Color>(() => Color.white),
+      DOTween.To(() => Color.white,
         x => particle.color = x,
         new Color(255, 255, 255, 0),
         1).SetEase(Ease.Linear);

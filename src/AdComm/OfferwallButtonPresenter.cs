@@ -14,11 +14,11 @@ namespace AdComm
 			this.Inject();
 			this.Btn_Offerwall = base.GetComponent<Button>();
 			// Button visibility follows offerwall readiness: true shows it and false hides it.
-			this.ads.OfferwallReady.Subscribe(new Action<bool>(this.Btn_Offerwall.gameObject.SetActive)).AddTo(base.gameObject);
-			this.Btn_Offerwall.onClick.AsObservable().Subscribe(new Action<Unit>(this.ShowOfferwall)).AddTo(base.gameObject);
+			this.ads.OfferwallReady.Subscribe(this.Btn_Offerwall.gameObject.SetActive).AddTo(base.gameObject);
+			this.Btn_Offerwall.onClick.AsObservable().Subscribe(this.ShowOfferwall).AddTo(base.gameObject);
 		}
 
-		private void ShowOfferwall(Unit a)
+		private void ShowOfferwall(Unit click)
 		{
 			// The start, fail and finish events share type, context and origin so analytics can
 			// pair them. Origin is the runtime type's full name.
@@ -29,7 +29,7 @@ namespace AdComm
 				Context = "OfferWall",
 				Origin = base.GetType().FullName
 			});
-			this.ads.ShowOfferwall().Subscribe(new Action<PlatformAd.ShowResult>(this.OnShowOfferwallComplete));
+			this.ads.ShowOfferwall().Subscribe(this.OnShowOfferwallComplete);
 		}
 
 		private void OnShowOfferwallComplete(PlatformAd.ShowResult result)
