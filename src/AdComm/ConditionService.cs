@@ -179,7 +179,7 @@ namespace AdComm
                     // outside 0 to 255 do not keep their number.
                     var thresholdValue = (byte)threshold;
 
-                    var value = Model.Flags.TryGetValue(condition.ConditionId, (byte)0);
+                    var value = Model.Flags.TryGetValue(condition.ConditionId, GameModel.FLAG_OFF);
 
                     // A flag that already holds the value passes at once. Otherwise only later
                     // adds or replacements of this key are reported.

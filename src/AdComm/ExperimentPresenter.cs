@@ -70,7 +70,7 @@ namespace AdComm {
         void Start() {
             this.Inject();
             // Opening this screen sets the flag on every Start.
-            gameModel.Flags["FTUE_ResearchGalleryOpened"] = (byte)1;
+            gameModel.Flags["FTUE_ResearchGalleryOpened"] = GameModel.FLAG_ON;
 
             // Setup headers
             inactiveExperimentsHeader = CreateHeader(AdComm.LocalizationService.Instance.TranslateToken("purchase"));

@@ -45,7 +45,7 @@ namespace AdComm {
             this.Inject();
 
             // Opening this screen sets the flag on every Start.
-            this.Model.Flags["FTUE_GoldStoreOpened"] = (byte)1;
+            this.Model.Flags["FTUE_GoldStoreOpened"] = GameModel.FLAG_ON;
 
             // Help Button text explaining purpose of this area
             if (this.Btn_Help != null) {

@@ -114,7 +114,7 @@ namespace AdComm
 			foreach (FlagKeyValueItem Flag in FTUEBypassFlagKeysAndValues )
 			{
 				// Flags store a byte: 1 for true, 0 for false.
-				gameModel.Flags[Flag.Key] = Flag.Value == true ? (byte)1 : (byte)0;
+				gameModel.Flags[Flag.Key] = Flag.Value == true ? GameModel.FLAG_ON : GameModel.FLAG_OFF;
 			}
 		}
 

@@ -28,12 +28,12 @@ namespace AdComm.Analytic.Kongregate
             if (evt.Unique)
             {
                 var key = string.Format(FLAG_KEY_FORMAT, evt.ElementName);
-                if (service.Model.Flags.TryGetValue(key) == 1)
+                if (service.Model.Flags.TryGetValue(key) == GameModel.FLAG_ON)
                 {
                     return;
                 }
 
-                service.Model.Flags[key] = 1;
+                service.Model.Flags[key] = GameModel.FLAG_ON;
             }
 
             // The body always carries all three fields, even when some are null.

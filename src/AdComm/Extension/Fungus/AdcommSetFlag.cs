@@ -23,7 +23,7 @@ namespace AdComm.Extension.Fungus
 			// Injection runs on every entry.
 			this.Inject();
 			// Flags are stored as bytes: 1 for true, 0 for false.
-			gameModel.Flags[this.FlagKey] = FlagValue ? (byte)1 : (byte)0;
+			gameModel.Flags[this.FlagKey] = FlagValue ? GameModel.FLAG_ON : GameModel.FLAG_OFF;
 
 			Continue();
 		}
