@@ -32,7 +32,7 @@ namespace AdComm
             this.btn_Action.onClick.AsObservable().Subscribe(this.OnClick);
         }
 
-        private void OnClick(UniRx.Unit a)
+        private void OnClick(UniRx.Unit click)
         {
             this.viewModel.ShowAchievements();
         }
