@@ -127,5 +127,32 @@ namespace AdComm.Tests
 			Assert.Equal("RM", ev.CurrencyCode);
 			Assert.Equal("PaymentDeclined", ev.Error.ErrorMessage);
 		}
+
+		[Fact]
+		public void ALimitedTimeBundleBoughtWithGoldLeavesTheCatalogAndItsSavedPromoIsMarkedBought()
+		{
+			var dataPath = Path.Combine(Path.GetTempPath(), "adcomm-store-test-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				GameRun.ServeContent(dataPath, "Store.json", "bundle_starter\", \"VirtualCurrencyPrices\": {\"RM\": 499}", "bundle_starter\", \"VirtualCurrencyPrices\": {\"GO\": 20}");
+				GameRun.Start(dataPath);
+				PlayFabServer.Update(GameRun.Resolve<PlatformAccount>().LastLoginResult.PlayFabId, p => p.VirtualCurrency["GO"] = 100);
+				var service = GameRun.Resolve<StoreItemService>();
+				var bundle = service.LimitedTimeItems.Single(i => i.ItemId.EndsWith(".bundle_starter"));
+				var science = service.Catalog.First(i => i.ItemId.EndsWith(".science_small"));
+
+				service.PlatformStore.Purchase(bundle, "GO", null, null);
+				service.PlatformStore.Purchase(science, "GO", null, null);
+				GameRun.Play("wait 1");
+
+				Assert.DoesNotContain(bundle, service.Catalog);
+				Assert.Contains(science, service.Catalog);
+				Assert.True(GameRun.Resolve<GameModel>().StorePromos.Single(p => p.Id == bundle.ItemId).Purchased);
+			}
+			finally
+			{
+				GameRun.End(dataPath);
+			}
+		}
 	}
 }

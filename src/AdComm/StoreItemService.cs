@@ -82,6 +82,12 @@ namespace AdComm
             platformStore.OnPurchaseSuccess
                 .Subscribe(ev =>
                 {
+                    // A bought limited-time offer leaves the store; other items stay for sale.
+                    if (LimitedTimeItems.Contains(ev.Item))
+                    {
+                        ev.Item.Purchased.Value = true;
+                    }
+
                     OnPurchaseCompletedSuccessfully(ev.Item.CatalogItem);
                 })
                 .AddTo(disposables);
